@@ -63,12 +63,6 @@ public sealed class FrmAuditDb : Form
         await LoadAuditsAsync();
     }
 
-    protected override void OnDpiChanged(DpiChangedEventArgs e)
-    {
-        base.OnDpiChanged(e);
-        ApplyDpiLayout();
-    }
-
     private void InitializeUi()
     {
         Text = "Auditoría de envíos PDV";
@@ -102,7 +96,6 @@ public sealed class FrmAuditDb : Form
         _dtpTo.Width = S(110);
 
         _txbSearch.Width = S(260);
-        _txbSearch.PlaceholderText = "Orden, paciente, usuario o mensaje";
 
         _chkOnlyFailures.Text = "Solo fallas";
         _chkOnlyFailures.AutoSize = true;
@@ -246,10 +239,10 @@ public sealed class FrmAuditDb : Form
 
         try
         {
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
             await connection.OpenAsync();
 
-            await using var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
             // Only the newest 500 batches are returned. The PDF export reuses this same result, so
             // it is capped the same way.
             command.CommandText = """
@@ -308,7 +301,7 @@ public sealed class FrmAuditDb : Form
             Add(command, "$searchLike", "%" + search + "%");
 
             var table = new DataTable();
-            await using (var reader = await command.ExecuteReaderAsync())
+            using (var reader = await command.ExecuteReaderAsync())
             {
                 table.Load(reader);
             }
@@ -344,10 +337,10 @@ public sealed class FrmAuditDb : Form
 
         try
         {
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
             await connection.OpenAsync();
 
-            await using var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
             command.CommandText = """
             SELECT
                 id AS Id,
@@ -365,7 +358,7 @@ public sealed class FrmAuditDb : Form
             Add(command, "$auditId", auditId.Value);
 
             var table = new DataTable();
-            await using (var reader = await command.ExecuteReaderAsync())
+            using (var reader = await command.ExecuteReaderAsync())
             {
                 table.Load(reader);
             }
@@ -467,7 +460,7 @@ public sealed class FrmAuditDb : Form
     {
         var details = new Dictionary<long, List<AuditDetailPdfRow>>();
 
-        await using var connection = CreateConnection();
+        using var connection = CreateConnection();
         await connection.OpenAsync();
 
         foreach (DataRow auditRow in audits.Rows)
@@ -477,7 +470,7 @@ public sealed class FrmAuditDb : Form
             // empty lists, so those batches get no detail section.
             details[auditId] = new List<AuditDetailPdfRow>();
 
-            await using var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
             command.CommandText = """
             SELECT
                 order_index,
@@ -494,7 +487,7 @@ public sealed class FrmAuditDb : Form
 
             // The reader is disposed at the end of each iteration, before the next command runs on
             // the same connection.
-            await using var reader = await command.ExecuteReaderAsync();
+            using var reader = await command.ExecuteReaderAsync();
             while (await reader.ReadAsync())
             {
                 details[auditId].Add(new AuditDetailPdfRow(
@@ -652,10 +645,10 @@ public sealed class FrmAuditDb : Form
             return null;
         }
 
-        await using var connection = CreateConnection();
+        using var connection = CreateConnection();
         await connection.OpenAsync();
 
-        await using var command = connection.CreateCommand();
+        using var command = connection.CreateCommand();
         // Table, column and where clause are pasted into the SQL text, not bound. Every caller in
         // this form passes string literals, and only the id is a parameter.
         command.CommandText = $"SELECT {columnName} FROM {tableName} WHERE {whereClause} LIMIT 1;";
@@ -932,12 +925,12 @@ public sealed class FrmAuditDb : Form
     }
 
     /// <summary>
-    /// Scales a 96-DPI design size to the current monitor. At 144 DPI, S(320) = 480. A DeviceDpi of
-    /// 0 or less falls back to 96, which returns the value unchanged.
+    /// Scales a 96-DPI design size. Mono's Windows Forms has no DeviceDpi, so the design DPI is
+    /// used and the value comes back unchanged.
     /// </summary>
     private int S(int value)
     {
-        var dpi = DeviceDpi <= 0 ? 96 : DeviceDpi;
+        const int dpi = 96;
         return (int)Math.Round(value * dpi / 96.0);
     }
 

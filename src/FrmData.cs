@@ -1,6 +1,5 @@
 using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Data;
 using BelteLor.Models;
 using System;
 using System.CodeDom;

@@ -4,9 +4,7 @@ using System.Drawing;
 using Microsoft.VisualBasic;
 using Serilog;
 using BelteLor.Common;
-using BelteLor.Data;
 using BelteLor.Models;
-using BelteLor.Services;
 
 namespace BelteLor
 {

@@ -1,9 +1,6 @@
 using FastMember;
 using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Files;
-using BelteLor.Interfaces.Services;
-using BelteLor.Interfaces.State;
 using BelteLor.Models;
 using System;
 using System.Collections.Generic;

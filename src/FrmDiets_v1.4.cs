@@ -6,12 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Data.Sqlite;
 using BelteLor.Classes;
-using BelteLor.DataAccess.Repositories;
-using BelteLor.Helpers;
 using BelteLor.Models;
-using BelteLor.UI;
-using static BelteLor.DataAccess.Repositories.DietsRepository;
-using static BelteLor.Services.GlobalUseMods;
 
 namespace BelteLor
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using BelteLor.Common;
-using BelteLor.Data;
 using BelteLor.Models;
-using BelteLor.Services;
 
 namespace BelteLor;
 

@@ -1,10 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using BelteLor.Classes;
-using BelteLor.Classes.Logger;
 using BelteLor.Common;
 using BelteLor.Models;
-using BelteLor.Models.Likecard;
 using System.Data;
 using System.Drawing.Printing;
 

@@ -1,11 +1,7 @@
 using System.Data;
 using Newtonsoft.Json;
 using BelteLor.Classes;
-using BelteLor.Context;
-using BelteLor.Datos.Entidades;
 using BelteLor.Models;
-using FilterGroup = BelteLor.Context.FilterGroup;
-using InnerJoin = BelteLor.Context.InnerJoin;
 
 namespace BelteLor
 {

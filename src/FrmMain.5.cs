@@ -6,11 +6,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using FastMember;
 using Microsoft.Extensions.DependencyInjection;
-using Sierra_Solvelin_BL;
-using Sierra_Solvelin_BL.Models;
-using Sierra_Solvelin_BL.Services;
-using Sierra_Solvelin_DL;
-using Sierra_Solvelin_DL.Repositories;
 
 
 namespace BelteLor;

@@ -153,7 +153,6 @@ namespace BelteLor {
             Controls.Add(pbIcon);
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
-            MdiChildrenMinimizedAnchorBottom = false;
             MinimizeBox = false;
             Name = "FrmMsg";
             StartPosition = FormStartPosition.CenterScreen;

@@ -117,7 +117,6 @@ namespace BelteLor.Classes
             }
 
             clone.Version = request.Version;
-            clone.VersionPolicy = request.VersionPolicy;
 
             return clone;
         }

@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
-using HttpRequestsClient;
+using static BelteLor.Classes.HttpRequestsClient;
 
 using Microsoft.Data.Sqlite;
 
@@ -75,16 +75,16 @@ public sealed class SqliteOrderAuditStore : IOrderAuditStore
 
             var requestHash = ComputeSha256(requestJson);
 
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
 
             await connection.OpenAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var transaction = await connection
+            using var transaction = await connection
                 .BeginTransactionAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
 
             // The command's Transaction property needs a SqliteTransaction, but
             // BeginTransactionAsync returns the base DbTransaction type, so it is cast here.
@@ -235,16 +235,16 @@ public sealed class SqliteOrderAuditStore : IOrderAuditStore
                 response.Data
             });
 
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
 
             await connection.OpenAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var transaction = (SqliteTransaction)await connection
+            using var transaction = (SqliteTransaction)await connection
                 .BeginTransactionAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using (var command = connection.CreateCommand())
+            using (var command = connection.CreateCommand())
             {
                 command.Transaction = transaction;
 
@@ -289,7 +289,7 @@ WHERE id = $id;
             {
                 foreach (var result in results)
                 {
-                    await using var detailCommand = connection.CreateCommand();
+                    using var detailCommand = connection.CreateCommand();
 
                     detailCommand.Transaction = transaction;
 
@@ -317,7 +317,7 @@ WHERE audit_id = $audit_id
             }
             else if (!response.Success)
             {
-                await using var detailCommand = connection.CreateCommand();
+                using var detailCommand = connection.CreateCommand();
 
                 detailCommand.Transaction = transaction;
 
@@ -367,16 +367,16 @@ WHERE audit_id = $audit_id
             await EnsureDatabaseAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
 
             await connection.OpenAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var transaction = (SqliteTransaction)await connection
+            using var transaction = (SqliteTransaction)await connection
                 .BeginTransactionAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using (var command = connection.CreateCommand())
+            using (var command = connection.CreateCommand())
             {
                 command.Transaction = transaction;
 
@@ -418,7 +418,7 @@ WHERE id = $id;
                     .ConfigureAwait(false);
             }
 
-            await using (var detailCommand = connection.CreateCommand())
+            using (var detailCommand = connection.CreateCommand())
             {
                 detailCommand.Transaction = transaction;
 
@@ -459,7 +459,7 @@ WHERE audit_id = $audit_id
         BulkResultItem<OrderTicket>? result,
         CancellationToken cancellationToken)
     {
-        await using var command = connection.CreateCommand();
+        using var command = connection.CreateCommand();
 
         command.Transaction = transaction;
 
@@ -528,12 +528,12 @@ VALUES
 
             Directory.CreateDirectory(GetDataDirectory());
 
-            await using var connection = CreateConnection();
+            using var connection = CreateConnection();
 
             await connection.OpenAsync(cancellationToken)
                 .ConfigureAwait(false);
 
-            await using var command = connection.CreateCommand();
+            using var command = connection.CreateCommand();
 
             command.CommandText = """
 PRAGMA journal_mode = WAL;
@@ -685,12 +685,12 @@ CREATE INDEX IF NOT EXISTS ix_order_send_audit_detail_order_number
         string columnDefinition,
         CancellationToken cancellationToken)
     {
-        await using (var checkCommand = connection.CreateCommand())
+        using (var checkCommand = connection.CreateCommand())
         {
             checkCommand.CommandText =
                 $"PRAGMA table_info({tableName});";
 
-            await using var reader = await checkCommand.ExecuteReaderAsync(cancellationToken)
+            using var reader = await checkCommand.ExecuteReaderAsync(cancellationToken)
                 .ConfigureAwait(false);
 
             while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
@@ -709,7 +709,7 @@ CREATE INDEX IF NOT EXISTS ix_order_send_audit_detail_order_number
             }
         }
 
-        await using var alterCommand = connection.CreateCommand();
+        using var alterCommand = connection.CreateCommand();
 
         alterCommand.CommandText =
             $"ALTER TABLE {tableName} ADD COLUMN {columnName} {columnDefinition};";

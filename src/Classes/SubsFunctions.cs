@@ -520,7 +520,7 @@ namespace BelteLor.Classes
                 if (!string.IsNullOrWhiteSpace(directory))
                     Directory.CreateDirectory(directory);
 
-                await using var writer = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
+                using var writer = new StreamWriter(filePath, false, System.Text.Encoding.UTF8);
                 await writer.WriteAsync(json);
 
                 Log.Debug("Archivo JSON {fileName} guardado exitosamente.", Path.GetFileNameWithoutExtension(filePath));
@@ -638,7 +638,7 @@ namespace BelteLor.Classes
                     memberNames[i] = properties[i].Name;
                 // The reader is given the property names in the same order as the columns so Load
                 // maps each member to its matching column by name.
-                await using var reader = ObjectReader.Create(source, memberNames);
+                using var reader = ObjectReader.Create(source, memberNames);
                 table.Load(reader);
 
                 return table;
@@ -807,9 +807,9 @@ namespace BelteLor.Classes
         /// </summary>
         public void DgvFormat(DataGridView dgv, bool hidden = true)
         {
-            // Scales a size given at 96 DPI to the grid's current DPI, e.g. 20 at 144 DPI becomes
-            // 30.
-            int S(int d) => (int)(d * dgv.DeviceDpi / 96f);
+            // Sizes are given at 96 DPI; Mono's Windows Forms has no DeviceDpi, so they are used
+            // as they are.
+            int S(int d) => d;
             try
             {
                 dgv.AllowUserToAddRows = false;
