@@ -449,6 +449,15 @@ namespace BelteLor
         }
 
         /// <summary>
+        /// Pregunta si el PLU se agrega como modificador del PLU anterior.
+        /// </summary>
+        private static bool PromptForMod()
+        {
+            return MessageBox.Show("¿Agregar el PLU como modificador?", "Modificador",
+                MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+        }
+
+        /// <summary>
         /// Returns true when any non-blank code is missing from the catalogue index. When the index
         /// is null, every non-blank code counts as missing. An empty grid returns false.
         /// </summary>

@@ -446,13 +446,12 @@ namespace BelteLor
 
             EnsureDayPlusGridConfigured();
 
-            // A modifier is only added when the day already has a row whose Modifier cell is "1".
+            // A modifier is only added when the day already has a row whose Mod cell is true.
             // Otherwise the call does nothing.
             if (_varGlobals.GlobalUseMods && isMod)
             {
                 var gridRows = dgvDayPlus.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow);
-                if (!gridRows.Any(r =>
-                        ((r.Cells["Modifier"]?.Value?.ToString() == null ? "" : r.Cells["Modifier"]?.Value?.ToString()).Trim()) == "1"))
+                if (!gridRows.Any(r => r.Cells["Mod"]?.Value is true))
                 {
                     return;
                 }

@@ -657,16 +657,16 @@ namespace BelteLor
                     if (plu.Length != 5) return false;
 
                     // PLUs excluidos (están en catálogo pero no admitimos)
-                    if (IsExcludedPlu(plu)) return false;
+                    if (IsModPluPrefix(plu)) return false;
 
                     // --- Filtros aplicados ---
                     // Filtro por raíz 8xxxx
                     if (!string.IsNullOrWhiteSpace(rootFilter) && !plu.StartsWith(rootFilter)) return false;
 
                     // 0 = base, 1 = modificador
-                    int modFlagNum = GetModFlagNum(r); // 0/1
+                    int modFlagNum = ModFlagFrom(r); // 0/1
                     // The price is read for every row even when requirePrice is false.
-                    decimal price = GetPrice(r);
+                    decimal price = PrecioFrom(r);
 
                     if (onlyBase && modFlagNum != 0) return false;
                     if (requirePrice && price <= 0m) return false;

@@ -25,7 +25,7 @@ public partial class FrmDiets_v1 : Form
     private static readonly string[] _continueMeals = new[] { "DESAYUNO", "COMIDA", "CENA" };
 
 
-    private async void btnRandomPlu_Click(object sender, EventArgs e)
+    private async void btnRandomPlus_Click(object sender, EventArgs e)
     {
         try
         {
@@ -61,7 +61,7 @@ public partial class FrmDiets_v1 : Form
             // Three pools are built. The first requires base PLUs with a price above 0, the second
             // accepts base PLUs at any price, and the third supplies modifiers when they are
             // enabled. When modifiers are off, the base-any pool is reused for the third.
-            var candidatesBaseWithPrice = GetCandidatePluIds(filter, includeMod: true, requirePrice: true);
+            var candidatesBaseWithPrice = GetCandidatePluIds(filter, onlyBase: true, requirePrice: true);
             if (candidatesBaseWithPrice.Count == 0)
             {
                 MessageBox.Show("No hay PLUs BASE (Mod=0) con precio mayor a 0 válidos según el filtro actual.",
@@ -69,7 +69,7 @@ public partial class FrmDiets_v1 : Form
                 return;
             }
 
-            var candidatesBaseAny = GetCandidatePluIds(filter, includeMod: true, requirePrice: false);
+            var candidatesBaseAny = GetCandidatePluIds(filter, onlyBase: true, requirePrice: false);
             if (candidatesBaseAny.Count == 0)
             {
                 MessageBox.Show("No hay PLUs BASE (Mod=0) válidos para asignar según el filtro actual.",
@@ -78,7 +78,7 @@ public partial class FrmDiets_v1 : Form
             }
 
             var candidatesMods = useMods
-                ? GetCandidatePluIds(filter, includeMod: false, requirePrice: false)
+                ? GetCandidatePluIds(filter, onlyBase: false, requirePrice: false)
                 : candidatesBaseAny;
 
             if (candidatesMods.Count == 0)

@@ -141,7 +141,7 @@ public partial class FrmDiets_v1 : Form
                 lblCountDietMenusDetails.Text = dgvDietMenuDetails.RowCount.ToString("N0");
 
                 // The new menu is selected by name, so a duplicate name picks the first match.
-                SelectRowByValue(dgvDietMenus, "DietMenuName", nuevoNombre);
+                SelectRowByValue(dgvDietMenus, "DietMenuName", nuevoNombre, true);
             }
             catch (Exception ex) { Log.Error(ex, "DuplicateDietMenu - {ex}", ex.Message); }
             finally

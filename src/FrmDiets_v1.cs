@@ -68,7 +68,7 @@ namespace BelteLor
 
         private bool _ignoreDayPlusSelectionChanged;
         private bool _ctrlMouseDownRowWasSelected;
-        private readonly Dictionary<Button, (Font, Font)> _dayBtnFonts = new();
+        private readonly Dictionary<Button, (Font Normal, Font Bold)> _dayBtnFonts = new();
         private int _ctrlMouseDownRowIndex = -1;
 
         private System.ComponentModel.IContainer components;
@@ -414,7 +414,7 @@ namespace BelteLor
                             ("Tabla_Iva", typeof(string)),
                             ("Tabla_Sig", typeof(string)),
                             ("Vec", typeof(string)),
-                            ("dgvDietMenus_SelectionChanged", typeof(string)),
+                            ("Mod", typeof(string)),
                             ("Can", typeof(string)),
                             ("Txt", typeof(string)),
                             ("Category", typeof(bool))

@@ -14,7 +14,7 @@ namespace BelteLor
         /// </summary>
         private void LoadConfiguration()
         {
-            var apiKey = Program.Configuration["BaseApiKey"];
+            var apiKey = Program.Configuration["PdvWebApiKey"];
             // A blank key becomes a placeholder. SaveData later writes it back to the settings
             // file as PdvWebApiKey.
             apiKey = string.IsNullOrWhiteSpace(apiKey) ? "YOUR_API_KEY" : apiKey;

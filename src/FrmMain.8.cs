@@ -147,7 +147,7 @@ namespace BelteLor
                         {
                             // Columna exacta observada: dietmenuid
                             // (Soportamos DietMenuId/dietmenuid si tu API cambia alias.)
-                            string dietMenuIdCol = Pick(scheduleApiDt, "dietmenuid", "DietMenuId")!;
+                            string dietMenuIdCol = PickColumn(scheduleApiDt, "dietmenuid", "DietMenuId")!;
 
                             // Schedule rows can repeat a diet menu id, possibly in a different
                             // case. The case-insensitive set makes sure each menu's details are
@@ -162,7 +162,7 @@ namespace BelteLor
                             }
 
                             // Para no hacer N llamadas, pedir detalles en paralelo y llenar caches
-                            List<AssistDietMenuDetail> allDetails = await FetchAllDetailsAsync(activeDietIdSet, maxParallel: 8);
+                            List<AssistDietMenuDetail> allDetails = await FetchAllDetailsAsync(activeDietIdSet, maxConcurrency: 8);
 
                             // If no details come back, detailsLoaded stays false, and the clearing
                             // branch below blanks PLU, desc and pluslist on every row.
@@ -171,10 +171,10 @@ namespace BelteLor
                                 detailsLoaded = true;
                                 // The normalisation cache is rebuilt on each load with room for
                                 // 4096 entries.
-                                normCache = new Dictionary<string, string>(4096, StringComparer.Ordinal);
-                                // PlusByDay is keyed by the .NET day name, so today's list is
-                                // looked up with that key.
-                                string dotNetDay = ToDotNetDayName(clientDate.DayOfWeek);
+                                _normScope.normCache = new Dictionary<string, string>(4096, StringComparer.Ordinal);
+                                // PlusByDay is keyed "mon".."sun", so today's list is looked
+                                // up with that key.
+                                string dotNetDay = DayKey(clientDate.DayOfWeek);
 
                                 foreach (AssistDietMenuDetail detail in allDetails)
                                 {
@@ -185,8 +185,8 @@ namespace BelteLor
                                         if (diet is null) continue;
                                         if (string.IsNullOrWhiteSpace(diet.DietIdName) || string.IsNullOrWhiteSpace(diet.MealIdName)) continue;
 
-                                        string catUp = NormalizeKey(diet.DietIdName);
-                                        string mealUp = NormalizeKey(diet.MealIdName);
+                                        string catUp = NormalizeText(diet.DietIdName, ref _normScope);
+                                        string mealUp = NormalizeText(diet.MealIdName, ref _normScope);
                                         if (catUp.Length == 0 || mealUp.Length == 0) continue;
 
                                         foundCats.Add(catUp);
@@ -242,26 +242,26 @@ namespace BelteLor
                         if (detailsLoaded && descCol is not null)
                         {
                             string? userMeal = string.IsNullOrWhiteSpace(filter) || filter.Equals("TODOS", StringComparison.OrdinalIgnoreCase)
-                                ? null : NormalizeKey(filter);
+                                ? null : NormalizeText(filter, ref _normScope);
 
-                            string allDayNorm = NormalizeKey("TODO EL DIA");
+                            string allDayNorm = NormalizeText("TODO EL DIA", ref _normScope);
                             // Both spellings are checked because the all-day meal can appear with
                             // or without the accent.
-                            string allDayNorm2 = NormalizeKey("TODO EL DÍA");
-                            string snackNorm = NormalizeKey("COLACION");
+                            string allDayNorm2 = NormalizeText("TODO EL DÍA", ref _normScope);
+                            string snackNorm = NormalizeText("COLACION", ref _normScope);
 
-                            desayunoNorm = NormalizeKey("DESAYUNO");
-                            comidaNorm = NormalizeKey("COMIDA");
-                            cenaNorm = NormalizeKey("CENA");
+                            _mealScope.desayunoNorm = NormalizeText("DESAYUNO", ref _normScope);
+                            _mealScope.comidaNorm = NormalizeText("COMIDA", ref _normScope);
+                            _mealScope.cenaNorm = NormalizeText("CENA", ref _normScope);
 
-                            currentMealByTime = null;
+                            _mealScope.currentMealByTime = null;
                             // The meal that matches the current clock time is read from the meal
                             // catalogue, for slot resolution when a row has no usable food type.
                             DataRow? fila = _subsFunctions.GetCurrentMeal(_varGlobals.DtCatMeals);
                             if (fila is not null && fila.Table.Columns.Contains("MealName"))
-                                currentMealByTime = fila["MealName"]?.ToString();
+                                _mealScope.currentMealByTime = fila["MealName"]?.ToString();
 
-                            activeMealNorm = NormalizeKey(_activeMeal);
+                            _mealScope.activeMealNorm = NormalizeText(_activeMeal, ref _normScope);
 
                             int iCat = data.dtOrders.Columns[descCol].Ordinal;
                             int iTipo = foodTypeCol is not null ? data.dtOrders.Columns[foodTypeCol].Ordinal : -1;
@@ -285,13 +285,13 @@ namespace BelteLor
                                     row[iDesc] = "";
                                     row[iPlus] = DBNull.Value;
 
-                                    string rowCat = NormalizeKey(row[iCat]?.ToString());
+                                    string rowCat = NormalizeText(row[iCat]?.ToString(), ref _normScope);
                                     // Rows whose category does not appear in today's active menu
                                     // keep their blank values.
                                     if (rowCat.Length == 0 || !foundCats.Contains(rowCat))
                                         continue;
 
-                                    string tipoNorm = NormalizeKey(iTipo >= 0 ? row[iTipo]?.ToString() : null);
+                                    string tipoNorm = NormalizeText(iTipo >= 0 ? row[iTipo]?.ToString() : null, ref _normScope);
                                     // A blank food type, all-day or snack needs a fallback. These
                                     // rows first try the menu's own all-day slot, then drop to the
                                     // active meal.
@@ -341,7 +341,7 @@ namespace BelteLor
                                     // Slot operativo (prioridad: filtro -> tarjeta -> hora)
                                     // (si lo detectó como ALLDAY/COLACION y NO hay ALLDAY en API, lo bajamos a ACTIVO antes de hora)
                                     string slot = userMeal
-                                                  ?? (needsFallback ? ResolveActiveMealSlot() : (tipoNorm.Length == 0 ? ResolveActiveMealSlot() : tipoNorm));
+                                                  ?? (needsFallback ? CurrentMealNorm(ref _normScope, ref _mealScope) : (tipoNorm.Length == 0 ? CurrentMealNorm(ref _normScope, ref _mealScope) : tipoNorm));
 
                                     // UPDATE: prioridad 2: carta ACTIVA
                                     if (resolvedPluBySlot.TryGetValue((rowCat, slot), out var pluResolved) && !string.IsNullOrWhiteSpace(pluResolved))

@@ -219,10 +219,10 @@ public partial class FrmMain : Form
 
                             string displayName = !string.IsNullOrWhiteSpace(Principal.PluName) ? Principal.PluName : desc;
                             // A zero or negative quantity is sent as 1. The subtotal is the unit
-                            // price from mw times the quantity, for example 2 × 35.50 = 71.00. Tax
+                            // price from GetPluPrice times the quantity, for example 2 × 35.50 = 71.00. Tax
                             // is always zero.
                             decimal qty = Principal.Quantity <= 0 ? 1 : Principal.Quantity;
-                            decimal unitPrice = mw(Principal.Plu, out string? fallbackName);
+                            decimal unitPrice = GetPluPrice(Principal.Plu, out string? fallbackName);
                             if (string.IsNullOrWhiteSpace(displayName)) displayName = fallbackName!;
 
                             PluOrder principalPlu = new()
@@ -241,7 +241,7 @@ public partial class FrmMain : Form
                             {
                                 if (string.IsNullOrWhiteSpace(child.Plu)) continue;
                                 decimal childQty = child.Quantity <= 0 ? 1 : child.Quantity;
-                                decimal childUnit = mw(child.Plu, out string? childName);
+                                decimal childUnit = GetPluPrice(child.Plu, out string? childName);
                                 string childDisplay = string.IsNullOrWhiteSpace(child.PluName) ? childName?.ToString() ?? child.Plu : child.PluName;
                                 subList.Add(new SubPlus
                                 {

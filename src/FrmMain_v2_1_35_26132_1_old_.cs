@@ -163,7 +163,7 @@ public partial class FrmMain : Form
             _pdvPluRoot = _varGlobals.GlobalFilterRoot;
 
             // GUARDAR DATOS
-            SaveData(silentMode: true);
+            SaveData(silent: true);
 
             // REFRESCAR DGVS
             await LoadCatalogs(withLoadDelay: false);

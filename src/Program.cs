@@ -73,9 +73,9 @@ internal static class Program
             // Intentar copiar settings.json desde la raíz de la aplicación
             try
             {
-                // Throws if the data folder does not exist yet, since it is only created further
-                // down; any failure leaves bConfigSettings false and the app runs on
-                // appsettings.json alone.
+                // The data folder is created first, so the copy works on a first start; any
+                // failure leaves bConfigSettings false and the app runs on appsettings.json alone.
+                Directory.CreateDirectory(Path.GetDirectoryName(settingsPath)!);
                 File.Copy(Path.Combine(baseDirectory, "settings.json"), settingsPath);
                 bConfigSettings = true;
                 builder.AddJsonFile(settingsPath, optional: true, reloadOnChange: true);
@@ -181,7 +181,6 @@ internal static class Program
 
             // Crear carpetas data y logs si no existen
             var dataPath = Path.Combine(varGlobals.GlobalRootDocsPath, "data");
-            // Creates the folders only after settings.json has already been looked up and copied.
             Directory.CreateDirectory(dataPath);
 
             var logsPath = Path.Combine(varGlobals.GlobalRootDocsPath, "logs");
@@ -205,7 +204,7 @@ internal static class Program
             // ✅ Inicializar Serilog como primer logger del sistema
             Serilog.Log.Logger = new Serilog.LoggerConfiguration()
                 .Enrich.WithProperty("AppGuid", varGlobals.GlobalAppGuid.Split("-").LastOrDefault()!)
-                .Enrich.WithExceptionDetails()
+                .Enrich.WithExceptionDetails(new Serilog.Exceptions.Core.DestructuringOptionsBuilder())
                 .Enrich.FromLogContext()
                 .MinimumLevel.Verbose()
                 .WriteTo.Console(outputTemplate: "[{Timestamp:HH:mm:ss} {Level:u3}] {Message:lj}{NewLine}{Exception}")

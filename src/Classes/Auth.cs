@@ -19,22 +19,20 @@ public class Auth
     }
 
     /// <summary>
-    /// Inicia sesión y guarda los tokens; false si la API rechaza las credenciales o no responde.
+    /// Inicia sesión y guarda los tokens; null si la API rechaza las credenciales o no responde.
     /// </summary>
-    public async Task<bool> LoginAsync(string username, string password)
+    public async Task<TokenPair?> LoginAsync(string username, string password)
     {
         var tokens = await _authApi.LoginAsync(new LoginRequest { Username = username, Password = password });
-        if (tokens == null) return false;
-
-        await _tokenProvider.SetTokensAsync(tokens);
-        return true;
+        if (tokens != null)
+            await _tokenProvider.SetTokensAsync(tokens);
+        return tokens;
     }
 
     /// <summary>
-    /// True cuando hay una sesión guardada que sigue vigente (o se pudo renovar).
+    /// Los tokens de la sesión guardada si sigue vigente (o se pudo renovar); si no, null.
     /// </summary>
-    public async Task<bool> ResumeSessionAsync()
-        => await _tokenProvider.EnsureFreshAsync() != null;
+    public Task<TokenPair?> ResumeSessionAsync() => _tokenProvider.EnsureFreshAsync();
 
     /// <summary>
     /// Cambia la contraseña del usuario; null si la API no respondió con éxito.

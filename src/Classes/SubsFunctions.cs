@@ -1259,5 +1259,35 @@ namespace BelteLor.Classes
             if (binding.DataSource == null)
                 binding.DataSource = table;
         }
+
+        /// <summary>
+        /// Cierra las ventanas de espera (FrmMsg) que sigan abiertas.
+        /// </summary>
+        public void HideDiag()
+        {
+            foreach (var frm in Application.OpenForms.OfType<FrmMsg>().ToList())
+                frm.Close();
+        }
+
+        /// <summary>
+        /// Cierra las ventanas de espera después de dejarlas visibles el intervalo indicado (ms).
+        /// </summary>
+        public async Task HideSplashScreenAsync(int timeInterval)
+        {
+            await Task.Delay(timeInterval);
+            HideDiag();
+        }
+
+        /// <summary>
+        /// Muestra solo las órdenes de la comida seleccionada (TypeOfMealSelected); "TODOS" las muestra todas.
+        /// </summary>
+        public void SeeOrdersByMealType()
+        {
+            var meal = _varGlobals.TypeOfMealSelected;
+            _varGlobals.BsOrdersSolvelin.Filter =
+                string.IsNullOrWhiteSpace(meal) || meal == "TODOS" || !_varGlobals.DtOrdersSolvelin.Columns.Contains("TipoAlimento")
+                    ? null
+                    : $"TipoAlimento = '{meal.Replace("'", "''")}'";
+        }
     }
 }
