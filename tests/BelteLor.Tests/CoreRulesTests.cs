@@ -21,3 +21,104 @@ public class CoreRulesTests
         Assert.Null(JwtTokenHelper.GetExpiration("not-a-token"));
     }
 }
+
+public class SharedServicesTests
+{
+    private sealed class FixedHandler : HttpMessageHandler
+    {
+        private readonly System.Net.HttpStatusCode _status;
+        private readonly string _body;
+        public FixedHandler(System.Net.HttpStatusCode status, string body) { _status = status; _body = body; }
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => Task.FromResult(new HttpResponseMessage(_status) { Content = new StringContent(_body) });
+    }
+
+    private static (SubsFunctions Subs, VarGlobalsService Globals) Create(HttpMessageHandler handler)
+    {
+        var globals = new VarGlobalsService();
+        var client = new HttpRequestsClient(new HttpClient(handler) { BaseAddress = new Uri("http://127.0.0.1:1") }, globals,
+            Microsoft.Extensions.Logging.Abstractions.NullLogger<HttpRequestsClient>.Instance);
+        return (new SubsFunctions(globals, client), globals);
+    }
+
+    [Fact]
+    public async Task ListOfToDatatable_KeepsDeclarationOrder_SoGridsCanReadByPosition()
+    {
+        var (subs, _) = Create(new FixedHandler(System.Net.HttpStatusCode.OK, "[]"));
+        var dt = await subs.ListOf_To_DatatableAsync(new List<PluV2> { new() { Id = "10001", Nombre_Largo = "SOPA", Precio1 = 35.5m, Mod = "1" } });
+
+        Assert.Equal("Id", dt.Columns[0].ColumnName);
+        Assert.Equal(35.5m, dt.Rows[0][3]);
+        Assert.Equal("1", dt.Rows[0][15]);
+        Assert.Equal(typeof(decimal), dt.Columns["Precio1"]!.DataType);
+    }
+
+    [Fact]
+    public void GetCurrentMeal_MatchesSameDayAndMidnightWindows_AndSkipsDisabled()
+    {
+        var (subs, _) = Create(new FixedHandler(System.Net.HttpStatusCode.OK, "[]"));
+        var now = DateTime.Now.TimeOfDay;
+        string At(double hours) => TimeSpan.FromHours((now.TotalHours + hours + 24) % 24).ToString(@"hh\:mm");
+        DataTable Meals(params (string Name, int Interval, string Start, string End, int Enabled)[] rows)
+        {
+            var dt = new DataTable();
+            dt.Columns.Add("MealName"); dt.Columns.Add("MealUseTimeInterval", typeof(int)); dt.Columns.Add("MealStartTime");
+            dt.Columns.Add("MealEndTime"); dt.Columns.Add("MealIsEnabled", typeof(int));
+            foreach (var r in rows) dt.Rows.Add(r.Name, r.Interval, r.Start, r.End, r.Enabled);
+            return dt;
+        }
+
+        var current = subs.GetCurrentMeal(Meals(("OFF", 1, At(-1), At(1), 0), ("PAST", 1, At(-3), At(-2), 1), ("NOW", 1, At(-1), At(1), 1)));
+        Assert.Equal("NOW", current["MealName"]);
+
+        // A window whose start is after its end crosses midnight and covers the hours around it.
+        var crossing = subs.GetCurrentMeal(Meals(("NIGHT", 1, At(1), At(-1), 1)));
+        Assert.Null(crossing);
+        var wrapped = subs.GetCurrentMeal(Meals(("NIGHT", 1, At(-1), At(-2), 1)));
+        Assert.Equal("NIGHT", wrapped["MealName"]);
+    }
+
+    [Fact]
+    public async Task SendRequest_NonSuccessStatus_MarksApiUnhealthyWithBody()
+    {
+        var (subs, globals) = Create(new FixedHandler(System.Net.HttpStatusCode.BadRequest, "filtro inválido"));
+        globals.GlobalIsWebApiHealthy = true;
+
+        var orders = await subs.FetchAssistOrdersAsync("DESAYUNO");
+
+        Assert.Null(orders);
+        Assert.False(globals.GlobalIsWebApiHealthy);
+        Assert.Equal(400, globals.GlobalHttpErrorCode);
+        Assert.Equal("filtro inválido", globals.GlobalHttpErrorMessage);
+    }
+
+    [Fact]
+    public async Task AuditStore_RecordsSendStartedAndCompleted()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "beltelor-audit-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(root, "data"));
+        var globals = new VarGlobalsService { GlobalRootDocsPath = root, GlobalUsername = "admin" };
+        var store = new SqliteOrderAuditStore(globals);
+        var tickets = new List<OrderTicket> { new() { Order = "101", OrderName = "MARIA", Plus = new() { new PluOrder { Plu = "10001" } } } };
+
+        var id = await store.StartBulkSendAsync(tickets);
+        var item = new HttpRequestsClient.BulkResultItem<OrderTicket>(0, 7, 200, "Orden 7 registrada", tickets[0]);
+        await store.CompleteBulkSendAsync(id, ApiResult<HttpRequestsClient.BulkResponse<OrderTicket>>.FromSuccess(
+            new HttpRequestsClient.BulkResponse<OrderTicket>(1, 0, new[] { item }), System.Net.HttpStatusCode.OK));
+
+        Assert.NotNull(id);
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(root, "data", "orders_audit.db")}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT a.username, a.orders_count, a.success, a.succeeded, d.room, d.status FROM order_send_audit a JOIN order_send_audit_detail d ON d.audit_id = a.id";
+        using var reader = command.ExecuteReader();
+        Assert.True(reader.Read());
+        Assert.Equal("admin", reader.GetString(0));
+        Assert.Equal(1, reader.GetInt32(1));
+        Assert.Equal(1, reader.GetInt32(2));
+        Assert.Equal(1, reader.GetInt32(3));
+        Assert.Equal("101", reader.GetString(4));
+        Assert.Equal(200, reader.GetInt32(5));
+        Assert.False(reader.Read());
+    }
+}
