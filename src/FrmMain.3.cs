@@ -255,7 +255,7 @@ namespace BelteLor
         {
             try
             {
-                await ReadOrdersFromSolvelinDb("", true);
+                await StartUpAsync("", fromFile: true);
             }
             catch
             {

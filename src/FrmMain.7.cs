@@ -156,7 +156,7 @@ namespace BelteLor
                 if (fetchAssistOrders)
                 {
                     loadingForm?.ActualizarMensaje("Cargando Menu desde Assist...");
-                    await ReadOrdersFromSolvelinDb(_activeMeal, false);
+                    await StartUpAsync(_activeMeal);
 
                     if (!_varGlobals.GlobalIsWebApiHealthy)
                         throw new InvalidOperationException("API PDV no disponible");

@@ -602,7 +602,7 @@ namespace BelteLor
         {
             try
             {
-                await ReadOrdersFromSolvelinDb();
+                await StartUpAsync("");
             }
             catch{ }
         }
@@ -610,21 +610,21 @@ namespace BelteLor
         private async void btnBreakfast_Click(object sender, EventArgs e)
         {
             try { 
-            await ReadOrdersFromSolvelinDb("DESAYUNO");
+            await StartUpAsync("DESAYUNO");
         }catch{}
         }
 
         private async void BtnLunch_Click(object sender, EventArgs e)
         {
             try {
-            await ReadOrdersFromSolvelinDb("COMIDA");
+            await StartUpAsync("COMIDA");
             }catch{}
         }
 
         private async void btnDinning_Click(object sender, EventArgs e)
         {
             try {
-            await ReadOrdersFromSolvelinDb("CENA");
+            await StartUpAsync("CENA");
             }catch{}
         }
 
@@ -634,7 +634,7 @@ namespace BelteLor
 			try
 			{
 
-				await SendOrderToPdv();
+				await SendToWebApiAsync(true);
 			}
 			catch { }
 		}

@@ -60,6 +60,45 @@ public class JobsTests
         Assert.Equal(3, text.Split(new[] { "NOMBRE DEL PACIENTE" }, StringSplitOptions.None).Length - 1);
     }
 
+    [Fact]
+    public async Task UnattendedRun_SendsTheMealsOrdersWithKnownPlus_AndAuditsThemAsSilent()
+    {
+        var authApi = new AuthApi(new HttpClient { BaseAddress = PdvUrl }, NullLogger<AuthApi>.Instance);
+        var tokens = await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" });
+        await new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance).SaveAsync(tokens!);
+
+        var root = Path.Combine(Path.GetTempPath(), "beltelor-run-" + Guid.NewGuid().ToString("N"));
+        var exeDir = AppDomain.CurrentDomain.BaseDirectory;
+        var exe = Path.Combine(exeDir, "BelteLor.exe");
+        Directory.CreateDirectory(root);
+        File.WriteAllText(Path.Combine(root, "appsettings.json"),
+            $"{{ \"RootDataPath\": \"{root}/\", \"PdvWebApiUrl\": \"{PdvUrl}\" }}");
+        File.WriteAllText(Path.Combine(root, "settings.json"),
+            File.ReadAllText(Path.Combine(exeDir, "settings.json")).Replace("http://127.0.0.1:5080", PdvUrl.ToString().TrimEnd('/')));
+
+        var psi = new ProcessStartInfo("mono", $"\"{exe}\" /meal:COMIDA /sendorders /minimized") { WorkingDirectory = root, UseShellExecute = false };
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        using (var process = Process.Start(psi)!)
+        {
+            Assert.True(process.WaitForExit(120_000), "the unattended run did not close by itself");
+        }
+
+        Assert.Single(Directory.GetFiles(Path.Combine(root, "data", "orders"), "order_*_COMIDA.json"));
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(root, "data", "orders_audit.db")}");
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT a.send_mode, a.orders_count, a.succeeded, a.failed, (SELECT COUNT(*) FROM order_send_audit_detail d WHERE d.audit_id = a.id) FROM order_send_audit a";
+        using var reader = command.ExecuteReader();
+        Assert.True(reader.Read());
+        // Of the four lunch orders, two have a diet that today's menu lacks and are not sent.
+        Assert.Equal("silent", reader.GetString(0));
+        Assert.Equal(2, reader.GetInt32(1));
+        Assert.Equal(2, reader.GetInt32(2));
+        Assert.Equal(0, reader.GetInt32(3));
+        Assert.Equal(2, reader.GetInt32(4));
+        Assert.False(reader.Read());
+    }
+
     internal static string PdfText(string path)
     {
         var psi = new ProcessStartInfo("pdftotext", $"\"{path}\" -") { RedirectStandardOutput = true, UseShellExecute = false };
