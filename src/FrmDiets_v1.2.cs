@@ -236,7 +236,7 @@ namespace BelteLor
                                         _varGlobals.BsDietMenusDetails.Sort = null;
                                         _varGlobals.BsDietMenusDetails.DataSource = null;
                                         _varGlobals.BsDietMenusDetails.DataSource = _varGlobals.LstDietMenusDetails;
-                                        _varGlobals.BsDietMenusDetails.Sort = "dietmenuid ASC";
+                                        _varGlobals.BsDietMenusDetails.Sort = "DietMenuId ASC";
                                         _varGlobals.BsDietMenusDetails.ResetBindings(false);
                                     }
                                 }

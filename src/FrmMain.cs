@@ -840,7 +840,7 @@ namespace BelteLor
 				{
 					// The sort is applied only when the expected column exists, because sorting on
 					// a missing column throws.
-					_varGlobals.BsCatPlus.Sort = "id ASC";
+					_varGlobals.BsCatPlus.Sort = "Id ASC";
 				}
 
 			}
@@ -863,7 +863,7 @@ namespace BelteLor
 				_varGlobals.BsCatDiets.DataSource = _varGlobals.DtCatDiets;
 				if (_varGlobals.DtCatDiets.Columns.Contains("dietname"))
 				{
-					_varGlobals.BsCatDiets.Sort = "dietname ASC";
+					_varGlobals.BsCatDiets.Sort = "DietName ASC";
 				}
 
 			}
@@ -885,7 +885,7 @@ namespace BelteLor
 				_varGlobals.BsCatMeals.DataSource = _varGlobals.DtCatMeals;
 				if (_varGlobals.DtCatMeals.Columns.Contains("mealname"))
 				{
-					_varGlobals.BsCatMeals.Sort = "mealname ASC";
+					_varGlobals.BsCatMeals.Sort = "MealName ASC";
 				}
 
 			}

@@ -40,7 +40,7 @@ public partial class FrmMain : Form
 
             // GARANTIZAR COLUMNAS Y SORT DE DATA SOURCE
             if (_varGlobals.DtCatDietMenus.Columns.Contains("dietmenuname"))
-                _varGlobals.BsCatDietMenus.Sort = "dietmenuname ASC";
+                _varGlobals.BsCatDietMenus.Sort = "DietMenuName ASC";
 
             // EnsureColumns runs after the sort so the grid always has these columns even when the
             // service returns none.
@@ -91,7 +91,7 @@ public partial class FrmMain : Form
 
             // GARANTIZAR COLUMNAS Y SORT DE DATA SOURCE
             if (_varGlobals.DtCatDietMenuSchedules.Columns.Contains("dietMenuScheduleId"))
-                _varGlobals.BsCatDietMenuSchedules.Sort = "dietMenuScheduleId ASC";
+                _varGlobals.BsCatDietMenuSchedules.Sort = "DietMenuScheduleId ASC";
 
             // These columns are read by name and by position in the save, select and overlap code.
             _subsFunctions.EnsureColumns(_varGlobals.DtCatDietMenuSchedules, _varGlobals.BsCatDietMenuSchedules,
@@ -141,7 +141,7 @@ public partial class FrmMain : Form
 
             // The sort is only set when the list has items.
             if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0)
-                _varGlobals.BsDietMenusDetails.Sort = "dietmenuid ASC";
+                _varGlobals.BsDietMenusDetails.Sort = "DietMenuId ASC";
         }
         catch (Exception ex)
         {

@@ -73,7 +73,7 @@ namespace BelteLor.Classes
                 _varGlobals.idxCatPlus = BuildIndex(dt, 0);
                 // 🔹 Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("id"))
-                    _varGlobals.BsCatPlus.Sort = "id";
+                    _varGlobals.BsCatPlus.Sort = "Id";
             }
             catch (Exception ex)
             {
@@ -96,7 +96,7 @@ namespace BelteLor.Classes
                 _varGlobals.BsCatDiets.DataSource = dt;
                 // 🔹 Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietid"))
-                    _varGlobals.BsCatDiets.Sort = "dietid";
+                    _varGlobals.BsCatDiets.Sort = "DietId";
             }
             catch (Exception ex)
             {
@@ -119,7 +119,7 @@ namespace BelteLor.Classes
                 _varGlobals.BsCatMeals.DataSource = dt;
                 // 🔹 Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("mealid"))
-                    _varGlobals.BsCatMeals.Sort = "mealid";
+                    _varGlobals.BsCatMeals.Sort = "MealId";
             }
             catch (Exception ex)
             {
@@ -142,7 +142,7 @@ namespace BelteLor.Classes
                 _varGlobals.BsCatDietMenus.DataSource = dt;
                 // 🔹 Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietmenuid"))
-                    _varGlobals.BsCatDietMenus.Sort = "dietmenuid";
+                    _varGlobals.BsCatDietMenus.Sort = "DietMenuId";
             }
             catch (Exception ex)
             {
@@ -216,7 +216,7 @@ namespace BelteLor.Classes
                 _varGlobals.BsCatDietMenuSchedules.DataSource = dt;
                 // 🔹 Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietMenuScheduleId"))
-                    _varGlobals.BsCatDietMenuSchedules.Sort = "dietMenuScheduleId";
+                    _varGlobals.BsCatDietMenuSchedules.Sort = "DietMenuScheduleId";
             }
             catch (Exception ex)
             {
