@@ -282,7 +282,7 @@ namespace BelteLor
                     if (_varGlobals.DtCatDiets.Rows.Count > 0)
                     {
                         _varGlobals.BsCatDiets.Filter = "dietisenabled = 1 AND " + DietsExcludeFilter;
-                        _varGlobals.BsCatDiets.Sort = $"dietname ASC";
+                        _varGlobals.BsCatDiets.Sort = $"DietName ASC";
                     }
                     PopulateComboBox(cboDietId, "DietName", "DietId", _varGlobals.BsCatDiets);
                 }
@@ -301,7 +301,7 @@ namespace BelteLor
                     if (_varGlobals.DtCatMeals.Rows.Count > 0)
                     {
                         _varGlobals.BsCatMeals.Filter = $"mealisenabled = 1";
-                        _varGlobals.BsCatMeals.Sort = $"mealname ASC";
+                        _varGlobals.BsCatMeals.Sort = $"MealName ASC";
                     }
                     PopulateComboBox(cboMealId, "MealName", "MealId", _varGlobals.BsCatMeals);
                 }
@@ -424,7 +424,7 @@ namespace BelteLor
                 {
                     _pluFilter = string.Empty;
                     _varGlobals.BsCatPlus.Filter = _pluFilter;
-                    _varGlobals.BsCatPlus.Sort = $"id ASC";
+                    _varGlobals.BsCatPlus.Sort = $"Id ASC";
                 }
 
                 _subsFunctions.DgvFormat(dgvPlus, true);
@@ -473,7 +473,7 @@ namespace BelteLor
                 {
                     // Excluir AYUNO (dietname=AYUNO)
                     _varGlobals.BsCatDiets.Filter = "dietisenabled = 1 AND " + DietsExcludeFilter;
-                    _varGlobals.BsCatDiets.Sort = $"dietname ASC";
+                    _varGlobals.BsCatDiets.Sort = $"DietName ASC";
                 }
 
                 PopulateComboBox(cboDietId, "DietName", "DietId", _varGlobals.BsCatDiets);
@@ -512,7 +512,7 @@ namespace BelteLor
                 if (_varGlobals.DtCatMeals.Rows.Count > 0)
                 {
                     _varGlobals.BsCatMeals.Filter = $"mealisenabled = 1";
-                    _varGlobals.BsCatMeals.Sort = $"mealname ASC";
+                    _varGlobals.BsCatMeals.Sort = $"MealName ASC";
                 }
 
                 PopulateComboBox(cboMealId, "MealName", "MealId", _varGlobals.BsCatMeals);
@@ -548,7 +548,7 @@ namespace BelteLor
 
                 if (_varGlobals.DtCatDietMenus.Rows.Count > 0)
                 {
-                    _varGlobals.BsCatDietMenus.Sort = $"dietmenuname ASC";
+                    _varGlobals.BsCatDietMenus.Sort = $"DietMenuName ASC";
                 }
 
                 _subsFunctions.DgvFormat(dgvDietMenus, true);
@@ -580,7 +580,7 @@ namespace BelteLor
                 // The fetch may return null, so Sort is set only when there are rows.
                 if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0)
                 {
-                    _varGlobals.BsDietMenusDetails.Sort = $"dietmenuid ASC";
+                    _varGlobals.BsDietMenusDetails.Sort = $"DietMenuId ASC";
                 }
             }
             catch (Exception xc)
@@ -607,7 +607,7 @@ namespace BelteLor
 
                 dgvPlus.ClearSelection();
                 _varGlobals.BsCatPlus.Filter = strQry3;
-                _varGlobals.BsCatPlus.Sort = $"id ASC";
+                _varGlobals.BsCatPlus.Sort = $"Id ASC";
                 lblCountPlus.Text = dgvPlus.RowCount.ToString("N0");
 
             }
