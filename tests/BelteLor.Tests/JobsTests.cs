@@ -7,16 +7,15 @@ using Microsoft.Extensions.Logging.Abstractions;
 namespace BelteLor.Tests;
 
 /// <summary>
-/// Jobs run through the program's own classes against the PDV web API stand-in (stubs/PdvWebApi),
-/// which test.sh starts at PDV_URL (default http://127.0.0.1:5080) with its default seed.
+/// Jobs run through the program's own classes against a PDV web API stand-in with its default seed.
 /// </summary>
 public class JobsTests
 {
-    private static readonly Uri PdvUrl = new(Environment.GetEnvironmentVariable("PDV_URL") ?? "http://127.0.0.1:5080");
-
     [Fact]
     public async Task Login_RefusesWrongPassword_RefreshesExpiredToken_AndLoadsAMealsOrders()
     {
+        using var stub = StubServer.Start();
+        var PdvUrl = stub.Url;
         var authApi = new AuthApi(new HttpClient { BaseAddress = PdvUrl }, NullLogger<AuthApi>.Instance);
         Assert.Null(await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "incorrecta" }));
 
@@ -63,6 +62,8 @@ public class JobsTests
     [Fact]
     public async Task UnattendedRun_SendsTheMealsOrdersWithKnownPlus_AndAuditsThemAsSilent()
     {
+        using var stub = StubServer.Start();
+        var PdvUrl = stub.Url;
         var authApi = new AuthApi(new HttpClient { BaseAddress = PdvUrl }, NullLogger<AuthApi>.Instance);
         var tokens = await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" });
         await new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance).SaveAsync(tokens!);
