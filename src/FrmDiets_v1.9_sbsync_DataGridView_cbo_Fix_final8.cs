@@ -236,8 +236,9 @@ public partial class FrmDiets_v1 : Form
         _isUpdatingFromCombo = true;
         try
         {
-            cboDietId.SelectedValue = row.Cells[1].Value?.ToString();
-            cboMealId.SelectedValue = row.Cells[3].Value?.ToString();
+            // Selected by the numeric id: Mono's combo does not match the id given as text.
+            SetComboSelectedValueSafe(cboDietId, Convert.ToInt32(row.Cells[1].Value));
+            SetComboSelectedValueSafe(cboMealId, Convert.ToInt32(row.Cells[3].Value));
         }
         finally { _isUpdatingFromCombo = false; }
 

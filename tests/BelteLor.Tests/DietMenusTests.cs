@@ -62,4 +62,77 @@ public class DietMenusTests
             form.Dispose();
         });
     }
+
+    internal static async Task<FrmDiets_v1> OpenEditorAsync(AppHarness app)
+    {
+        var frm = (FrmDiets_v1)app.Services.GetService(typeof(FrmDiets_v1))!;
+        frm.Show();
+        var menus = Ui.Field<DataGridView>(frm, "dgvDietMenus");
+        for (var i = 0; i < 100 && menus.Rows.Count == 0; i++) await Task.Delay(100);
+        await Task.Delay(500);
+        return frm;
+    }
+
+    internal static async Task SelectAsync(DataGridView grid, Func<DataGridViewRow, bool> which)
+    {
+        grid.ClearSelection();
+        grid.Rows.Cast<DataGridViewRow>().First(which).Selected = true;
+        await Task.Delay(800);
+    }
+
+    private static string Cell(DataGridViewRow r, string column) => r.Cells[column].Value?.ToString() ?? "";
+
+    [Fact]
+    public void DayPlus_AddedOrderedAndSaved_GiveTheirPlusToThatDietAndMealsOrders()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var frm = await OpenEditorAsync(app);
+            var day = DateTime.Today.DayOfWeek.ToString().Substring(0, 3).ToLowerInvariant();
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU GENERAL");
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenuDetails"), r => Cell(r, "DietIdName") == "BLANDA" && Cell(r, "MealIdName") == "COMIDA");
+            Ui.Call(frm, "ApplyDay", day);
+
+            // The day's list is emptied, then filled from the catalog grid with one click each.
+            var dayPlus = Ui.Field<DataGridView>(frm, "dgvDayPlus");
+            while (dayPlus.Rows.Count > 0)
+            {
+                dayPlus.ClearSelection();
+                dayPlus.Rows[0].Selected = true;
+                Ui.Call(frm, "RemoveSelectedRow");
+            }
+            var catalog = Ui.Field<DataGridView>(frm, "dgvPlus");
+            foreach (var plu in new[] { "10005", "10009", "10005" })
+            {
+                await SelectAsync(catalog, r => r.Cells[0].Value?.ToString() == plu);
+                Ui.Call(frm, "dgvPlus_CellClick", catalog, new DataGridViewCellEventArgs(0, catalog.SelectedRows[0].Index));
+            }
+
+            // The repeated PLU is consolidated into one line with quantity 2, then moved last.
+            Ui.Call(frm, "btnConsolidateDay_Click", frm, EventArgs.Empty);
+            Assert.Equal(2, dayPlus.Rows.Count);
+            dayPlus.ClearSelection();
+            dayPlus.Rows[0].Selected = true;
+            Ui.Call(frm, "MoveSelectedRow", 1);
+            await Ui.Handler(frm, "btnSaveDietDetail_Click", 2000);
+
+            var detail = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets
+                .Single(d => d.DietIdName == "BLANDA" && d.MealIdName == "COMIDA");
+            var saved = detail.PlusByDay[day];
+            Assert.Equal(new[] { "10009", "10005" }, saved.Select(p => p.Plu));
+            Assert.Equal(2m, saved[1].Quantity);
+            Assert.Equal(new[] { 1, 2 }, saved.Select(p => p.LineOrder));
+            frm.Close();
+
+            // Today's lunch orders of a BLANDA patient now take that list; its first PLU goes to the row.
+            var main = await app.MainFormAsync();
+            await Ui.CallAsync(main, "StartUpAsync", "COMIDA", false);
+            var orders = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
+            var row = orders.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Descripcion") == "BLANDA");
+            Assert.Equal("10009", Cell(row, "plu"));
+            Assert.Equal("GELATINA", Cell(row, "desc"));
+            main.Dispose();
+        });
+    }
 }
