@@ -170,35 +170,45 @@ internal static class Ui
     private const BindingFlags Members = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
     private static readonly Queue<Func<Form, bool>> Answers = new();
 
+    private static readonly Lazy<SynchronizationContext> UiThread = new(() =>
+    {
+        // One thread with a message loop serves every test: Mono's Windows Forms does not take a
+        // second UI thread once the first one has ended its loop.
+        SynchronizationContext? context = null;
+        using var ready = new ManualResetEventSlim();
+        var thread = new Thread(() =>
+        {
+            context = new WindowsFormsSynchronizationContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (_, _) => AnswerOpenDialog();
+            timer.Start();
+            ready.Set();
+            Application.Run();
+        }) { IsBackground = true };
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        ready.Wait();
+        return context!;
+    });
+
     public static void Run(Func<Task> body)
     {
         Exception? failure = null;
         var finished = false;
-        var thread = new Thread(() =>
+        using var done = new ManualResetEventSlim();
+        UiThread.Value.Post(async _ =>
         {
-            try
+            try { await body(); finished = true; }
+            catch (Exception ex) { failure = ex; }
+            finally
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                using var timer = new System.Windows.Forms.Timer { Interval = 100 };
-                timer.Tick += (_, _) => AnswerOpenDialog();
-                timer.Start();
-                SynchronizationContext.Current!.Post(async _ =>
-                {
-                    try { await body(); finished = true; }
-                    catch (Exception ex) { failure = ex; }
-                    finally { Application.ExitThread(); }
-                }, null);
-                Application.Run();
+                foreach (var form in Application.OpenForms.Cast<Form>().ToList()) form.Dispose();
+                Answers.Clear();
+                done.Set();
             }
-            catch (Exception ex)
-            {
-                failure ??= ex;
-            }
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        if (!thread.Join(TimeSpan.FromMinutes(3))) throw new TimeoutException("UI test did not finish");
-        Answers.Clear();
+        }, null);
+        if (!done.Wait(TimeSpan.FromMinutes(3))) throw new TimeoutException("UI test did not finish");
         if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
         Assert.True(finished, "UI test body did not run to its end");
     }

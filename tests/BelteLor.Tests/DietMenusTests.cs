@@ -135,4 +135,106 @@ public class DietMenusTests
             main.Dispose();
         });
     }
+
+    [Fact]
+    public void MenuEditor_SavesANewMenu_AndDeletesItAfterConfirmation()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var frm = await OpenEditorAsync(app);
+            Ui.Call(frm, "btnNewDietMenu_Click", frm, EventArgs.Empty);
+            Ui.Field<TextBox>(frm, "txbDietMenuName").Text = "MENU INVIERNO";
+            Ui.Field<TextBox>(frm, "txbDietMenuDesc").Text = "Menu de temporada";
+            await Ui.Handler(frm, "btnSaveDietMenu_Click");
+
+            var created = Assert.Single((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU INVIERNO");
+            Assert.Equal("Menu de temporada", created.DietMenuDescription);
+
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU INVIERNO");
+            Ui.Answer("OK");
+            await Ui.Handler(frm, "btnDelDietMenu_Click", 2500);
+            Assert.DoesNotContain((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU INVIERNO");
+            Assert.Contains((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU GENERAL");
+            frm.Close();
+        });
+    }
+
+    [Fact]
+    public void Duplicate_CopiesTheMenuWithAllItsDietsAndDays()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var frm = await OpenEditorAsync(app);
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU GENERAL");
+            Ui.Answer(dialog =>
+            {
+                if (dialog is not FrmDup dup) return false;
+                Ui.Field<TextBox>(dup, "txbNewName").Text = "MENU COPIA";
+                return Ui.Click(dup, "Aceptar") || Ui.Click(dup, "OK") || Ui.Click(dup, "Ok");
+            });
+            await Ui.Handler(frm, "btnCopyDietMenu_Click", 4000);
+
+            var copy = Assert.Single((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU COPIA");
+            var original = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets;
+            var copied = (await app.Api.GetDietMenuDetailsAsync(copy.DietMenuId.ToString())).Data!.Single().Diets;
+            Assert.Equal(original.Count, copied.Count);
+            foreach (var diet in original)
+            {
+                var twin = copied.Single(d => d.DietId == diet.DietId && d.MealId == diet.MealId);
+                foreach (var day in diet.PlusByDay.Keys)
+                    Assert.Equal(diet.PlusByDay[day].Select(p => p.Plu), twin.PlusByDay[day].Select(p => p.Plu));
+            }
+            frm.Close();
+        });
+    }
+
+    [Fact]
+    public void RandomFill_FillsEveryEmptyDay_StartingWithABasePlu()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var empty = (await app.Api.PostDietMenuAsync(new AssistDietMenu { DietMenuName = "MENU VACIO", DietMenuIsEnabled = 1 })).Data!.Single();
+            app.Globals.GlobalDevMode = true;
+            var frm = await OpenEditorAsync(app);
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU VACIO");
+            Ui.Field<TextBox>(frm, "txbRandomPlus").Text = "3";
+            Ui.Answer("OK");
+            await Ui.Handler(frm, "btnRandomPlus_Click", 3000);
+
+            var catalog = (await app.Api.GetPlusCatalogAsync()).Data!.ToDictionary(p => p.Id);
+            var diets = (await app.Api.GetDietMenuDetailsAsync(empty.DietMenuId.ToString())).Data!.Single().Diets;
+            Assert.Equal(4 * 3, diets.Count);
+            foreach (var list in diets.SelectMany(d => d.PlusByDay.Values))
+            {
+                Assert.InRange(list.Count, 1, 3);
+                Assert.Equal("0", catalog[list[0].Plu].Mod);
+                Assert.All(list, p => Assert.Matches("^[0-8][0-9]{4}$", p.Plu));
+                Assert.All(list, p => Assert.DoesNotMatch("^(9|888|889|89)", p.Plu));
+            }
+            frm.Close();
+        });
+    }
+
+    [Fact]
+    public void DeleteAll_AfterBothConfirmations_LeavesNoMenuDetailOrSchedule()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            app.Globals.GlobalDevMode = true;
+            var frm = await OpenEditorAsync(app);
+            Ui.Answer("OK");
+            Ui.Answer("OK");
+            Ui.Answer("OK");
+            await Ui.Handler(frm, "btnCleanAll_Click", 3000);
+
+            Assert.Empty((await app.Api.GetDietMenuAsync()).Data!);
+            Assert.Empty((await app.Api.GetDietMenuDetailsAsync()).Data!);
+            Assert.Empty((await app.Api.GetDietMenuSchedulesCatalogAsync()).Data!);
+            frm.Close();
+        });
+    }
 }
