@@ -237,4 +237,57 @@ public class DietMenusTests
             frm.Close();
         });
     }
+
+    [Fact]
+    public void DietasTab_SelectingAMenuProposesASchedule_AndShowsItsDietsByDay()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var main = await app.MainFormAsync();
+            await SelectAsync(Ui.Field<DataGridView>(main, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU GENERAL");
+
+            var today = DateTime.Today;
+            Assert.Equal($"MENU GENERAL del {today:yyyy-MM-dd} al {today.AddDays(6):yyyy-MM-dd}", Ui.Field<TextBox>(main, "txbDietMenuScheduleName").Text);
+            Assert.Equal(today.AddDays(6), Ui.Field<DateTimePicker>(main, "dtpEnd").Value.Date);
+
+            await Ui.Handler(main, "BtnShowDiet_Click");
+            var display = Application.OpenForms.OfType<FrmDisplay>().Single();
+            var diets = Ui.Field<DataGridView>(display, "dgvDietMenuDetails");
+            Assert.Equal(12, diets.Rows.Count);
+            await SelectAsync(diets, r => Cell(r, "DietIdName") == "DIABETICA" && Cell(r, "MealIdName") == "CENA");
+            var mon = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets
+                .Single(d => d.DietIdName == "DIABETICA" && d.MealIdName == "CENA").PlusByDay["mon"];
+            Assert.Equal(string.Join(",", mon.Select(p => p.Plu)), Ui.Field<TextBox>(display, "txbMonPlu").Text);
+            Assert.Equal(mon[0].PluName, Ui.Field<TextBox>(display, "txbMonPluName").Text);
+        });
+    }
+
+    [Fact]
+    public void ScheduleView_MarksIncompleteDaysAndUnknownPlus_AndExportsCsv()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var detail = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single();
+            var liquida = detail.Diets.Single(d => d.DietIdName == "LIQUIDA" && d.MealIdName == "CENA");
+            liquida.PlusByDay["sat"] = new List<AssistDietMenuDetailDietPlus>();
+            liquida.PlusByDay["sun"][0].Plu = "12345";
+            detail.Diets = new List<AssistDietMenuDetailDiet> { liquida };
+            Assert.True((await app.Api.PostDietMenuDetailAsync(detail)).Success);
+
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "BtnShowDietMenuSchedule_Click", 3000);
+            var view = Application.OpenForms.OfType<FrmData>().Single();
+            var path = Path.Combine(app.Root, "dietas.csv");
+            Assert.True((bool)Ui.Call(view, "ExportGridAsCsvFunctional", path)!);
+
+            var lines = File.ReadAllLines(path);
+            Assert.Equal(1 + 12, lines.Length);
+            var row = lines.Single(l => l.Contains("LIQUIDA") && l.Contains("CENA"));
+            Assert.Contains("INCOMPLETA+INVALIDA", row);
+            Assert.Contains("12345", row);
+            Assert.Equal(11, lines.Skip(1).Count(l => l.Split(',')[10] == "OK"));
+        });
+    }
 }
