@@ -99,16 +99,10 @@ internal sealed class AppHarness : IDisposable
         File.WriteAllText(settings, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.json"))
             .Replace("http://127.0.0.1:5080", stub.Url.ToString().TrimEnd('/')));
 
-        var configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["RootDataPath"] = root + "/" })
-            .AddJsonFile(settings, optional: false, reloadOnChange: false)
-            .Build();
-        typeof(FrmMain).Assembly.GetType("BelteLor.Program")!
-            .GetProperty("Configuration", BindingFlags.Static | BindingFlags.Public)!.SetValue(null, configuration);
-
         var services = new ServiceCollection();
         services.AddLogging();
-        services.AddSingleton<IConfiguration>(configuration);
+        services.AddSingleton(sp => (IConfiguration)typeof(FrmMain).Assembly.GetType("BelteLor.Program")!
+            .GetProperty("Configuration", BindingFlags.Static | BindingFlags.Public)!.GetValue(null)!);
         services.AddSingleton<VarGlobalsService>();
         services.AddSingleton<SubsFunctions>();
         services.AddSingleton<IOrderAuditStore, SqliteOrderAuditStore>();
@@ -130,6 +124,7 @@ internal sealed class AppHarness : IDisposable
             .AddHttpMessageHandler<LoggingHandler>();
 
         var harness = new AppHarness(stub, services.BuildServiceProvider(), root);
+        harness.ReloadConfiguration();
         harness.Globals.GlobalRootDocsPath = root + "/";
         harness.Globals.GlobalSettingsFile = true;
         // Started minimized, the program keeps its informative message boxes to itself.
@@ -153,6 +148,17 @@ internal sealed class AppHarness : IDisposable
     }
 
     public HttpRequestsClient Api => Services.GetRequiredService<HttpRequestsClient>();
+
+    /// <summary>What a restart reads: the configuration built again from data/settings.json.</summary>
+    public void ReloadConfiguration()
+    {
+        var configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["RootDataPath"] = Root + "/" })
+            .AddJsonFile(Path.Combine(Root, "data", "settings.json"), optional: false, reloadOnChange: false)
+            .Build();
+        typeof(FrmMain).Assembly.GetType("BelteLor.Program")!
+            .GetProperty("Configuration", BindingFlags.Static | BindingFlags.Public)!.SetValue(null, configuration);
+    }
 
     public void Dispose()
     {
