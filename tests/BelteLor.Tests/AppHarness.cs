@@ -26,7 +26,7 @@ internal sealed class StubServer : IDisposable
         Url = url;
     }
 
-    public static StubServer Start()
+    public static StubServer Start(string? seed = null)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -37,7 +37,7 @@ internal sealed class StubServer : IDisposable
         while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent!;
         var dll = Path.Combine(dir.FullName, "stubs", "PdvWebApi", "bin", "Debug", "net10.0", "PdvWebApi.dll");
         var url = new Uri($"http://127.0.0.1:{port}");
-        var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url.ToString().TrimEnd('/')}")
+        var process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {url.ToString().TrimEnd('/')} {(seed == null ? "" : $"\"{seed}\"")}")
         {
             UseShellExecute = false,
             RedirectStandardOutput = true,
@@ -90,9 +90,9 @@ internal sealed class AppHarness : IDisposable
         Globals = services.GetRequiredService<VarGlobalsService>();
     }
 
-    public static async Task<AppHarness> StartAsync()
+    public static async Task<AppHarness> StartAsync(bool login = true, string? seed = null)
     {
-        var stub = StubServer.Start();
+        var stub = StubServer.Start(seed);
         var root = Path.Combine(Path.GetTempPath(), "beltelor-app-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(root, "data"));
         var settings = Path.Combine(root, "data", "settings.json");
@@ -129,7 +129,10 @@ internal sealed class AppHarness : IDisposable
         harness.Globals.GlobalSettingsFile = true;
         // Started minimized, the program keeps its informative message boxes to itself.
         harness.Globals.GlobalStartMinimized = true;
-        Assert.NotNull(await harness.Services.GetRequiredService<Auth>().LoginAsync("admin", "admin123"));
+        if (login)
+            Assert.NotNull(await harness.Services.GetRequiredService<Auth>().LoginAsync("admin", "admin123"));
+        else
+            await harness.Services.GetRequiredService<ITokenStore>().ClearAsync();
         return harness;
     }
 
