@@ -1,0 +1,130 @@
+using System.Data;
+using BelteLor.Models;
+using Newtonsoft.Json.Linq;
+
+namespace BelteLor.Tests;
+
+public class OrdersTests
+{
+    /// <summary>The default seed with other patients: other rooms, names and diets, one diet that no catalog has.</summary>
+    private static string OtherPatientsSeed()
+    {
+        var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent!;
+        var seed = JObject.Parse(File.ReadAllText(Path.Combine(dir.FullName, "stubs", "PdvWebApi", "seed.json")));
+        var patients = new[]
+        {
+            ("201", "ROSA ELENA CAMPOS", "LIQUIDA", "DESAYUNO"), ("202", "PEDRO SALAS NUNEZ", "BLANDA", "DESAYUNO"),
+            ("203", "CARMEN ORTIZ VELA", "RENAL", "DESAYUNO"), ("204", "JORGE LUNA PARRA", "NORMAL", "CENA"),
+            ("205", "ELSA MORA GIL", "BLANDA", "CENA")
+        };
+        seed["Orders"] = new JArray(patients.Select((p, i) => JObject.FromObject(new OrderDto
+        {
+            Cuarto = p.Item1, Fecha = "2026-12-14", Hora = "08:00", FechaIndicacion = "2026-12-14", Nombre = p.Item2,
+            FechaNacimiento = "1970-01-0" + (i + 1), Edad = "56", Sexo = "F", Expediente = "X" + i, TipoAlimento = p.Item4,
+            Descripcion = p.Item3, Condiciones = "NINGUNA", Alergias = "NINGUNA", EnfResponsable = "ENF. LARA",
+            Ocupado = 1, FechaAplicacion = "2026-12-14", Pad = i + 1, IdOrdenInPad = 1
+        })));
+        var path = Path.Combine(Path.GetTempPath(), $"seed-otros-{Guid.NewGuid():N}.json");
+        File.WriteAllText(path, seed.ToString());
+        return path;
+    }
+
+    private static string Cell(DataGridViewRow r, string column) => r.Cells[column].Value?.ToString() ?? "";
+
+    private static async Task<List<AssistDietMenuDetailDietPlus>> TodaysList(AppHarness app, string diet, string meal)
+    {
+        var day = DateTime.Today.DayOfWeek.ToString().Substring(0, 3).ToLowerInvariant();
+        return (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets
+            .Single(d => d.DietIdName == diet && d.MealIdName == meal).PlusByDay[day];
+    }
+
+    [Fact]
+    public void MealButtons_LoadThatMealsOrdersWithTodaysPlus_AndSaveASnapshot()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync(seed: OtherPatientsSeed());
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "btnBreakfast_Click", 2000);
+
+            var rows = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin").Rows.Cast<DataGridViewRow>().ToList();
+            Assert.Equal(new[] { "201", "202", "203" }, rows.Select(r => Cell(r, "Cuarto")).OrderBy(c => c));
+            Assert.All(rows, r => Assert.Equal("DESAYUNO", Cell(r, "TipoAlimento")));
+            var liquida = rows.Single(r => Cell(r, "Descripcion") == "LIQUIDA");
+            var first = (await TodaysList(app, "LIQUIDA", "DESAYUNO")).First(p => !p.IsMod);
+            Assert.Equal(first.Plu, Cell(liquida, "plu"));
+            Assert.Equal(first.PluName, Cell(liquida, "desc"));
+            Assert.Equal(Color.GreenYellow, liquida.DefaultCellStyle.BackColor);
+            var renal = rows.Single(r => Cell(r, "Descripcion") == "RENAL");
+            Assert.Equal("", Cell(renal, "plu"));
+            Assert.Equal(Color.Gainsboro, renal.DefaultCellStyle.BackColor);
+            Assert.Equal("DESAYUNO", Ui.Field<Label>(main, "lblMeal").Text);
+            Assert.Single(Directory.GetFiles(Path.Combine(app.Root, "data", "orders"), "order_*_DESAYUNO.json"));
+
+            await Ui.Handler(main, "BtnAll_Click", 2000);
+            Assert.Equal(5, Ui.Field<DataGridView>(main, "dgvOrdersSolvelin").Rows.Count);
+            Assert.Equal("TODOS", Ui.Field<Label>(main, "lblMeal").Text);
+        });
+    }
+
+    [Fact]
+    public void PluCell_ShowsExtrasAndTheDaysList_AndTypedPlusAreLookedUp()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "BtnLunch_Click", 2000);
+            var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
+            var row = grid.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Descripcion") == "BLANDA");
+            var pluColumn = grid.Columns["plu"]!.Index;
+            var list = await TodaysList(app, "BLANDA", "COMIDA");
+            var baseCount = list.Count(p => !p.IsMod);
+
+            var formatting = new DataGridViewCellFormattingEventArgs(pluColumn, row.Index, Cell(row, "plu"), typeof(string), new DataGridViewCellStyle());
+            Ui.Call(main, "dgvOrdersSolvelin_CellFormatting", grid, formatting);
+            Assert.Equal($"{list[0].Plu}(+{baseCount - 1})", formatting.Value);
+
+            var tooltip = (string)Ui.Call(main, "BuildPluTooltipTextFromRow", row.Index)!;
+            Assert.All(list.Where(p => !p.IsMod), p => Assert.Contains(p.Plu, tooltip));
+            Assert.DoesNotContain(list.Single(p => p.IsMod).Plu, tooltip);
+
+            row.Cells[pluColumn].Value = "10008";
+            Ui.Call(main, "dgvOrdersSolvelin_CellEndEdit", grid, new DataGridViewCellEventArgs(pluColumn, row.Index));
+            Assert.Equal("CALDO DE POLLO", Cell(row, "desc"));
+
+            row.Cells[pluColumn].Value = "12345";
+            Ui.Call(main, "dgvOrdersSolvelin_CellEndEdit", grid, new DataGridViewCellEventArgs(pluColumn, row.Index));
+            Assert.Equal("", Cell(row, "desc"));
+            Assert.Equal(Color.Yellow, row.DefaultCellStyle.BackColor);
+        });
+    }
+
+    [Fact]
+    public void SendToPdv_SendsSelectedRowsWithAKnownPlu_AndAuditsTheSend()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "btnDinning_Click", 2000);
+            var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
+            grid.ClearSelection();
+            foreach (var r in grid.Rows.Cast<DataGridViewRow>().Where(r => Cell(r, "Cuarto") is "101" or "102")) r.Selected = true;
+
+            // Room 102's diet is not on the menu: it has no PLU and is not sent.
+            Ui.Answer("OK");
+            await Ui.Handler(main, "btnSendToApi_Click", 2500);
+
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(app.Root, "data", "orders_audit.db")}");
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "SELECT a.send_mode, a.orders_count, a.succeeded, d.room, d.status FROM order_send_audit a JOIN order_send_audit_detail d ON d.audit_id = a.id";
+            using var reader = command.ExecuteReader();
+            Assert.True(reader.Read());
+            Assert.Equal(("manual", 1, 1, "101", 200), (reader.GetString(0), reader.GetInt32(1), reader.GetInt32(2), reader.GetString(3), reader.GetInt32(4)));
+            Assert.False(reader.Read());
+        });
+    }
+}
