@@ -69,7 +69,19 @@ namespace BelteLor
                         {
                             string path = ofd.FileName;
                             string json = await File.ReadAllTextAsync(path);
-                            data = new { dtOrders = JsonConvert.DeserializeObject<DataTable>(json)! };
+                            // "pluslist" is read apart: left in, the DataTable converter takes a
+                            // list of objects for a nested table and fails on the null lists.
+                            var savedRows = Newtonsoft.Json.Linq.JArray.Parse(json);
+                            var savedPlus = savedRows.Select(r =>
+                            {
+                                var plus = r["pluslist"];
+                                ((Newtonsoft.Json.Linq.JObject)r).Remove("pluslist");
+                                return plus?.Type == Newtonsoft.Json.Linq.JTokenType.Array ? plus.ToObject<List<AssistDietMenuDetailDietPlus>>() : null;
+                            }).ToList();
+                            data = new { dtOrders = savedRows.ToObject<DataTable>()! };
+                            data.dtOrders.Columns.Add("pluslist", typeof(List<AssistDietMenuDetailDietPlus>));
+                            for (var i = 0; i < savedPlus.Count; i++)
+                                data.dtOrders.Rows[i]["pluslist"] = (object?)savedPlus[i] ?? DBNull.Value;
 
                             if (data.dtOrders is null)
                                 throw new InvalidOperationException("El archivo seleccionado no contiene es válido.");

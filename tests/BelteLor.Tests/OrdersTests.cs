@@ -127,4 +127,36 @@ public class OrdersTests
             Assert.False(reader.Read());
         });
     }
+
+    [Fact]
+    public void ReadJson_LoadsASnapshotTheProgramSaved_WithTheMealInItsName()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var main = await app.MainFormAsync();
+            var folder = Path.Combine(app.Root, "data", "orders");
+            await Ui.Handler(main, "BtnLunch_Click", 2000);
+            var snapshot = Assert.Single(Directory.GetFiles(folder, "order_*_COMIDA.json"));
+            await Ui.Handler(main, "BtnAll_Click", 2000);
+            var saved = Directory.GetFiles(folder).Length;
+
+            Ui.Call(main, "LblVer_DoubleClick", main, EventArgs.Empty);
+            Assert.True(Ui.Field<Button>(main, "btnReadFile").Visible);
+            Ui.Answer(dialog =>
+            {
+                var name = Ui.All(dialog).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle != ComboBoxStyle.DropDownList && c.GetType() == typeof(ComboBox));
+                if (name == null) return false;
+                name.Text = snapshot;
+                return Ui.Click(dialog, "Open");
+            });
+            await Ui.Handler(main, "btnReadFile_Click", 2500);
+
+            var rows = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin").Rows.Cast<DataGridViewRow>().ToList();
+            Assert.Equal(4, rows.Count);
+            Assert.All(rows, r => Assert.Equal("COMIDA", Cell(r, "TipoAlimento")));
+            Assert.Equal("COMIDA", Ui.Field<Label>(main, "lblMeal").Text);
+            Assert.Equal(saved, Directory.GetFiles(folder).Length);
+        });
+    }
 }
