@@ -125,6 +125,63 @@ public class OrdersTests
             Assert.True(reader.Read());
             Assert.Equal(("manual", 1, 1, "101", 200), (reader.GetString(0), reader.GetInt32(1), reader.GetInt32(2), reader.GetString(3), reader.GetInt32(4)));
             Assert.False(reader.Read());
+
+            // "Auditoría BD" shows that send with its order.
+            var seen = "";
+            Ui.Answer(dialog =>
+            {
+                if (dialog is not FrmAuditDb viewer) return false;
+                var details = Ui.Field<DataGridView>(viewer, "_dgvDetails");
+                if (details.Rows.Count == 0) return false;
+                seen = $"{Ui.Field<DataGridView>(viewer, "_dgvAudits").Rows.Count}:{details.Rows[0].Cells["Cuarto"].Value}";
+                viewer.Close();
+                return true;
+            });
+            await Ui.Handler(main, "btnAuditDb_Click", 2500);
+            Assert.Equal("1:101", seen);
+        });
+    }
+
+    /// <summary>Answers a file dialog with this path and its accept button ("Open", "Save").</summary>
+    private static Func<Form, bool> ChooseFile(string path, string accept) => dialog =>
+    {
+        var name = Ui.All(dialog).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle != ComboBoxStyle.DropDownList && c.GetType() == typeof(ComboBox));
+        if (name == null) return false;
+        name.Text = path;
+        return Ui.Click(dialog, accept);
+    };
+
+    [Fact]
+    public void DietSheetPdf_WritesTheLoadedMealsOrdersByRoom_AndRefusesAnEmptyGrid()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "BtnLunch_Click", 2000);
+            var pdf = Path.Combine(app.Root, "hojas.pdf");
+            Ui.Answer(ChooseFile(pdf, "Save"));
+            Ui.Answer("OK");
+            await Ui.Handler(main, "btnDietSheetPdf_Click", 1500);
+
+            var text = JobsTests.PdfText(pdf);
+            Assert.Contains("Servicio: COMIDA", text);
+            Assert.Contains("Registros: 4", text);
+            Assert.Contains("Página 1 de 1", text);
+            Assert.True(text.IndexOf("MARIA LOPEZ GARCIA") < text.IndexOf("LUIS RAMIREZ DIAZ"));
+            Assert.Contains("PENICILINA", text);
+
+            var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
+            grid.DataSource = ((DataTable)grid.DataSource).Clone();
+            var said = "";
+            Ui.Answer(dialog =>
+            {
+                // Mono's message box draws its text itself and keeps it in a field.
+                said = dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(dialog) as string ?? "";
+                return Ui.Click(dialog, "OK");
+            });
+            await Ui.Handler(main, "btnDietSheetPdf_Click", 800);
+            Assert.Contains("No hay órdenes cargadas", said);
         });
     }
 
@@ -143,13 +200,7 @@ public class OrdersTests
 
             Ui.Call(main, "LblVer_DoubleClick", main, EventArgs.Empty);
             Assert.True(Ui.Field<Button>(main, "btnReadFile").Visible);
-            Ui.Answer(dialog =>
-            {
-                var name = Ui.All(dialog).OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle != ComboBoxStyle.DropDownList && c.GetType() == typeof(ComboBox));
-                if (name == null) return false;
-                name.Text = snapshot;
-                return Ui.Click(dialog, "Open");
-            });
+            Ui.Answer(ChooseFile(snapshot, "Open"));
             await Ui.Handler(main, "btnReadFile_Click", 2500);
 
             var rows = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin").Rows.Cast<DataGridViewRow>().ToList();
