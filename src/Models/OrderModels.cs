@@ -38,18 +38,6 @@ public class OrderTicket
     public List<PluOrder>? Plus { get; set; }
 }
 
-public class PluOrder
-{
-    public string? Plu { get; set; }
-    public string? Description { get; set; }
-    public decimal Quantity { get; set; }
-    public decimal UnitPrice { get; set; }
-    public decimal SubTotal { get; set; }
-    public decimal Tax { get; set; }
-    public string? TaxTable { get; set; }
-    public List<SubPlus>? SubPlus { get; set; }
-}
-
 public class SubPlus
 {
     public string? Plu { get; set; }
@@ -59,6 +47,14 @@ public class SubPlus
     public decimal SubTotal { get; set; }
     public decimal Tax { get; set; }
     public string? TaxTable { get; set; }
+}
+
+/// <summary>
+/// Línea principal de una orden: como un SubPlus, con sus modificadores y comentarios.
+/// </summary>
+public class PluOrder : SubPlus
+{
+    public List<SubPlus>? SubPlus { get; set; }
 }
 
 public class OrderResponse

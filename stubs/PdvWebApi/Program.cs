@@ -11,7 +11,7 @@ var json = new JsonSerializerOptions { PropertyNamingPolicy = null, DictionaryKe
 var seedPath = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.OrdinalIgnoreCase))
                ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
 var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), json) ?? new Store();
-var tokenSeconds = int.TryParse(Environment.GetEnvironmentVariable("PDV_TOKEN_SECONDS"), out var ts) ? ts : 3600;
+const int tokenSeconds = 3600;
 var signingKey = RandomNumberGenerator.GetBytes(32);
 var refreshTokens = new Dictionary<string, string>();
 var orderNumber = 0;
