@@ -290,4 +290,33 @@ public class DietMenusTests
             Assert.Equal(11, lines.Skip(1).Count(l => l.Split(',')[10] == "OK"));
         });
     }
+
+    [Fact]
+    public void DayPlus_UnknownPluIsWarnedBeforeSaving_AndDecliningSavesNothing()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            var frm = await OpenEditorAsync(app);
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU GENERAL");
+            await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenuDetails"), r => Cell(r, "DietIdName") == "NORMAL" && Cell(r, "MealIdName") == "DESAYUNO");
+            Ui.Call(frm, "ApplyDay", "mon");
+            Ui.Field<TextBox>(frm, "txbDayPlu").Text = "12345";
+            Ui.Field<Button>(frm, "btnAddDayPlu").PerformClick();
+            Assert.Contains(Ui.Field<DataGridView>(frm, "dgvDayPlus").Rows.Cast<DataGridViewRow>(), r => Cell(r, "Plu") == "12345");
+
+            var warning = "";
+            Ui.Answer(dialog =>
+            {
+                warning = dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(dialog) as string ?? "";
+                return Ui.Click(dialog, "No");
+            });
+            await Ui.Handler(frm, "btnSaveDietDetail_Click", 1500);
+
+            Assert.Contains("no están en el catálogo", warning);
+            var mon = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets
+                .Single(d => d.DietIdName == "NORMAL" && d.MealIdName == "DESAYUNO").PlusByDay["mon"];
+            Assert.DoesNotContain(mon, p => p.Plu == "12345");
+        });
+    }
 }

@@ -133,6 +133,13 @@ public class OrdersTests
                 if (dialog is not FrmAuditDb viewer) return false;
                 var details = Ui.Field<DataGridView>(viewer, "_dgvDetails");
                 if (details.Rows.Count == 0) return false;
+                // The request button shows the stored request JSON of the selected send.
+                var json = Ui.Field<TextBox>(viewer, "_txbJson");
+                if (!json.Text.Contains("MARIA LOPEZ GARCIA"))
+                {
+                    Ui.Field<Button>(viewer, "_btnRequest").PerformClick();
+                    return false;
+                }
                 seen = $"{Ui.Field<DataGridView>(viewer, "_dgvAudits").Rows.Count}:{details.Rows[0].Cells["Cuarto"].Value}";
                 viewer.Close();
                 return true;
