@@ -212,15 +212,7 @@ public partial class FrmMain : Form
     {
         try
         {
-            // Se reemplazan tablas y BindingSource antes de recargar, como en FrmDiets_v1.
-            _varGlobals.DtCatPlus = new DataTable();
-            _varGlobals.DtCatDiets = new DataTable();
-            _varGlobals.DtCatMeals = new DataTable();
-            _varGlobals.DtCatDietMenus = new DataTable();
-            _varGlobals.BsCatPlus = new BindingSource();
-            _varGlobals.BsCatDiets = new BindingSource();
-            _varGlobals.BsCatMeals = new BindingSource();
-            _varGlobals.BsCatDietMenus = new BindingSource();
+            // Each catalog fetch of LoadInitialDataAsync replaces its table and BindingSource.
             await LoadCatalogs(true);
         }
         catch { return; }
