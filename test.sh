@@ -4,6 +4,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+# The tests keep their stored session in a folder of their own, not in the user's.
+export XDG_DATA_HOME=$(mktemp -d)
+trap 'rm -rf "$XDG_DATA_HOME"' EXIT
 
 dotnet build stubs/PdvWebApi -v q -nologo
 xvfb-run -a -s "-screen 0 1400x900x24" dotnet test tests/BelteLor.Tests

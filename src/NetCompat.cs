@@ -19,23 +19,6 @@ internal static class ApplicationConfiguration
     }
 }
 
-/// <summary>
-/// Combina códigos hash (HashCode de .NET Core).
-/// </summary>
-internal static class HashCode
-{
-    public static int Combine<T1, T2>(T1 value1, T2 value2)
-    {
-        unchecked
-        {
-            var hash = 17;
-            hash = hash * 31 + (value1?.GetHashCode() ?? 0);
-            hash = hash * 31 + (value2?.GetHashCode() ?? 0);
-            return hash;
-        }
-    }
-}
-
 internal static class NetCompatExtensions
 {
     extension(HttpMethod)

@@ -1,5 +1,5 @@
-// Stand-in for the PDV web API (see stubs/PdvWebApi/README.md): the records it stores and serves,
-// named and ordered as ../shared/pdv-api.md gives them.
+// Stand-in for the PDV web API: the records it stores and serves, named and ordered as the
+// program's DTOs (src/Models) give them.
 namespace PdvWebApi;
 
 public class UserRecord

@@ -1,5 +1,5 @@
-// Stand-in for the PDV web API, which can't be had here (see stubs/PdvWebApi/README.md): every
-// endpoint of ../shared/pdv-api.md, computed from data held in memory and seeded from a JSON file.
+// Stand-in for the PDV web API, which can't be had here: every endpoint that the program calls
+// (src/Classes/HttpRequestsClient.cs, AuthApi.cs), computed from data held in memory and seeded from a JSON file.
 // Start: dotnet run --project stubs/PdvWebApi -- --urls http://127.0.0.1:5080 [seed.json]
 using System.Globalization;
 using System.Security.Cryptography;

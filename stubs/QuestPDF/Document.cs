@@ -1,5 +1,5 @@
 // Stand-in for QuestPDF (not served by the package registry): a document of pages, paginated
-// and written as PDF through PDFsharp. See stubs/QuestPDF/README.md.
+// and written as PDF through PDFsharp.
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;

@@ -1,5 +1,5 @@
 // Stand-in for QuestPDF (not served by the package registry): the fluent API that BelteLor calls,
-// building the element tree of stubs/QuestPDF/Layout.cs. See stubs/QuestPDF/README.md.
+// building the element tree of stubs/QuestPDF/Layout.cs.
 using QuestPDF.Elements;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -1,5 +1,4 @@
 // Stand-in for QuestPDF (not served by the package registry): page sizes and colours.
-// See stubs/QuestPDF/README.md.
 namespace QuestPDF.Helpers;
 
 /// <summary>A page size in points.</summary>

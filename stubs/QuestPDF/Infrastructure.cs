@@ -1,5 +1,5 @@
 // Stand-in for QuestPDF (not served by the package registry): the infrastructure types that
-// BelteLor names. See stubs/QuestPDF/README.md.
+// BelteLor names.
 namespace QuestPDF.Infrastructure;
 
 /// <summary>A slot that takes one element; the fluent methods fill it.</summary>

@@ -2,7 +2,6 @@
 // calls. Elements measure their height for a given width and draw themselves through PDFsharp;
 // the page content is cut into blocks (column items, table rows) that are placed page by page,
 // with a table's header repeated at the top of each page that it continues on.
-// See stubs/QuestPDF/README.md.
 using PdfSharp.Drawing;
 using QuestPDF.Infrastructure;
 

@@ -1,4 +1,4 @@
-// Stand-in for QuestPDF (not served by the package registry). See stubs/QuestPDF/README.md.
+// Stand-in for QuestPDF (not served by the package registry): the license setting.
 using QuestPDF.Infrastructure;
 
 namespace QuestPDF;

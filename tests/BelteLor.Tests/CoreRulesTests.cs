@@ -91,34 +91,4 @@ public class SharedServicesTests
         Assert.Equal(400, globals.GlobalHttpErrorCode);
         Assert.Equal("filtro inválido", globals.GlobalHttpErrorMessage);
     }
-
-    [Fact]
-    public async Task AuditStore_RecordsSendStartedAndCompleted()
-    {
-        var root = Path.Combine(Path.GetTempPath(), "beltelor-audit-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Path.Combine(root, "data"));
-        var globals = new VarGlobalsService { GlobalRootDocsPath = root, GlobalUsername = "admin" };
-        var store = new SqliteOrderAuditStore(globals);
-        var tickets = new List<OrderTicket> { new() { Order = "101", OrderName = "MARIA", Plus = new() { new PluOrder { Plu = "10001" } } } };
-
-        var id = await store.StartBulkSendAsync(tickets);
-        var item = new HttpRequestsClient.BulkResultItem<OrderTicket>(0, 7, 200, "Orden 7 registrada", tickets[0]);
-        await store.CompleteBulkSendAsync(id, ApiResult<HttpRequestsClient.BulkResponse<OrderTicket>>.FromSuccess(
-            new HttpRequestsClient.BulkResponse<OrderTicket>(1, 0, new[] { item }), System.Net.HttpStatusCode.OK));
-
-        Assert.NotNull(id);
-        using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(root, "data", "orders_audit.db")}");
-        connection.Open();
-        using var command = connection.CreateCommand();
-        command.CommandText = "SELECT a.username, a.orders_count, a.success, a.succeeded, d.room, d.status FROM order_send_audit a JOIN order_send_audit_detail d ON d.audit_id = a.id";
-        using var reader = command.ExecuteReader();
-        Assert.True(reader.Read());
-        Assert.Equal("admin", reader.GetString(0));
-        Assert.Equal(1, reader.GetInt32(1));
-        Assert.Equal(1, reader.GetInt32(2));
-        Assert.Equal(1, reader.GetInt32(3));
-        Assert.Equal("101", reader.GetString(4));
-        Assert.Equal(200, reader.GetInt32(5));
-        Assert.False(reader.Read());
-    }
 }

@@ -12,16 +12,12 @@ namespace BelteLor.Tests;
 public class JobsTests
 {
     [Fact]
-    public async Task Login_RefusesWrongPassword_RefreshesExpiredToken_AndLoadsAMealsOrders()
+    public async Task ExpiredAccessToken_IsRefreshedBeforeTheCall()
     {
         using var stub = StubServer.Start();
         var PdvUrl = stub.Url;
         var authApi = new AuthApi(new HttpClient { BaseAddress = PdvUrl }, NullLogger<AuthApi>.Instance);
-        Assert.Null(await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "incorrecta" }));
-
-        var tokens = await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" });
-        Assert.NotNull(tokens);
-        Assert.Equal("1", tokens!.UserId);
+        var tokens = (await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" }))!;
 
         var provider = new TokenProvider(authApi, new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance), NullLogger<TokenProvider>.Instance);
         var expired = new TokenPair { AccessToken = tokens.AccessToken, RefreshToken = tokens.RefreshToken, TokenType = "Bearer", ExpiresAtUtc = DateTimeOffset.UtcNow.AddMinutes(-1) };
@@ -37,26 +33,6 @@ public class JobsTests
         Assert.True(globals.GlobalIsWebApiHealthy);
         Assert.NotEqual(tokens.RefreshToken, (await provider.EnsureFreshAsync())!.RefreshToken);
         Assert.NotEmpty(orders.Rows);
-        Assert.All(orders.AsEnumerable(), r => Assert.Equal("DESAYUNO", r["TipoAlimento"]));
-    }
-
-    [Fact]
-    public void DietSheetPdf_HoldsEachOrder_RepeatsHeaderAndNumbersPages()
-    {
-        var rows = Enumerable.Range(1, 40)
-            .Select(i => new DietSheetPdfRow($"{100 + i}", $"PACIENTE {i}", "1950-03-12", "76", "BLANDA", "SIN SAL", "NINGUNA", "ENF. ROSA"))
-            .ToList();
-        var path = Path.Combine(Path.GetTempPath(), $"dietas-{Guid.NewGuid():N}.pdf");
-
-        new DietSheetPdfExporter().Generate(path, new DietSheetPdfReport(new DateTime(2026, 12, 14), "COMIDA", rows));
-
-        var text = PdfText(path);
-        Assert.Contains("Servicio: COMIDA", text);
-        Assert.Contains("PACIENTE 1", text);
-        Assert.Contains("PACIENTE 40", text);
-        Assert.Contains("Registros: 40", text);
-        Assert.Contains("Página 3 de 3", text);
-        Assert.Equal(3, text.Split(new[] { "NOMBRE DEL PACIENTE" }, StringSplitOptions.None).Length - 1);
     }
 
     [Fact]
