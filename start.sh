@@ -8,7 +8,8 @@ export MONO_IOMAP=all
 
 dotnet build stubs/PdvWebApi -v q -nologo
 dotnet build src -v q -nologo
-dotnet stubs/PdvWebApi/bin/Debug/net10.0/PdvWebApi.dll --urls http://127.0.0.1:5080 ${SEED:-} > /tmp/pdvwebapi.log 2>&1 &
+dotnet stubs/PdvWebApi/bin/Debug/net10.0/PdvWebApi.dll --urls http://127.0.0.1:5080 \
+    --sessions "${TMPDIR:-/tmp}/pdvwebapi.sessions" ${SEED:-} > /tmp/pdvwebapi.log 2>&1 &
 stub=$!
 trap 'kill $stub 2>/dev/null || true' EXIT
 for _ in $(seq 1 60); do

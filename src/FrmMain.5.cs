@@ -294,6 +294,7 @@ public partial class FrmMain : Form
         dgvOrdersSolvelin.Name = "dgvOrdersSolvelin";
         dgvOrdersSolvelin.Size = new Size(953, 352);
         dgvOrdersSolvelin.TabIndex = 0;
+        dgvOrdersSolvelin.CellBeginEdit += dgvOrdersSolvelin_CellBeginEdit;
         dgvOrdersSolvelin.CellEndEdit += dgvOrdersSolvelin_CellEndEdit;
         dgvOrdersSolvelin.CellFormatting += dgvOrdersSolvelin_CellFormatting;
         dgvOrdersSolvelin.SelectionChanged += dgvOrdersSolvelin_SelectionChanged;

@@ -464,6 +464,8 @@ namespace BelteLor
                         finally
                         {
                             dgvOrdersSolvelin.ResumeLayout();
+                            // Under Mono the new row colours show only after a repaint.
+                            dgvOrdersSolvelin.Invalidate();
                             // The tooltip is attached after layout resumes. It reads the hidden
                             // pluslist column filled above.
                             HookPluTooltip(dgvOrdersSolvelin); // ✅ tooltip de PLUs

@@ -61,6 +61,7 @@ public partial class FrmMain : Form
     private int _pluHoverCol = -1;
     private string? _pluPendingText;
     private string? _pluLastText;
+    private string? _pluBeforeEdit;
 
     /// <summary>
     /// Caché de textos normalizados (mayúsculas, sin acentos) de una carga de órdenes.
@@ -121,7 +122,8 @@ public partial class FrmMain : Form
             var tokens = await SignInAsync();
             if (tokens == null)
             {
-                Close();
+                if (IsSilentMode) Log.Warning("Envío desatendido sin sesión guardada: inicie el programa con usuario y contraseña.");
+                CloseLater();
                 return;
             }
 
@@ -131,7 +133,7 @@ public partial class FrmMain : Form
                 if (!IsSilentMode)
                     MessageBox.Show($"API PDV no disponible ( {_varGlobals.GlobalHttpErrorCode} ): {me.ErrorMessage}", "Error",
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
-                Close();
+                CloseLater();
                 return;
             }
 
@@ -145,15 +147,21 @@ public partial class FrmMain : Form
             {
                 ChkSendAll.Checked = true;
                 await SendToWebApiAsync(false);
-                Close();
+                CloseLater();
             }
         }
         catch (Exception ex)
         {
             Log.Error(ex, "Error al iniciar - {msg}", ex.Message);
-            if (IsSilentMode) Close();
+            if (IsSilentMode) CloseLater();
         }
     }
+
+    /// <summary>
+    /// Cierra la ventana después de FrmMain_Load: Close() dentro de Load deja a Application.Run
+    /// con la ventana ya liberada (Mono).
+    /// </summary>
+    private void CloseLater() => BeginInvoke(new Action(Close));
 
     /// <summary>
     /// Usa la sesión guardada si sigue vigente; si no, pide usuario y contraseña hasta que la API
@@ -177,6 +185,12 @@ public partial class FrmMain : Form
             MessageBox.Show("Usuario o contraseña incorrectos.", "Inicio de sesión", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
     }
+
+    /// <summary>
+    /// PLU de la fila antes de editarlo: CellEndEdit descarta la lista del día solo si cambió.
+    /// </summary>
+    private void dgvOrdersSolvelin_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
+        => _pluBeforeEdit = dgvOrdersSolvelin.Rows[e.RowIndex].Cells[e.ColumnIndex].Value?.ToString()?.Trim();
 
     private void FrmMain_FormClosing(object sender, FormClosingEventArgs e)
     {

@@ -706,7 +706,7 @@ namespace BelteLor
 					(
 						GetGridCellText(gridRow, "Cuarto"),
 						GetGridCellText(gridRow, "Nombre"),
-						FormatReportDate(GetGridCellValue(gridRow, "FechaNacimiento")), GetGridCellText(gridRow, "Edad"),
+						FormatReportDate(GetGridCellValue(gridRow, "fechanacimiento")), GetGridCellText(gridRow, "Edad"),
 						GetGridCellText(gridRow, "Descripcion"),
 						GetGridCellText(gridRow, "Condiciones"),
 						GetFirstGridCellText(gridRow, "Alergias", "Alergia", "Allergies"),
@@ -797,6 +797,10 @@ namespace BelteLor
                 return;
 
             var pluStr = dgvOrdersSolvelin.Rows[e.RowIndex].Cells[e.ColumnIndex].Value?.ToString()?.Trim();
+            // The edit box starts with the formatted text, e.g. "20001(+1)": the "(+n)" that
+            // CellFormatting adds is not part of the PLU.
+            var extrasAt = pluStr?.IndexOf("(+") ?? -1;
+            if (extrasAt > 0) pluStr = pluStr![..extrasAt].TrimEnd();
             string desc = string.Empty;
             DataRow? found=null;
 
@@ -820,6 +824,9 @@ namespace BelteLor
             {
                 rowView[PLU_COLUMN_NAME] = pluStr ?? string.Empty;
                 rowView["desc"] = desc;
+                // A changed PLU replaces the day's list, so the send takes that single PLU.
+                if (pluStr != _pluBeforeEdit && rowView.Row.Table.Columns.Contains("pluslist"))
+                    rowView["pluslist"] = DBNull.Value;
             }
 
         }

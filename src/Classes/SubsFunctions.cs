@@ -1143,7 +1143,7 @@ namespace BelteLor.Classes
                                     break;
                                 case "condiciones":
                                     col.HeaderText = "Condiciones";
-                                    col.Width = S(1000);
+                                    col.Width = S(400);
                                     col.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
                                     break;
                                 case "plu":

@@ -176,6 +176,7 @@ public record OrderResponse(string? Order, int Status, string? Message);
 public record BulkResultItem<T>(int Index, int? Id, int Status, string Message, T? Payload);
 public record BulkResponse<T>(int Succeeded, int Failed, List<BulkResultItem<T>> Results);
 public record MsgResponse(string Msg);
+public record Sessions(byte[] Key, Dictionary<string, string> RefreshTokens);
 
 /// <summary>Everything the server holds; the seed file has the same shape.</summary>
 public class Store

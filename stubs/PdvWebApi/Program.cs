@@ -1,6 +1,6 @@
 // Stand-in for the PDV web API, which can't be had here: every endpoint that the program calls
 // (src/Classes/HttpRequestsClient.cs, AuthApi.cs), computed from data held in memory and seeded from a JSON file.
-// Start: dotnet run --project stubs/PdvWebApi -- --urls http://127.0.0.1:5080 [seed.json]
+// Start: dotnet run --project stubs/PdvWebApi -- --urls http://127.0.0.1:5080 [--sessions FILE] [seed.json]
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -12,12 +12,18 @@ var seedPath = args.FirstOrDefault(a => a.EndsWith(".json", StringComparison.Ord
                ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
 var store = JsonSerializer.Deserialize<Store>(File.ReadAllText(seedPath), json) ?? new Store();
 const int tokenSeconds = 3600;
-var signingKey = RandomNumberGenerator.GetBytes(32);
-var refreshTokens = new Dictionary<string, string>();
 var orderNumber = 0;
 var gate = new object();
 
 var builder = WebApplication.CreateBuilder(args);
+// With --sessions FILE the signing key and the refresh tokens outlive a restart, as a real
+// server's sessions do (start.sh names one, so a stored session still holds on the next start).
+var sessionsPath = builder.Configuration["sessions"];
+var sessions = sessionsPath != null && File.Exists(sessionsPath)
+    ? JsonSerializer.Deserialize<Sessions>(File.ReadAllText(sessionsPath))
+    : null;
+var signingKey = sessions?.Key ?? RandomNumberGenerator.GetBytes(32);
+var refreshTokens = sessions?.RefreshTokens ?? new Dictionary<string, string>();
 builder.Services.ConfigureHttpJsonOptions(o =>
 {
     o.SerializerOptions.PropertyNamingPolicy = null;
@@ -45,6 +51,7 @@ AuthTokenResponseDto IssueTokens(UserRecord user)
     var sig = B64(HMACSHA256.HashData(signingKey, Encoding.UTF8.GetBytes(head + "." + body)));
     var refresh = B64(RandomNumberGenerator.GetBytes(32));
     refreshTokens[refresh] = user.Username;
+    if (sessionsPath != null) File.WriteAllText(sessionsPath, JsonSerializer.Serialize(new Sessions(signingKey, refreshTokens)));
     return new AuthTokenResponseDto($"{head}.{body}.{sig}", refresh, "Bearer", tokenSeconds, user.Username, user.UserId, user.Role);
 }
 

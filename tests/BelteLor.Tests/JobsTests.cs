@@ -36,13 +36,13 @@ public class JobsTests
     }
 
     [Fact]
-    public async Task UnattendedRun_SendsTheMealsOrdersWithKnownPlus_AndAuditsThemAsSilent()
+    public async Task UnattendedRun_EndsCleanlyWithoutASession_AndWithOneSendsTheMealsOrdersWithKnownPlus()
     {
         using var stub = StubServer.Start();
         var PdvUrl = stub.Url;
         var authApi = new AuthApi(new HttpClient { BaseAddress = PdvUrl }, NullLogger<AuthApi>.Instance);
-        var tokens = await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" });
-        await new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance).SaveAsync(tokens!);
+        var tokenStore = new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance);
+        await tokenStore.ClearAsync();
 
         var root = Path.Combine(Path.GetTempPath(), "beltelor-run-" + Guid.NewGuid().ToString("N"));
         var exeDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -53,12 +53,21 @@ public class JobsTests
         File.WriteAllText(Path.Combine(root, "settings.json"),
             File.ReadAllText(Path.Combine(exeDir, "settings.json")).Replace("http://127.0.0.1:5080", PdvUrl.ToString().TrimEnd('/')));
 
-        var psi = new ProcessStartInfo("mono", $"\"{exe}\" /meal:COMIDA /sendorders /minimized") { WorkingDirectory = root, UseShellExecute = false };
-        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
-        using (var process = Process.Start(psi)!)
+        void Run()
         {
+            var psi = new ProcessStartInfo("mono", $"\"{exe}\" /meal:COMIDA /sendorders /minimized") { WorkingDirectory = root, UseShellExecute = false };
+            psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using var process = Process.Start(psi)!;
             Assert.True(process.WaitForExit(120_000), "the unattended run did not close by itself");
+            Assert.Equal(0, process.ExitCode);
         }
+
+        // With no stored session the run ends cleanly, sending nothing.
+        Run();
+        Assert.False(Directory.Exists(Path.Combine(root, "data", "orders")) && Directory.GetFiles(Path.Combine(root, "data", "orders")).Length > 0);
+
+        await tokenStore.SaveAsync((await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "admin123" }))!);
+        Run();
 
         Assert.Single(Directory.GetFiles(Path.Combine(root, "data", "orders"), "order_*_COMIDA.json"));
         using var connection = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={Path.Combine(root, "data", "orders_audit.db")}");

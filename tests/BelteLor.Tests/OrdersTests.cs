@@ -32,6 +32,15 @@ public class OrdersTests
 
     private static string Cell(DataGridViewRow r, string column) => r.Cells[column].Value?.ToString() ?? "";
 
+    /// <summary>Opens the row's PLU cell as a user does, types this text (null leaves it as shown), and leaves the cell.</summary>
+    private static void EditPlu(DataGridView grid, DataGridViewRow row, string? typed)
+    {
+        grid.CurrentCell = row.Cells["plu"];
+        Assert.True(grid.BeginEdit(false));
+        if (typed != null) grid.EditingControl.Text = typed;
+        grid.EndEdit();
+    }
+
     private static async Task<List<AssistDietMenuDetailDietPlus>> TodaysList(AppHarness app, string diet, string meal)
     {
         var day = DateTime.Today.DayOfWeek.ToString().Substring(0, 3).ToLowerInvariant();
@@ -90,12 +99,15 @@ public class OrdersTests
             Assert.All(list.Where(p => !p.IsMod), p => Assert.Contains(p.Plu, tooltip));
             Assert.DoesNotContain(list.Single(p => p.IsMod).Plu, tooltip);
 
-            row.Cells[pluColumn].Value = "10008";
-            Ui.Call(main, "dgvOrdersSolvelin_CellEndEdit", grid, new DataGridViewCellEventArgs(pluColumn, row.Index));
+            // Opened and left, the cell keeps its PLU and the day's list.
+            EditPlu(grid, row, null);
+            Assert.Equal(list[0].Plu, Cell(row, "plu"));
+            Assert.Equal(list.Count, ((DataRowView)row.DataBoundItem).Row.Field<List<AssistDietMenuDetailDietPlus>>("pluslist")!.Count);
+
+            EditPlu(grid, row, "10008");
             Assert.Equal("CALDO DE POLLO", Cell(row, "desc"));
 
-            row.Cells[pluColumn].Value = "12345";
-            Ui.Call(main, "dgvOrdersSolvelin_CellEndEdit", grid, new DataGridViewCellEventArgs(pluColumn, row.Index));
+            EditPlu(grid, row, "12345");
             Assert.Equal("", Cell(row, "desc"));
             Assert.Equal(Color.Yellow, row.DefaultCellStyle.BackColor);
         });
@@ -110,6 +122,10 @@ public class OrdersTests
             var main = await app.MainFormAsync();
             await Ui.Handler(main, "btnDinning_Click", 2000);
             var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
+            grid.ClearSelection();
+            // Room 101's PLU is typed over the day's list: that PLU alone is sent.
+            var dayList = await TodaysList(app, "DIABETICA", "CENA");
+            EditPlu(grid, grid.Rows.Cast<DataGridViewRow>().Single(r => Cell(r, "Cuarto") == "101"), "10001");
             grid.ClearSelection();
             foreach (var r in grid.Rows.Cast<DataGridViewRow>().Where(r => Cell(r, "Cuarto") is "101" or "102")) r.Selected = true;
 
@@ -128,6 +144,7 @@ public class OrdersTests
 
             // "Auditoría BD" shows that send with its order.
             var seen = "";
+            var request = "";
             Ui.Answer(dialog =>
             {
                 if (dialog is not FrmAuditDb viewer) return false;
@@ -141,11 +158,14 @@ public class OrdersTests
                     return false;
                 }
                 seen = $"{Ui.Field<DataGridView>(viewer, "_dgvAudits").Rows.Count}:{details.Rows[0].Cells["Cuarto"].Value}";
+                request = json.Text;
                 viewer.Close();
                 return true;
             });
             await Ui.Handler(main, "btnAuditDb_Click", 2500);
             Assert.Equal("1:101", seen);
+            Assert.Contains("10001", request);
+            Assert.All(dayList, p => Assert.DoesNotContain(p.Plu, request));
         });
     }
 
@@ -177,6 +197,7 @@ public class OrdersTests
             Assert.Contains("Página 1 de 1", text);
             Assert.True(text.IndexOf("MARIA LOPEZ GARCIA") < text.IndexOf("LUIS RAMIREZ DIAZ"));
             Assert.Contains("PENICILINA", text);
+            Assert.Contains("12/03/50", text);
 
             var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
             grid.DataSource = ((DataTable)grid.DataSource).Clone();
