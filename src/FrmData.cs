@@ -1058,7 +1058,14 @@ namespace BelteLor
 
             // The path is passed as an argument to explorer.exe, which opens it with the program
             // associated with .csv files.
-            Process.Start("explorer.exe", new[] { rutaArchivo });
+            try
+            {
+                Process.Start("explorer.exe", new[] { rutaArchivo });
+            }
+            catch (Win32Exception ex)
+            {
+                Serilog.Log.Warning("No se pudo abrir el archivo exportado {path} - {ex}", rutaArchivo, ex.Message);
+            }
         }
         private void BtnExportCsv_Click(object sender, EventArgs e)
         {
@@ -1078,7 +1085,14 @@ namespace BelteLor
             if (!_varGlobals.GlobalStartMinimized)
                 MessageBox.Show("Exportación completada con éxito.", "Éxito", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-            Process.Start("explorer.exe", new[] { saveDialog.FileName });
+            try
+            {
+                Process.Start("explorer.exe", new[] { saveDialog.FileName });
+            }
+            catch (Win32Exception ex)
+            {
+                Serilog.Log.Warning("No se pudo abrir el archivo exportado {path} - {ex}", saveDialog.FileName, ex.Message);
+            }
         }
         private void PopulateComboBox(ComboBox comboBox, string displayMember, string valueMember, BindingSource dataSource)
         {

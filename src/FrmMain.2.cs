@@ -232,12 +232,19 @@ namespace BelteLor
             // Creates the folder if it is missing, so the shell open cannot fail on a nonexistent
             // path. It does nothing if the folder already exists.
             Directory.CreateDirectory(logsPath);
-            Process.Start(new ProcessStartInfo
+            try
             {
-                FileName = logsPath,
-                UseShellExecute = true,
-                Verb = "open"
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = logsPath,
+                    UseShellExecute = true,
+                    Verb = "open"
+                });
+            }
+            catch (System.ComponentModel.Win32Exception ex)
+            {
+                Serilog.Log.Warning("No se pudo abrir la carpeta de bitacoras {path} - {ex}", logsPath, ex.Message);
+            }
         }
 
         /// <summary>

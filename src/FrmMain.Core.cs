@@ -291,7 +291,7 @@ public partial class FrmMain : Form
         {
             var itemValue = string.IsNullOrEmpty(combo.ValueMember)
                 ? item
-                : TypeDescriptor.GetProperties(item)[combo.ValueMember]?.GetValue(item);
+                : TypeDescriptor.GetProperties(item).Find(combo.ValueMember, true)?.GetValue(item);
             if (string.Equals(itemValue?.ToString(), value?.ToString(), StringComparison.Ordinal))
                 return true;
         }

@@ -35,17 +35,19 @@ public class Auth
     public Task<TokenPair?> ResumeSessionAsync() => _tokenProvider.EnsureFreshAsync();
 
     /// <summary>
-    /// Cambia la contraseña del usuario; null si la API no respondió con éxito.
+    /// Cambia la contraseña del usuario. Si la API la rechaza (o no responde con éxito) lo anota
+    /// en la bitácora y lanza InvalidOperationException.
     /// </summary>
     public async Task<ChangePasswordResponse?> UserChangePasswordAsync(string currentPassword, string newPassword)
     {
         var result = await _httpRequestsClient.PutChangePasswordAsync(
             new ChangePasswordRequest { CurrentPassword = currentPassword, NewPassword = newPassword });
 
-        if (!result.Success)
+        if (!result.Success || result.Data is not { Changed: true })
         {
-            Log.Warning("Cambio de contraseña rechazado: {msg}", result.ErrorMessage);
-            return null;
+            var reason = result.Success ? "la contraseña actual no coincide" : result.ErrorMessage;
+            Log.Warning("Cambio de contraseña rechazado: {msg}", reason);
+            throw new InvalidOperationException($"Cambio de contraseña rechazado: {reason}");
         }
 
         return result.Data;

@@ -28,7 +28,10 @@ public class PluV2
 
 public class SalesType
 {
-    public int Id { get; set; }
+    /// <summary>
+    /// Texto, como los ids de terminales y meseros: los combos seleccionan por el id en texto.
+    /// </summary>
+    public string Id { get; set; } = string.Empty;
     public string? Description { get; set; }
 }
 

@@ -25,6 +25,7 @@ public class AccountAndConfigurationTests
             var main = await app.MainFormAsync();
             Ui.Field<ComboBox>(main, "cmbPos").SelectedValue = "02";
             Ui.Field<ComboBox>(main, "cmbServer").SelectedValue = "0001";
+            Ui.Field<ComboBox>(main, "cmbSalesType").SelectedValue = "2";
             Ui.Field<TextBox>(main, "txbOrderPrefix").Text = "HOSP";
             Ui.Field<CheckBox>(main, "chkUseMod").Checked = true;
             Ui.Field<CheckBox>(main, "ChkAutoAddMeals").Checked = false;
@@ -34,6 +35,7 @@ public class AccountAndConfigurationTests
             var saved = JObject.Parse(File.ReadAllText(Path.Combine(app.Root, "data", "settings.json")));
             Assert.Equal("02", (string?)saved["Terminal"]);
             Assert.Equal("0001", (string?)saved["Server"]);
+            Assert.Equal("2", (string?)saved["SalesType"]);
             Assert.Equal("HOSP", (string?)saved["OrderPrefix"]);
             Assert.True((bool)saved["UseMods"]!);
             Assert.False((bool)saved["AutoAddMeals"]!);
@@ -41,10 +43,15 @@ public class AccountAndConfigurationTests
             // The fields are changed on screen, then "Leer Configuracion" after a restart shows the file's values.
             Ui.Field<TextBox>(main, "txbOrderPrefix").Text = "OTRO";
             Ui.Field<ComboBox>(main, "cmbPos").SelectedValue = "01";
+            // A stored waiter that the catalog lacks shows the default one, not the first.
+            saved["Server"] = "9999";
+            File.WriteAllText(Path.Combine(app.Root, "data", "settings.json"), saved.ToString());
             app.ReloadConfiguration();
             Ui.Call(main, "btnReadCfg_Click", main, EventArgs.Empty);
             Assert.Equal("HOSP", Ui.Field<TextBox>(main, "txbOrderPrefix").Text);
             Assert.Equal("02", Ui.Field<ComboBox>(main, "cmbPos").SelectedValue);
+            Assert.Equal("2", Ui.Field<ComboBox>(main, "cmbSalesType").SelectedValue);
+            Assert.Equal("0001", Ui.Field<ComboBox>(main, "cmbServer").SelectedValue);
             Assert.True(Ui.Field<CheckBox>(main, "chkUseMod").Checked);
             Assert.True(app.Globals.GlobalUseMods);
         });
@@ -144,8 +151,11 @@ public class AccountAndConfigurationTests
             var main = await app.MainFormAsync();
             var authApi = new AuthApi(new HttpClient { BaseAddress = app.Stub.Url }, NullLogger<AuthApi>.Instance);
 
+            var said = "";
             Ui.Answer(FillPassword("incorrecta", "nueva456"));
+            Ui.AnswerMessage(text => said = text);
             await Ui.Handler(main, "btnChangeUserPassword_Click", 1500);
+            Assert.Equal("No se pudo modificar contraseña", said);
             Assert.Null(await authApi.LoginAsync(new LoginRequest { Username = "admin", Password = "nueva456" }));
 
             Ui.Answer(FillPassword("admin123", "nueva456"));

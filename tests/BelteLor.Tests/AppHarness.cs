@@ -225,6 +225,14 @@ internal static class Ui
     /// <summary>Answers the next modal dialog by clicking its button with this text ("Yes", "OK", ...).</summary>
     public static void Answer(string button) => Answers.Enqueue(form => Click(form, button));
 
+    /// <summary>Answers the next message box with "OK" and hands its text to the test.</summary>
+    public static void AnswerMessage(Action<string> said) => Answers.Enqueue(dialog =>
+    {
+        // Mono's message box draws its text itself and keeps it in a field.
+        said(dialog.GetType().GetField("msgbox_text", Members)?.GetValue(dialog) as string ?? "");
+        return Click(dialog, "OK");
+    });
+
     /// <summary>Answers the next modal dialog with an action of the test's own.</summary>
     public static void Answer(Func<Form, bool> handler) => Answers.Enqueue(handler);
 

@@ -202,12 +202,7 @@ public class OrdersTests
             var grid = Ui.Field<DataGridView>(main, "dgvOrdersSolvelin");
             grid.DataSource = ((DataTable)grid.DataSource).Clone();
             var said = "";
-            Ui.Answer(dialog =>
-            {
-                // Mono's message box draws its text itself and keeps it in a field.
-                said = dialog.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)?.GetValue(dialog) as string ?? "";
-                return Ui.Click(dialog, "OK");
-            });
+            Ui.AnswerMessage(text => said = text);
             await Ui.Handler(main, "btnDietSheetPdf_Click", 800);
             Assert.Contains("No hay órdenes cargadas", said);
         });
