@@ -73,8 +73,15 @@ namespace BelteLor
             }
         }
 
+        /// <summary>
+        /// Elemento de la fila actual. La tabla guarda las filas en el orden de la lista, así que
+        /// la posición de la fila enlazada en su tabla es su índice (la de la rejilla cambia al
+        /// ordenar por una columna).
+        /// </summary>
         private T? Selected<T>(DataGridView dgv, List<T> items) where T : class
-            => dgv.CurrentRow is { Index: >= 0 } row && row.Index < items.Count ? items[row.Index] : null;
+            => dgv.CurrentRow?.DataBoundItem is DataRowView view
+               && view.Row.Table.Rows.IndexOf(view.Row) is var index and >= 0
+               && index < items.Count ? items[index] : null;
 
         private async void BtnAddDiet_Click(object sender, EventArgs e)
         {

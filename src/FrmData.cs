@@ -165,6 +165,14 @@ namespace BelteLor
             };
             loadingForm.Show();
 
+            // Rebuilt before the load, so the first RefrescarGrid already marks unknown codes and
+            // the set is refreshed even when the load fails. Blank ids are left out. Matching
+            // ignores case.
+            _validPlus = _varGlobals.DtCatPlus.AsEnumerable()
+            .Select(r => (r.Field<string>("Id") ?? "").Trim())
+            .Where(id => id.Length > 0)
+            .ToHashSet(StringComparer.OrdinalIgnoreCase);
+
             try
             {
                 // Set to true before the calls. The finally block shows an error only if the flag
@@ -284,12 +292,6 @@ namespace BelteLor
                     UiMessageService.ShowError($"API PDV no disponible ( {_varGlobals.GlobalHttpErrorCode} ): {msg}");
                 }
 
-                // Rebuilt in finally, so the valid-code set is refreshed even when the load
-                // failed. Blank ids are left out. Matching ignores case.
-                _validPlus = _varGlobals.DtCatPlus.AsEnumerable()
-                .Select(r => (r.Field<string>("Id") ?? "").Trim())
-                .Where(id => id.Length > 0)
-                .ToHashSet(StringComparer.OrdinalIgnoreCase);
             }
         }
 
@@ -340,6 +342,8 @@ namespace BelteLor
             ResaltarCeldasInvalidas(dgvDietMenuData);
             ActualizarResumen();
             dgvDietMenuData.ResumeLayout();
+            // Under Mono the new cell colours show only after a repaint.
+            dgvDietMenuData.Invalidate();
 
             // Counts only the rows currently shown, not the whole week plan in memory.
             this._faltantes = ContarCeldasFaltantes(dgvDietMenuData);

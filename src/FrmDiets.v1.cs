@@ -43,11 +43,12 @@ namespace BelteLor
 
             chkContinue.Enabled = btnSaveDietDetail.Enabled;
 
-            dgvDietMenuDetails.DataSource = null;
+            // The detail grid stays bound to BsDietsMenus and gets an empty list: a grid unbound
+            // and then painted throws under Mono.
             _varGlobals.BsDietMenusDetails.Sort = null;
             _varGlobals.BsDietsMenus.Sort = null;
             _varGlobals.BsDietMenusDetails.DataSource = null;
-            _varGlobals.BsDietsMenus.DataSource = null;
+            _varGlobals.BsDietsMenus.DataSource = new List<AssistDietMenuDetailDiet>();
             groupBox4.Enabled = false;
         }
         private void ClearDietDetail(bool enabled)
@@ -76,7 +77,7 @@ namespace BelteLor
             cboDietId.SelectedIndex = -1;
             cboMealId.SelectedIndex = -1;
 
-            dgvDietMenuDetails.DataSource = null;
+            _varGlobals.BsDietsMenus.DataSource = new List<AssistDietMenuDetailDiet>();
             chkDietMenuIsEnabled.Checked = true;
             txbDietMenuName.Enabled = true;
             txbDietMenuDesc.Enabled = true;
@@ -618,10 +619,9 @@ namespace BelteLor
 
                                     _varGlobals.BsDietMenusDetails.ResetBindings(false);
 
-                                    // Unbinding before formatting and formatting again after
-                                    // rebinding makes the grid rebuild its columns with the new
-                                    // list.
-                                    dgvDietMenuDetails.DataSource = null;
+                                    // The grid stays bound to BsDietsMenus, which holds the new
+                                    // list; formatting before and after the binding lays out its
+                                    // columns.
                                     _subsFunctions.DgvFormat(dgvDietMenuDetails, true);
                                     dgvDietMenuDetails.DataSource = _varGlobals.BsDietsMenus;
                                     _subsFunctions.DgvFormat(dgvDietMenuDetails, true);

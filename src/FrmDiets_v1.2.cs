@@ -232,11 +232,13 @@ namespace BelteLor
 
                                         // The sort is cleared and the source detached before
                                         // rebinding, so the reassignment rebuilds the view. The
-                                        // sort is applied again after the new source is attached.
+                                        // sort is applied again after the new source is attached,
+                                        // where that source can sort (a List<T> can't).
                                         _varGlobals.BsDietMenusDetails.Sort = null;
                                         _varGlobals.BsDietMenusDetails.DataSource = null;
                                         _varGlobals.BsDietMenusDetails.DataSource = _varGlobals.LstDietMenusDetails;
-                                        _varGlobals.BsDietMenusDetails.Sort = "DietMenuId ASC";
+                                        if (_varGlobals.BsDietMenusDetails.SupportsSorting)
+                                            _varGlobals.BsDietMenusDetails.Sort = "DietMenuId ASC";
                                         _varGlobals.BsDietMenusDetails.ResetBindings(false);
                                     }
                                 }

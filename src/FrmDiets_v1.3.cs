@@ -583,7 +583,6 @@ namespace BelteLor
             btnNewDietDetail.Enabled = true;
             btnRandomPlus.Enabled = true;
             chkForceRandom.Enabled = true;
-            dgvDietMenuDetails.DataSource = null;
             // A non-numeric id leaves 0, and the menu lookup then returns null.
             int.TryParse(row.Cells[0].Value?.ToString(), out var dietMenuId);
             _selectedDietMenu = _varGlobals.LstDietMenusDetails.FirstOrDefault(d => d.DietMenuId == dietMenuId);

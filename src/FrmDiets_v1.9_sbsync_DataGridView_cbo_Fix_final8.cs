@@ -136,8 +136,9 @@ public partial class FrmDiets_v1 : Form
                 dgvDietMenuDetails.ClearSelection();
                 dgvDietMenus.ClearSelection();
 
-                // Unbinding the detail grid makes the row count 0 until the new menu is selected.
-                dgvDietMenuDetails.DataSource = null;
+                // Emptying the detail list makes the row count 0 until the new menu is selected;
+                // the grid stays bound, since an unbound grid that is painted throws under Mono.
+                _varGlobals.BsDietsMenus.DataSource = new List<AssistDietMenuDetailDiet>();
                 lblCountDietMenusDetails.Text = dgvDietMenuDetails.RowCount.ToString("N0");
 
                 // The new menu is selected by name, so a duplicate name picks the first match.

@@ -217,10 +217,8 @@ namespace BelteLor
             loadingForm.TopMost = true;
             loadingForm.Show();
 
-            dgvDietMenus.DataSource = null;
-            dgvDietMenuDetails.DataSource = null;
-            dgvPlus.DataSource = null;
-
+            // The grids stay bound to their BindingSources, which get the fetched tables: a grid
+            // unbound and then painted throws under Mono.
             cboDietId.DataSource = null;
             cboMealId.DataSource = null;
 
@@ -393,8 +391,6 @@ namespace BelteLor
 
             try
             {
-                dgvPlus.DataSource = null;
-
                 _varGlobals.DtCatPlus = await _subsFunctions.FetchPlusCatalogAsync();
 
                 _subsFunctions.EnsureColumns(_varGlobals.DtCatPlus, _varGlobals.BsCatPlus, new[]
@@ -577,8 +573,10 @@ namespace BelteLor
 
                 _varGlobals.BsDietMenusDetails.DataSource = _varGlobals.LstDietMenusDetails;
 
-                // The fetch may return null, so Sort is set only when there are rows.
-                if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0)
+                // The fetch may return null, so Sort is set only when there are rows, and only where
+                // the source can sort (a List<T> can't).
+                if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0
+                    && _varGlobals.BsDietMenusDetails.SupportsSorting)
                 {
                     _varGlobals.BsDietMenusDetails.Sort = $"DietMenuId ASC";
                 }

@@ -139,8 +139,10 @@ public partial class FrmMain : Form
 
             _varGlobals.BsDietMenusDetails.DataSource = _varGlobals.LstDietMenusDetails;
 
-            // The sort is only set when the list has items.
-            if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0)
+            // The sort is only set when the list has items, and only where the source can sort (a
+            // List<T> can't).
+            if (_varGlobals.LstDietMenusDetails != null && _varGlobals.LstDietMenusDetails.Count > 0
+                && _varGlobals.BsDietMenusDetails.SupportsSorting)
                 _varGlobals.BsDietMenusDetails.Sort = "DietMenuId ASC";
         }
         catch (Exception ex)
@@ -572,9 +574,9 @@ public partial class FrmMain : Form
         btnAddSchedule.Enabled = false;
         ChkEnabled.Enabled = false;
 
-        // The dates are only reset when no schedule is being loaded, so a clear fired during
-        // selection keeps the dates just read from the row.
-        if (_disableDtpValues == false)
+        // The dates are only reset when no schedule is being loaded or selected, so a clear fired
+        // during selection keeps the dates of the selected schedule.
+        if (_disableDtpValues == false && dgvDietMenuSchedules.SelectedRows.Count == 0)
         {
             dtpStart.Value = DateTime.Today;
             dtpEnd.Value = DateTime.Today.AddDays(6);
@@ -749,7 +751,9 @@ public partial class FrmMain : Form
         // an empty id parses to 0.
         btnAddSchedule.Text = $"             Agregar\r\n <----------------------\r\n        Programacion";
         dgvDietMenuSchedules.ClearSelection();
-
+        // The menu row is cleared too, so that picking a menu raises its selection and fills
+        // lblDietMenuId.
+        dgvDietMenus.ClearSelection();
 
         // HABILITAR CONTROLES
         btnAddSchedule.Enabled = true;

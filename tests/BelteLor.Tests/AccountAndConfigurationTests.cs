@@ -167,21 +167,15 @@ public class AccountAndConfigurationTests
     }
 
     [Fact]
-    public void Logs_CreatesTheLogsFolder()
+    public void Logs_CreatesTheLogsFolder_AndTheProgramGoesOnWithoutADesktop()
     {
         Ui.Run(async () =>
         {
             using var app = await AppHarness.StartAsync();
             var main = await app.MainFormAsync();
             Assert.False(Directory.Exists(Path.Combine(app.Root, "logs")));
-            try
-            {
-                Ui.Call(main, "BtnLogs_Click", main, EventArgs.Empty);
-            }
-            catch (System.Reflection.TargetInvocationException ex) when (ex.InnerException is System.ComponentModel.Win32Exception)
-            {
-                // Mono has no shell to open a folder with; the folder is there all the same.
-            }
+            // Mono has no shell to open a folder with: that is logged and the program goes on.
+            Ui.Call(main, "BtnLogs_Click", main, EventArgs.Empty);
             Assert.True(Directory.Exists(Path.Combine(app.Root, "logs\\")));
         });
     }
@@ -214,7 +208,9 @@ public class AccountAndConfigurationTests
             var meal = (await app.Api.GetMealsCatalogAsync()).Data!.Single(m => m.MealName == "COLACION");
             Assert.Equal((1, "16:00", "17:30", 1), (meal.MealUseTimeInterval, meal.MealStartTime, meal.MealEndTime, meal.MealIsEnabled));
 
+            // After a sort by name the row acted on is still the one selected.
             var diets = Ui.Field<DataGridView>(cat, "dgvDiets");
+            diets.Sort(diets.Columns["DietName"]!, System.ComponentModel.ListSortDirection.Descending);
             diets.CurrentCell = diets.Rows.Cast<DataGridViewRow>().Single(r => r.Cells["DietName"].Value?.ToString() == "LIQUIDA").Cells["DietName"];
             await Ui.Handler(cat, "BtnToggleDiet_Click", 800);
             Assert.Equal(0, (await app.Api.GetDietsCatalogAsync()).Data!.Single(d => d.DietName == "LIQUIDA").DietIsEnabled);

@@ -18,8 +18,25 @@ public class DietMenusTests
             var menus = Ui.Field<DataGridView>(form, "dgvDietMenus");
             var dtpStart = Ui.Field<DateTimePicker>(form, "dtpStart");
             var dtpEnd = Ui.Field<DateTimePicker>(form, "dtpEnd");
+            var grid = Ui.Field<DataGridView>(form, "dgvDietMenuSchedules");
 
-            // The seeded schedule covers 2020..2040, so a new range must lie outside it.
+            // The seeded schedule shows its own dates, also once a menu is picked for it.
+            grid.ClearSelection();
+            Row(grid, 1).Selected = true;
+            await SelectAsync(menus, _ => true);
+            Assert.Equal((new DateTime(2020, 1, 1), new DateTime(2040, 12, 31)), (dtpStart.Value.Date, dtpEnd.Value.Date));
+
+            // A range that overlaps the seeded schedule is refused and nothing is posted.
+            await Ui.Handler(form, "btnNewDietMenuSchedule_Click");
+            menus.Rows[0].Selected = true;
+            await Task.Delay(500);
+            dtpStart.Value = new DateTime(2030, 3, 1);
+            dtpEnd.Value = new DateTime(2030, 3, 7);
+            await Ui.Handler(form, "btnAddSchedule_Click");
+            Assert.Single((await app.Api.GetDietMenuSchedulesCatalogAsync()).Data!);
+
+            // The seeded schedule covers 2020..2040, so a new range must lie outside it. The menu
+            // still highlighted from the refused one is picked again.
             await Ui.Handler(form, "btnNewDietMenuSchedule_Click");
             menus.Rows[0].Selected = true;
             await Task.Delay(500);
@@ -33,18 +50,8 @@ public class DietMenusTests
             Assert.Equal(new DateTime(2041, 1, 5), added.StartDate.Date);
             Assert.Equal(1, added.DietMenuId);
 
-            // A range that overlaps the seeded schedule is refused and nothing is posted.
-            await Ui.Handler(form, "btnNewDietMenuSchedule_Click");
-            menus.Rows[0].Selected = true;
-            await Task.Delay(500);
-            dtpStart.Value = new DateTime(2030, 3, 1);
-            dtpEnd.Value = new DateTime(2030, 3, 7);
-            await Ui.Handler(form, "btnAddSchedule_Click");
-            Assert.Equal(2, (await app.Api.GetDietMenuSchedulesCatalogAsync()).Data!.Count);
-
             // Selecting the new schedule and changing its end updates it (selecting it also selects
             // its menu, which proposes a new name).
-            var grid = Ui.Field<DataGridView>(form, "dgvDietMenuSchedules");
             grid.ClearSelection();
             Row(grid, added.DietMenuScheduleId).Selected = true;
             await Task.Delay(500);
@@ -150,6 +157,38 @@ public class DietMenusTests
 
             var created = Assert.Single((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU INVIERNO");
             Assert.Equal("Menu de temporada", created.DietMenuDescription);
+
+            // A diet row clicked, then another menu: the editor shows that menu's (no) diets.
+            var menus = Ui.Field<DataGridView>(frm, "dgvDietMenus");
+            var details = Ui.Field<DataGridView>(frm, "dgvDietMenuDetails");
+            bool LiquidaCena(DataGridViewRow r) => Cell(r, "DietIdName") == "LIQUIDA" && Cell(r, "MealIdName") == "CENA";
+            await SelectAsync(menus, r => Cell(r, "DietMenuName") == "MENU GENERAL");
+            await SelectAsync(details, LiquidaCena);
+            await SelectAsync(menus, r => Cell(r, "DietMenuName") == "MENU INVIERNO");
+            Assert.Equal(0, details.Rows.Count);
+
+            // "Borrar" drops a diet and meal; saved again as a new one, the menu stays selected.
+            await SelectAsync(menus, r => Cell(r, "DietMenuName") == "MENU GENERAL");
+            await SelectAsync(details, LiquidaCena);
+            var liquida = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets.Single(d => d.DietIdName == "LIQUIDA" && d.MealIdName == "CENA");
+            Ui.Answer("OK");
+            await Ui.Handler(frm, "btnDelDietDetail_Click_1", 1500);
+            Assert.DoesNotContain(details.Rows.Cast<DataGridViewRow>(), LiquidaCena);
+            Ui.Call(frm, "btnNewDietDetail_Click", frm, EventArgs.Empty);
+            Ui.Field<ComboBox>(frm, "cboDietId").SelectedValue = liquida.DietId;
+            Ui.Field<ComboBox>(frm, "cboMealId").SelectedValue = liquida.MealId;
+            var catalog = Ui.Field<DataGridView>(frm, "dgvPlus");
+            await SelectAsync(catalog, r => r.Cells[0].Value?.ToString() == "10009");
+            Ui.Call(frm, "dgvPlus_CellClick", catalog, new DataGridViewCellEventArgs(0, catalog.SelectedRows[0].Index));
+            await Ui.Handler(frm, "btnSaveDietDetail_Click", 1500);
+            var readded = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets.Single(d => d.DietIdName == "LIQUIDA" && d.MealIdName == "CENA");
+            Assert.Equal("10009", Assert.Single(readded.PlusByDay["mon"]).Plu);
+            // A save that went well empties the day's list for the next entry.
+            Assert.Equal(0, Ui.Field<DataGridView>(frm, "dgvDayPlus").Rows.Count);
+
+            // "Recargar" with a menu selected reloads the menus.
+            await Ui.Handler(frm, "btnCatPlus_Click", 3000);
+            Assert.Equal(2, menus.Rows.Count);
 
             await SelectAsync(Ui.Field<DataGridView>(frm, "dgvDietMenus"), r => Cell(r, "DietMenuName") == "MENU INVIERNO");
             Ui.Answer("OK");
@@ -279,6 +318,9 @@ public class DietMenusTests
             var main = await app.MainFormAsync();
             await Ui.Handler(main, "BtnShowDietMenuSchedule_Click", 3000);
             var view = Application.OpenForms.OfType<FrmData>().Single();
+            var grid = Ui.Field<DataGridView>(view, "dgvDietMenuData");
+            var sunday = grid.Rows.Cast<DataGridViewRow>().Single(r => r.DataBoundItem is DietMenuRow { Dieta: "LIQUIDA", Comida: "CENA" }).Cells["Sun"];
+            Assert.Equal(Color.Khaki, sunday.Style.BackColor);
             var path = Path.Combine(app.Root, "dietas.csv");
             Assert.True((bool)Ui.Call(view, "ExportGridAsCsvFunctional", path)!);
 
