@@ -1,5 +1,4 @@
 using System.Data;
-using System.Reflection;
 using BelteLor.Classes;
 using BelteLor.Models;
 using static BelteLor.Classes.HttpRequestsClient;
@@ -8,12 +7,6 @@ namespace BelteLor.Tests;
 
 public class AuditViewerTests
 {
-    private static T Field<T>(object target, string name)
-        => (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(target)!;
-
-    private static object? Call(object target, string name, params object[] args)
-        => target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(target, args);
-
     [Fact]
     public async Task AuditViewer_ListsSends_FiltersFailures_AndExportsEachSendWithItsOrders()
     {
@@ -31,24 +24,24 @@ public class AuditViewerTests
         await store.FailBulkSendAsync(failedId, new InvalidOperationException("API PDV no disponible"));
 
         using var form = new FrmAuditDb(globals);
-        var audits = Field<DataGridView>(form, "_dgvAudits");
-        await (Task)Call(form, "LoadAuditsAsync")!;
+        var audits = Ui.Field<DataGridView>(form, "_dgvAudits");
+        await (Task)Ui.Call(form, "LoadAuditsAsync")!;
         Assert.Equal(2, ((DataTable)audits.DataSource).Rows.Count);
 
-        Field<CheckBox>(form, "_chkOnlyFailures").Checked = true;
-        await (Task)Call(form, "LoadAuditsAsync")!;
+        Ui.Field<CheckBox>(form, "_chkOnlyFailures").Checked = true;
+        await (Task)Ui.Call(form, "LoadAuditsAsync")!;
         var failures = (DataTable)audits.DataSource;
         Assert.Single(failures.Rows);
         Assert.Contains("API PDV no disponible", failures.Rows[0]["Error"].ToString());
 
-        Field<CheckBox>(form, "_chkOnlyFailures").Checked = false;
-        await (Task)Call(form, "LoadAuditsAsync")!;
+        Ui.Field<CheckBox>(form, "_chkOnlyFailures").Checked = false;
+        await (Task)Ui.Call(form, "LoadAuditsAsync")!;
         var all = (DataTable)audits.DataSource;
-        var readDetails = (Task)Call(form, "ReadDetailsForPdfAsync", all)!;
+        var readDetails = (Task)Ui.Call(form, "ReadDetailsForPdfAsync", all)!;
         await readDetails;
         var detailMap = readDetails.GetType().GetProperty("Result")!.GetValue(readDetails)!;
         var pdf = Path.Combine(root, "auditoria.pdf");
-        Call(form, "GenerateAuditPdf", pdf, all, detailMap);
+        Ui.Call(form, "GenerateAuditPdf", pdf, all, detailMap);
 
         var text = JobsTests.PdfText(pdf);
         Assert.Contains("Registros exportados: 2", text);
