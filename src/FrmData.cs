@@ -1062,13 +1062,22 @@ namespace BelteLor
 
             // The path is passed as an argument to explorer.exe, which opens it with the program
             // associated with .csv files.
+            OpenExportedFile(rutaArchivo);
+        }
+
+        /// <summary>
+        /// Opens the exported file through explorer.exe. Where that can't be done (Mono), the
+        /// failure is logged and the program goes on.
+        /// </summary>
+        private static void OpenExportedFile(string path)
+        {
             try
             {
-                Process.Start("explorer.exe", new[] { rutaArchivo });
+                Process.Start("explorer.exe", new[] { path });
             }
             catch (Win32Exception ex)
             {
-                Serilog.Log.Warning("No se pudo abrir el archivo exportado {path} - {ex}", rutaArchivo, ex.Message);
+                Serilog.Log.Warning("No se pudo abrir el archivo exportado {path} - {ex}", path, ex.Message);
             }
         }
         private void BtnExportCsv_Click(object sender, EventArgs e)
@@ -1089,14 +1098,7 @@ namespace BelteLor
             if (!_varGlobals.GlobalStartMinimized)
                 MessageBox.Show("Exportación completada con éxito.", "Éxito", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-            try
-            {
-                Process.Start("explorer.exe", new[] { saveDialog.FileName });
-            }
-            catch (Win32Exception ex)
-            {
-                Serilog.Log.Warning("No se pudo abrir el archivo exportado {path} - {ex}", saveDialog.FileName, ex.Message);
-            }
+            OpenExportedFile(saveDialog.FileName);
         }
         private void PopulateComboBox(ComboBox comboBox, string displayMember, string valueMember, BindingSource dataSource)
         {
