@@ -9,4 +9,5 @@ export XDG_DATA_HOME=$(mktemp -d)
 trap 'rm -rf "$XDG_DATA_HOME"' EXIT
 
 dotnet build stubs/PdvWebApi -v q -nologo
-xvfb-run -a -s "-screen 0 1400x900x24" dotnet test tests/BelteLor.Tests
+# -noreset: the test host connects to the display twice, and Xvfb must not reset between the two.
+xvfb-run -a -s "-screen 0 1400x900x24 -noreset" dotnet test tests/BelteLor.Tests

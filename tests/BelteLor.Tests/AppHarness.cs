@@ -184,20 +184,27 @@ internal static class Ui
         // One thread with a message loop serves every test: Mono's Windows Forms does not take a
         // second UI thread once the first one has ended its loop.
         SynchronizationContext? context = null;
+        Exception? failure = null;
         using var ready = new ManualResetEventSlim();
         var thread = new Thread(() =>
         {
-            context = new WindowsFormsSynchronizationContext();
-            SynchronizationContext.SetSynchronizationContext(context);
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (_, _) => AnswerOpenDialog();
-            timer.Start();
+            try
+            {
+                context = new WindowsFormsSynchronizationContext();
+                SynchronizationContext.SetSynchronizationContext(context);
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (_, _) => AnswerOpenDialog();
+                timer.Start();
+            }
+            catch (Exception ex) { failure = ex; }
             ready.Set();
-            Application.Run();
+            if (failure == null) Application.Run();
         }) { IsBackground = true };
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         ready.Wait();
+        // Lazy keeps this exception, so every UI test fails at once with it.
+        if (failure != null) throw new InvalidOperationException("The tests' UI thread did not start", failure);
         return context!;
     });
 
