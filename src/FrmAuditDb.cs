@@ -224,7 +224,8 @@ public sealed class FrmAuditDb : Form
         _dgvDetails.RowTemplate.Height = S(20);
     }
 
-    private async Task LoadAuditsAsync()
+    /// <summary>False when the database is missing or the read fails.</summary>
+    private async Task<bool> LoadAuditsAsync()
     {
         // The file is checked before opening because the connection mode is ReadWriteCreate.
         // Opening a missing path would create an empty database instead of showing this message.
@@ -234,7 +235,7 @@ public sealed class FrmAuditDb : Form
             _dgvDetails.DataSource = null;
             _txbJson.Text = "";
             _lblSummary.Text = "No existe la base de auditoría: " + _databasePath;
-            return;
+            return false;
         }
 
         try
@@ -320,10 +321,12 @@ public sealed class FrmAuditDb : Form
             {
                 _dgvDetails.DataSource = null;
             }
+            return true;
         }
         catch (Exception ex)
         {
             MessageBox.Show("No se pudo leer la auditoría: " + ex.Message, "Auditoría", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return false;
         }
     }
 
@@ -412,10 +415,14 @@ public sealed class FrmAuditDb : Form
 
         // The grid is reloaded first so the PDF reflects the filters currently on screen, not a
         // grid loaded under earlier filters.
-        await LoadAuditsAsync();
+        // LoadAuditsAsync reports its own errors and leaves the previous DataSource in place, so
+        // a failed reload exports nothing rather than rows of the earlier filters. A null or
+        // empty table here means there is nothing to export.
+        if (!await LoadAuditsAsync())
+        {
+            return;
+        }
 
-        // LoadAuditsAsync reports its own errors and leaves the previous DataSource in place. A
-        // null or empty table here means there is nothing to export.
         if (_dgvAudits.DataSource is not DataTable audits || audits.Rows.Count == 0)
         {
             MessageBox.Show("No hay registros para exportar con los filtros actuales.", "Auditoría", MessageBoxButtons.OK, MessageBoxIcon.Information);

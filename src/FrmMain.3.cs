@@ -521,7 +521,7 @@ namespace BelteLor
         {
             try
             {
-                var frm = new FrmChangePassword(_varGlobals.GlobalUsername);
+                using var frm = new FrmChangePassword(_varGlobals.GlobalUsername);
 
                 if (await frm.ShowDialogAsync() == DialogResult.OK)
                 {
@@ -916,7 +916,7 @@ namespace BelteLor
                 string headerTitle = string.Join(" / ",
                     new[]
                     {
-                    "Cuarto: " + cuarto,
+                    string.IsNullOrWhiteSpace(cuarto) ? "" : "Cuarto: " + cuarto,
                     concepto
                     }.Where(s => !string.IsNullOrWhiteSpace(s)));
 

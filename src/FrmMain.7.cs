@@ -30,12 +30,13 @@ namespace BelteLor
         
         /// <summary>
         /// Loads every catalog in a fixed order and stops at the first step that leaves
-        /// GlobalIsWebApiHealthy false; the failure is reported in the finally block instead of
-        /// being rethrown, so callers always resume.
+        /// GlobalIsWebApiHealthy false, or at the first step that throws; the failure is reported
+        /// in the finally block instead of being rethrown, so callers always resume.
         /// </summary>
         private async Task LoadInitialDataAsync(bool fetchAssistOrders)
         {
             FrmMsg? loadingForm = null;
+            Exception? loadError = null;
 
             _isLoading = true;
             tabControl1.Enabled = false;
@@ -178,6 +179,7 @@ namespace BelteLor
             catch (Exception ex)
             {
                 Log.Error(ex, "Error al cargar datos: " + ex.Message);
+                loadError = ex;
             }
             finally
             {
@@ -192,8 +194,8 @@ namespace BelteLor
                     loadingForm?.Close();
                 }
 
-                // The error box and the new-entry summary are mutually exclusive; the summary
-                // appears only after a fully healthy load.
+                // The error boxes and the new-entry summary are mutually exclusive; the summary
+                // appears only after a fully healthy load that threw nothing.
                 if (!_varGlobals.GlobalIsWebApiHealthy)
                 {
                     string errorMessage = _varGlobals.GlobalHttpErrorMessage ?? "Error desconocido";
@@ -209,6 +211,11 @@ namespace BelteLor
                             MessageBoxIcon.Error
                         );
                     }
+                }
+                else if (loadError != null)
+                {
+                    if (!IsSilentMode && !_varGlobals.GlobalStartMinimized)
+                        MessageBox.Show($"Error al cargar datos: {loadError.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 else
                 {

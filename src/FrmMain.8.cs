@@ -492,8 +492,8 @@ namespace BelteLor
                             new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
 
                         // Data loaded from a file is not written back, so reopening a snapshot
-                        // creates no new file.
-                        if (!fromFile)
+                        // creates no new file. In silent mode the data came from the service.
+                        if (!fromFile || IsSilentMode)
                             await _subsFunctions.SaveJsonFile(json, outFile);
 
                         // MENU en pantalla
@@ -509,6 +509,7 @@ namespace BelteLor
                 catch (Exception ex)
                 {
                     Log.Error(ex, "Error en lectura de ordenes (active schedule API) - {Msg}", ex.Message);
+                    thrown = ex;
                 }
             }
             catch (Exception ex)
@@ -532,6 +533,11 @@ namespace BelteLor
                 if (!IsSilentMode && !_varGlobals.GlobalStartMinimized)
                     MessageBox.Show($"API PDV no disponible ( {_varGlobals.GlobalHttpErrorCode} ): {msg}", "Error",
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            else if (thrown is not null && !IsSilentMode && !_varGlobals.GlobalStartMinimized)
+            {
+                MessageBox.Show($"Error en lectura de ordenes - {thrown.Message}", "Error",
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             if (thrown is not null)

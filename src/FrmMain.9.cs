@@ -128,7 +128,7 @@ public partial class FrmMain : Form
                     // converts to 0.
                     desc = dr?[1]?.ToString()!;
 
-                    decimal basePrice = Convert.ToDecimal(dr?[3]);
+                    decimal basePrice = dr?[3] is DBNull ? 0m : Convert.ToDecimal(dr?[3]);
 
                     PluOrder entrada = new()
                     {

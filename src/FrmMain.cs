@@ -285,22 +285,20 @@ namespace BelteLor
                     // of being shown.
                     if (_varGlobals.DtOrdersSolvelin is null || _varGlobals.DtOrdersSolvelin.Rows.Count > 2000)
                     {
+                        Log.Warning($"No es posible presentar mas de 2000 registros. Registros = {_varGlobals.DtOrdersSolvelin?.Rows.Count}.");
                         _varGlobals.DtOrdersSolvelin = CreateEmptyOrdersSolvelin();
 
                         timeInterval = 200;
                         if (_varGlobals.GlobalIsWebApiHealthy &&!IsSilentMode &&!_varGlobals.GlobalStartMinimized)
 						{ MessageBox.Show($"No es posible presentar mas de 2000 registros, refina tu busqueda;"); }
-                        Log.Warning($"No es posible presentar mas de 2000 registros. Registros = {_varGlobals.DtOrdersSolvelin?.Rows.Count}.");
                     }
                 
                     // Rows with Ocupado equal to 0 are dropped. The copy is only made when at
-                    // least one such row exists.
+                    // least one such row exists; when none is left, an empty copy of the table.
                     if (_varGlobals.DtOrdersSolvelin?.AsEnumerable().Any(r => r.Field<int>("Ocupado") == 0) == true)
                     {
-
-                        _varGlobals.DtOrdersSolvelin = _varGlobals.DtOrdersSolvelin.AsEnumerable()
-                        .Where(r => r.Field<int>("Ocupado") != 0)
-                        .CopyToDataTable();
+                        var occupied = _varGlobals.DtOrdersSolvelin.AsEnumerable().Where(r => r.Field<int>("Ocupado") != 0).ToList();
+                        _varGlobals.DtOrdersSolvelin = occupied.Count > 0 ? occupied.CopyToDataTable() : _varGlobals.DtOrdersSolvelin.Clone();
 
                     }
                 }
@@ -379,7 +377,7 @@ namespace BelteLor
                 // Final row order: date, Pad, group number, then position within the Pad.
                 _varGlobals.BsOrdersSolvelin.Sort = "FechaAplicacion ASC, Pad ASC, OrderGroupNumber ASC, IdOrdenInPad ASC";
 
-                if (!_varGlobals.BsOrdersSolvelin.DataSource.Equals(null))
+                if (!_varGlobals.BsOrdersSolvelin.DataSource.Equals(null) && _varGlobals.DtOrdersSolvelin.Rows.Count > 0)
 				{
                     if (_varGlobals.DtOrdersSolvelin.Columns.Contains("plu"))
                     {
@@ -431,7 +429,7 @@ namespace BelteLor
 					// Before the first schedule limit or at or after the fourth, the fourth
 					// schedule's meal type is selected. ScheduleTimeList needs at least four
 					// entries.
-					if(filter == "TODOS" && (DateTime.Now.TimeOfDay < _varGlobals.ScheduleTimeList[0].timeLimit || DateTime.Now.TimeOfDay >= _varGlobals.ScheduleTimeList[3].timeLimit))
+					if(_varGlobals.TypeOfMealSelected == "TODOS" && (DateTime.Now.TimeOfDay < _varGlobals.ScheduleTimeList[0].timeLimit || DateTime.Now.TimeOfDay >= _varGlobals.ScheduleTimeList[3].timeLimit))
 					{
 						_varGlobals.TypeOfMealSelected = _varGlobals.ScheduleTimeList[3].scheduleMealType;
 					

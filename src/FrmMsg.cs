@@ -93,17 +93,22 @@ namespace BelteLor {
 
             using (Graphics g = lbl.CreateGraphics())
             {
-                SizeF size = g.MeasureString(lbl.Text, new Font(lbl.Font.FontFamily, tamanioMaximo, estilo));
+                SizeF size;
+                using (var fuente = new Font(lbl.Font.FontFamily, tamanioMaximo, estilo))
+                    size = g.MeasureString(lbl.Text, fuente);
 
                 // Steps down 0.5pt from 12pt to a floor of 7pt, so at most 10 steps. Text that
                 // still overflows at 7pt keeps 7pt.
                 while ((size.Width > lbl.Width || size.Height > lbl.Height) && tamanioMaximo > 7f)
                 {
                     tamanioMaximo -= 0.5f;
-                    size = g.MeasureString(lbl.Text, new Font(lbl.Font.FontFamily, tamanioMaximo, estilo));
+                    using var fuente = new Font(lbl.Font.FontFamily, tamanioMaximo, estilo);
+                    size = g.MeasureString(lbl.Text, fuente);
                 }
 
+                var anterior = lbl.Font;
                 lbl.Font = new Font(lbl.Font.FontFamily, tamanioMaximo, estilo);
+                anterior.Dispose();
             }
         }
 

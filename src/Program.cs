@@ -38,9 +38,9 @@ internal static class Program
         }
 
         var bConfigSettings = false;
-        // Uses the current directory, not the executable's folder, so a launch from a shortcut or
-        // scheduler with another working directory will not find appsettings.json.
-        var baseDirectory = Directory.GetCurrentDirectory();
+        // The executable's folder, not the current directory, so a launch from a shortcut or
+        // scheduler with another working directory still finds appsettings.json.
+        var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
         var appSettingsPath = Path.Combine(baseDirectory, "appsettings.json");
 
         if (!File.Exists(appSettingsPath))
@@ -103,7 +103,8 @@ internal static class Program
         services.AddSingleton<SubsFunctions>();
 
         // Lee la URL del HttpClient desde appsettings.json
-        _ = int.TryParse(Configuration["HttpClientTimeOut"] ?? "15", out var timeOut);
+        // A value that is not a number keeps the default of 15 seconds.
+        if (!int.TryParse(Configuration["HttpClientTimeOut"] ?? "15", out var timeOut)) timeOut = 15;
         var baseUrl = Configuration["PdvWebApiUrl"] ?? "https://api-pdv.orders.example";
 
         // Fallback if empty

@@ -99,10 +99,9 @@ public class DbOrdersOperations : IDbOrdersOperations
                 }
                 await connection.CloseAsync();
             }
-            // Table creation connects to the database named by the OrdersSqlDatabase key, with the
-            // same default name.
+            // Table creation connects to the database created above, named by the OrdersDbName key.
             connectionString = _configuration["ConnectionStrings:MSSqlOrdersConnection"].TrimEnd(';') + ";";
-            connectionString += "Database=" + (_configuration["OrdersSqlDatabase"] ?? "BDOrders_Pdv") + ";";
+            connectionString += "Database=" + dbName + ";";
             using (var connection = new SqlConnection(connectionString))
             using (var command = new SqlCommand())
             {
@@ -248,7 +247,7 @@ public class DbOrdersOperations : IDbOrdersOperations
                                 command.ExecuteNonQuery();
                                 break;
                         }
-                        Log.Information("Tabla - {tableName} creada en BD {dbName}", tableName, _configuration["OrdersSqlDatabase"] ?? "BDOrders_Pdv");
+                        Log.Information("Tabla - {tableName} creada en BD {dbName}", tableName, dbName);
                     }
                 }
             }

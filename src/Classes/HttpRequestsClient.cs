@@ -145,13 +145,14 @@ namespace BelteLor.Classes
                     // A body is preferred over the reason phrase because the service's error text
                     // is usually more specific. When the body is whitespace, the reason phrase may
                     // itself be null.
-                    _varGlobals.GlobalHttpErrorMessage = string.IsNullOrWhiteSpace(content)
-                                                         ? response.ReasonPhrase
-                                                         : content;
+                    var errorMessage = string.IsNullOrWhiteSpace(content)
+                                       ? response.ReasonPhrase
+                                       : content;
+                    _varGlobals.GlobalHttpErrorMessage = errorMessage;
 
                     _logger.LogWarning("{Method} {Endpoint} - {StatusCode} {Response}",
                                         method, endpoint, (int)response.StatusCode, content);
-                    return ApiResult<T>.FromError(_varGlobals.GlobalHttpErrorMessage, response.StatusCode);
+                    return ApiResult<T>.FromError(errorMessage, response.StatusCode);
                 }
             }
             catch (Exception ex)
@@ -163,7 +164,7 @@ namespace BelteLor.Classes
                 // Exceptions carry an HResult rather than an HTTP status, so the status in this
                 // error result and in GlobalHttpErrorCode is a negative HResult or similar, never
                 // a 4xx or 5xx, and callers must not treat it as an HTTP code.
-                return ApiResult<T>.FromError(ex.Message, (HttpStatusCode)_varGlobals.GlobalHttpErrorCode);
+                return ApiResult<T>.FromError(ex.Message, (HttpStatusCode)ex.HResult);
             }
         }
 

@@ -53,6 +53,7 @@ namespace BelteLor.Classes
 
             using (LogContext.PushProperty("RequestId", requestId))
             {
+                HttpResponseMessage? response = null;
                 try
                 {
                     if (!isHealth)
@@ -84,7 +85,7 @@ namespace BelteLor.Classes
                     // The timer starts after body buffering, so the elapsed time covers only the
                     // downstream send.
                     var sw = Stopwatch.StartNew();
-                    var response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
+                    response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
                     sw.Stop();
 
                     var code = (int)response.StatusCode;
@@ -155,10 +156,10 @@ namespace BelteLor.Classes
                 catch (Exception ex)
                 {
                     Log.Error(ex, "LoggingHandler - SendAsync {Uri} {Message}", requestUri, ex.Message);
-                    return new HttpResponseMessage(System.Net.HttpStatusCode.InternalServerError)
-                    {
-                        Content = new StringContent("An unexpected error occurred while processing the request.")
-                    };
+                    // The caller gets the failure itself (cancellation, network or timeout), and a
+                    // response already received is released.
+                    response?.Dispose();
+                    throw;
                 }
             }
         }
