@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -85,6 +86,7 @@ namespace BelteLor
 
         private readonly Font _ttHeaderFont = new Font("Segoe UI", 9.5f, FontStyle.Bold);
         private readonly Font _ttBodyFont = new Font("Consolas", 9f, FontStyle.Regular);
+        private readonly Font _rowBoldFont = new Font("Consolas", 8, FontStyle.Bold);
 
         // Constructor
         public FrmData(VarGlobalsService varGlobals, SubsFunctions subsFunctions, HttpRequestsClient httpRequestsClient, string? initialMenuFilter = null)
@@ -149,7 +151,11 @@ namespace BelteLor
                 this.dgvDietMenuData.CellBeginEdit += (object? _, DataGridViewCellCancelEventArgs e) => { e.Cancel = true; };
                 await LoadData();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "Error al cargar datos: {Msg}", ex.Message);
+                UiMessageService.ShowError("Error al cargar datos: " + ex.Message);
+            }
         }
 
         // Cargar datos
@@ -487,7 +493,7 @@ namespace BelteLor
                         cell.Style.BackColor = Color.LightCoral;
                         cell.Style.ForeColor = Color.Black;
                         // One empty day makes the whole row bold.
-                        row.DefaultCellStyle.Font = new Font("Consolas", 8, FontStyle.Bold);
+                        row.DefaultCellStyle.Font = _rowBoldFont;
                     }
 
                 }
@@ -503,7 +509,7 @@ namespace BelteLor
                 {
                     row.DefaultCellStyle.BackColor = Color.LightCoral;
                     row.DefaultCellStyle.ForeColor = Color.Black;
-                    row.DefaultCellStyle.Font = new Font("Consolas", 8, FontStyle.Bold);
+                    row.DefaultCellStyle.Font = _rowBoldFont;
                 }
             }
         }
@@ -628,11 +634,9 @@ namespace BelteLor
             if (_validPlus == null || _validPlus.Count == 0)
                 return true; // si no cargó catálogo, no bloqueamos por esto
 
-            foreach (DataGridViewRow row in dgvDietMenuData.Rows)
+            // Every row in memory is checked, not only those the filters show, since all are saved.
+            foreach (var dm in _gridRows)
             {
-                if (row.IsNewRow) continue;
-                if (row.DataBoundItem is not DietMenuRow dm) continue;
-
                 var rowKey = BuildRowKey(dm.Menu, dm.Dieta, dm.Comida);
 
                 if (!_rowPlusLookup.TryGetValue(rowKey, out var plusByDay) || plusByDay == null)
@@ -727,8 +731,17 @@ namespace BelteLor
                             .SelectMany(m => m.Diets)
                             .FirstOrDefault(d => d.Id == rowObj.Id);
 
+                        // A day whose cell still shows the stored list keeps that list whole, with
+                        // all its codes and quantities; only days typed anew are rebuilt.
                         if (dietToUpdate != null)
-                            dietToUpdate.PlusByDay = BuildPlusFromRow(rowObj);
+                        {
+                            var rebuilt = BuildPlusFromRow(rowObj);
+                            foreach (var day in rebuilt.Keys.ToList())
+                                if (dietToUpdate.PlusByDay.TryGetValue(day, out var stored)
+                                    && ToGridCell(dietToUpdate.PlusByDay, day) == (typeof(DietMenuRow).GetProperty(day, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance)?.GetValue(rowObj) as string ?? ""))
+                                    rebuilt[day] = stored;
+                            dietToUpdate.PlusByDay = rebuilt;
+                        }
                     }
                 }
 
@@ -832,7 +845,11 @@ namespace BelteLor
                 int actualizados = combinacionesModificadas.Sum(menu => menu.Diets.Count(d => d.Id > 0));
 
                 // Success is reported if any post returned data, even when other menus failed.
-                if (resultados.Count > 0)
+                if (combinacionesModificadas.Count == 0)
+                {
+                    UiMessageService.ShowInfo("No hay cambios que guardar.");
+                }
+                else if (resultados.Count > 0)
                 {
                     UiMessageService.ShowInfo(
                         $"Cambios enviados correctamente al servidor.\n\n" +

@@ -427,8 +427,6 @@ namespace BelteLor
                     txbDayPluQty.Clear();
                     txbDayPluName.Clear();
 
-                    // The flag is lowered only on success, so after a failed save it stays set
-                    // until something else clears it.
                     _isLoadingDetails = false;
 
                     RefreshPaintSetsFromCurrentMenuDetails();
@@ -436,6 +434,11 @@ namespace BelteLor
 
                     // 3.4) Continuar capturando usando NOMBRES
                     ContinueCaptureIfEnabled(dietIdBefore, mealNameBefore);
+                }
+                else
+                {
+                    // A failed save lowers the flag too, so detail selection reloads again.
+                    _isLoadingDetails = false;
                 }
             }
             catch (Exception ex)

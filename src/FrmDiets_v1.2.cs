@@ -89,9 +89,10 @@ namespace BelteLor
                 }
 
                 // If the menu post failed or returned no rows, savedDietMenu is still the empty
-                // instance made above. Its DietMenuId is then the default, and the detail is still
-                // sent with that id.
+                // instance made above, with no id: the detail is not sent without its menu.
                 int dietmenuid = savedDietMenu.DietMenuId;
+                if (dietmenuid == 0)
+                    throw new InvalidOperationException(postDietMenuResponse.ErrorMessage ?? "el servidor no devolvió el menú");
 
                 // A false result clears both the header and the detail inputs. A true result has
                 // already cleared the detail inside SaveDietMenuDetail.
@@ -572,7 +573,7 @@ namespace BelteLor
             {
                 lbl.ForeColor = Color.Blue;
                 // A new Font is made from the current one. The stored original font is what puts
-                // it back.
+                // it back, and ResetLabelColors releases this one.
                 lbl.Font = new Font(lbl.Font, FontStyle.Bold);
             }
         }
@@ -612,7 +613,10 @@ namespace BelteLor
 
                     if (_originalLabelFont.ContainsKey(lbl.Name))
                     {
+                        // The highlight font made in PaintLabelColors is released once replaced.
+                        var highlight = lbl.Font;
                         lbl.Font = _originalLabelFont[lbl.Name];
+                        if (!ReferenceEquals(highlight, lbl.Font)) highlight.Dispose();
                     }
                 }
 

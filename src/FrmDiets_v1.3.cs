@@ -279,9 +279,10 @@ namespace BelteLor
 
                 if (!string.IsNullOrWhiteSpace(qtyText))
                 {
-                    // Tries invariant format first ("1.5"), then the current culture ("1,5"); a
-                    // failed parse leaves 0, which becomes 1 below.
-                    if (!decimal.TryParse(qtyText, NumberStyles.Number, CultureInfo.InvariantCulture, out qty))
+                    // Tries invariant format first ("1.5", no thousands separator, so "1,5" is not
+                    // read as 15), then the current culture ("1,5"); a failed parse leaves 0, which
+                    // becomes 1 below.
+                    if (!decimal.TryParse(qtyText, NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out qty))
                         decimal.TryParse(qtyText, NumberStyles.Number, CultureInfo.CurrentCulture, out qty);
 
                     if (qty <= 0) qty = 1;
@@ -329,7 +330,9 @@ namespace BelteLor
                         "Validación",
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Warning);
-                    LoadDayToGrid(_selectedDay);
+                    // Queued, so it runs once the grid handler that got here has lowered the sync
+                    // flag, which would otherwise make LoadDayToGrid return at once.
+                    BeginInvoke(new Action(() => LoadDayToGrid(_selectedDay)));
                     return;
                 }
             }

@@ -501,7 +501,7 @@ namespace BelteLor
             this.txbPluFilterRoot.TextChanged += new System.EventHandler(txbPluFilterRoot_TextChanged);
             this.txbPluFilterRoot.KeyPress += new System.Windows.Forms.KeyPressEventHandler(txbPluFilterRoot_KeyPress);
             this.txbPluFilterName.Location = new System.Drawing.Point(49, 413);
-            this.txbPluFilterName.MaxLength = 5;
+            this.txbPluFilterName.MaxLength = 120;
             this.txbPluFilterName.Name = "txbPluFilterName";
             this.txbPluFilterName.Size = new System.Drawing.Size(263, 23);
             this.txbPluFilterName.TabIndex = 10;

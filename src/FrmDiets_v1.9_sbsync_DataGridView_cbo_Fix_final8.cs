@@ -61,20 +61,27 @@ public partial class FrmDiets_v1 : Form
                 if (menus is null || menus.Count <= 0) return;
 
                 // These flags are raised before the grids change so that selection and binding
-                // handlers stay quiet. Every early return after this point has to clear them
-                // again.
+                // handlers stay quiet. The finally block clears them again.
                 _isLoading = true;
                 _isLoadingDetails = true;
 
                 AssistDietMenu savedDietMenu = created.Data.First();
+
+                // The new menu exists on the server from here on, so it goes into the local table
+                // whether or not the source has details to copy.
+                DataRow newRow = ((DataTable)_varGlobals.BsCatDietMenus.DataSource).NewRow();
+                newRow["DietMenuId"] = savedDietMenu.DietMenuId;
+                newRow["DietMenuName"] = savedDietMenu.DietMenuName;
+                newRow["DietMenuDescription"] = savedDietMenu.DietMenuDescription;
+                newRow["DietMenuIsEnabled"] = savedDietMenu.DietMenuIsEnabled;
+                ((DataTable)_varGlobals.BsCatDietMenus.DataSource).Rows.Add(newRow);
 
 
 
                 var detailsResult = await _httpRequestsClient.GetDietMenuDetailsAsync(idOriginal);
                 if (!detailsResult.Success) throw new InvalidOperationException("API PDV no disponible");
                 var details = detailsResult.Data;
-                // If the source has no details, the new menu already exists on the server but is
-                // not added to the local table.
+                // If the source has no details, the new menu stays empty.
                 if (details is null || details.Count <= 0)
                 {
                     _isLoading = false;
@@ -95,13 +102,6 @@ public partial class FrmDiets_v1 : Form
                     _isLoadingDetails = false;
                     return;
                 }
-
-                DataRow newRow = ((DataTable)_varGlobals.BsCatDietMenus.DataSource).NewRow();
-                newRow["DietMenuId"] = savedDietMenu.DietMenuId;
-                newRow["DietMenuName"] = savedDietMenu.DietMenuName;
-                newRow["DietMenuDescription"] = savedDietMenu.DietMenuDescription;
-                newRow["DietMenuIsEnabled"] = savedDietMenu.DietMenuIsEnabled;
-                ((DataTable)_varGlobals.BsCatDietMenus.DataSource).Rows.Add(newRow);
 
                 // Each diet is copied with its own PlusByDay from ClonePlus, so the list kept in
                 // memory does not share day lists with the response.
@@ -147,6 +147,10 @@ public partial class FrmDiets_v1 : Form
             catch (Exception ex) { Log.Error(ex, "DuplicateDietMenu - {ex}", ex.Message); }
             finally
             {
+                // A failed request or table update lowers the loading flags too.
+                _isLoading = false;
+                _isLoadingDetails = false;
+
                 // The loading form is closed on its own UI thread.
                 if (loadingForm.InvokeRequired)
                 {

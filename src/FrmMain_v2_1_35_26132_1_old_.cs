@@ -225,7 +225,9 @@ public partial class FrmMain : Form
             }
 
             // **-------   CREAR/ACTUALIZAR MENÚ DE DIETA DEL DÍA   -------** //
-            _ = await SaveDietMenuSchedule(dietmenuscheduleid, start, end, enabled);
+            // A refused save keeps the selections, and with them the inputs, as they were.
+            if (!await SaveDietMenuSchedule(dietmenuscheduleid, start, end, enabled))
+                return;
 
             // BORRAR SELECCIONES DE DGV
             dgvDietMenus.ClearSelection();
@@ -266,6 +268,10 @@ public partial class FrmMain : Form
 
             // POST A WEBAPI ASSISTCONTROLLER
             var response = await _httpRequestsClient.PostDietMenuSchedulesCatalogAsync(plan);
+
+            // A failed post or one with no data is reported like an error, and the inputs stay.
+            if (response.Success is not true || response.Data is not { Count: > 0 })
+                throw new InvalidOperationException(response.ErrorMessage ?? "el servidor no devolvió la programación");
 
             // RESPUESTA OBTENIDA DESDE WEBAPI, REASIGNAR DataTable A DGV
             if (response.Success is true)
@@ -325,8 +331,7 @@ public partial class FrmMain : Form
             dgvDietMenuSchedules.ClearSelection();
             dgvDietMenus.ClearSelection();
 
-            // True is returned even when the web service reports failure or sends no data; only a
-            // thrown exception yields false.
+            // True only when the web service saved the record and sent it back.
             return true;
         }
         catch (Exception ex)
@@ -386,9 +391,10 @@ public partial class FrmMain : Form
 
         // Missing dates fall back to a seven day range starting today, the same default used when
         // clearing.
-        DateTime start = (DateTime)(dgvrow.Cells[4].Value ?? DateTime.Today);
-        DateTime end = (DateTime)(dgvrow.Cells[5].Value ?? DateTime.Today.AddDays(6));
-        var enabled = (int)(dgvrow.Cells[6].Value ?? 1);
+        // A bound empty cell holds DBNull, which takes the fallback too.
+        DateTime start = dgvrow.Cells[4].Value is DateTime s ? s : DateTime.Today;
+        DateTime end = dgvrow.Cells[5].Value is DateTime en ? en : DateTime.Today.AddDays(6);
+        var enabled = dgvrow.Cells[6].Value is int i ? i : 1;
 
         // HABILITAR CONTROLES
         dtpStart.Enabled = true;
@@ -732,12 +738,13 @@ public partial class FrmMain : Form
                     }
                 }
 
-                // If the call throws, execution jumps to the catch and this reset is skipped.
                 _isLoading = false;
             }
         }
         catch (Exception ex)
         {
+            // A failed delete leaves the selection handlers working again.
+            _isLoading = false;
             if (IsSilentMode == false && _varGlobals.GlobalStartMinimized == false)
                 System.Windows.Forms.MessageBox.Show(ex.Message);
 
