@@ -45,6 +45,7 @@ public class AccountAndConfigurationTests
             Ui.Field<ComboBox>(main, "cmbPos").SelectedValue = "01";
             // A stored waiter that the catalog lacks shows the default one, not the first.
             saved["Server"] = "9999";
+            saved["PdvWebApiKey"] = "clave-del-pdv";
             File.WriteAllText(Path.Combine(app.Root, "data", "settings.json"), saved.ToString());
             app.ReloadConfiguration();
             Ui.Call(main, "btnReadCfg_Click", main, EventArgs.Empty);
@@ -54,6 +55,11 @@ public class AccountAndConfigurationTests
             Assert.Equal("0001", Ui.Field<ComboBox>(main, "cmbServer").SelectedValue);
             Assert.True(Ui.Field<CheckBox>(main, "chkUseMod").Checked);
             Assert.True(app.Globals.GlobalUseMods);
+
+            // The stored API key is read under the name it is saved under, so a save keeps it.
+            Ui.Answer("OK");
+            Ui.Call(main, "btnSaveCfg_Click", main, EventArgs.Empty);
+            Assert.Equal("clave-del-pdv", (string?)JObject.Parse(File.ReadAllText(Path.Combine(app.Root, "data", "settings.json")))["PdvWebApiKey"]);
         });
     }
 

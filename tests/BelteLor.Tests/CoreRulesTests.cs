@@ -33,6 +33,12 @@ public class SharedServicesTests
             => Task.FromResult(new HttpResponseMessage(_status) { Content = new StringContent(_body) });
     }
 
+    private sealed class RefusingHandler : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            => throw new HttpRequestException("Conexión rechazada");
+    }
+
     private static (SubsFunctions Subs, VarGlobalsService Globals) Create(HttpMessageHandler handler)
     {
         var globals = new VarGlobalsService();
@@ -90,5 +96,10 @@ public class SharedServicesTests
         Assert.False(globals.GlobalIsWebApiHealthy);
         Assert.Equal(400, globals.GlobalHttpErrorCode);
         Assert.Equal("filtro inválido", globals.GlobalHttpErrorMessage);
+
+        // A failure under the logging handler reaches the caller as itself, not as a made-up 500.
+        var (refused, refusedGlobals) = Create(new LoggingHandler(new VarGlobalsService()) { InnerHandler = new RefusingHandler() });
+        Assert.Null(await refused.FetchAssistOrdersAsync("DESAYUNO"));
+        Assert.Equal("Conexión rechazada", refusedGlobals.GlobalHttpErrorMessage);
     }
 }

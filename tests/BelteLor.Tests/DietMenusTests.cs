@@ -66,6 +66,21 @@ public class DietMenusTests
             Ui.Answer("Yes");
             await Ui.Handler(form, "btnDelDietMenuSchedule_Click");
             Assert.DoesNotContain((await app.Api.GetDietMenuSchedulesCatalogAsync()).Data!, s => s.DietMenuScheduleId == added.DietMenuScheduleId);
+
+            // An update the service refuses (the schedule is gone there) keeps what was on screen.
+            grid.ClearSelection();
+            Row(grid, 1).Selected = true;
+            await Task.Delay(500);
+            Assert.True((await app.Api.DeleteDietMenuSchedulesCatalogAsync("1")).Success);
+            await Ui.Handler(form, "btnAddSchedule_Click");
+            Assert.Equal("1", Ui.Field<Label>(form, "lblDietMenuScheduleId").Text);
+
+            // A row whose dates are empty in the bound table takes the default week.
+            var table = (DataTable)((BindingSource)grid.DataSource).DataSource;
+            table.Rows.Add(99, "SIN FECHAS", 1, "MENU GENERAL", DBNull.Value, DBNull.Value, DBNull.Value);
+            grid.ClearSelection();
+            Row(grid, 99).Selected = true;
+            Assert.Equal((DateTime.Today, DateTime.Today.AddDays(6)), (dtpStart.Value.Date, dtpEnd.Value.Date));
             form.Dispose();
         });
     }
@@ -122,13 +137,21 @@ public class DietMenusTests
             dayPlus.ClearSelection();
             dayPlus.Rows[0].Selected = true;
             Ui.Call(frm, "MoveSelectedRow", 1);
-            await Ui.Handler(frm, "btnSaveDietDetail_Click", 2000);
+            // Where the decimal separator is a comma, "1,5" is one and a half.
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-ES");
+            try
+            {
+                dayPlus.Rows[0].Cells["Qty"].Value = "1,5";
+                await Ui.Handler(frm, "btnSaveDietDetail_Click", 2000);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
 
             var detail = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets
                 .Single(d => d.DietIdName == "BLANDA" && d.MealIdName == "COMIDA");
             var saved = detail.PlusByDay[day];
             Assert.Equal(new[] { "10009", "10005" }, saved.Select(p => p.Plu));
-            Assert.Equal(2m, saved[1].Quantity);
+            Assert.Equal((1.5m, 2m), (saved[0].Quantity, saved[1].Quantity));
             Assert.Equal(new[] { 1, 2 }, saved.Select(p => p.LineOrder));
             frm.Close();
 
@@ -195,6 +218,13 @@ public class DietMenusTests
             await Ui.Handler(frm, "btnDelDietMenu_Click", 2500);
             Assert.DoesNotContain((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU INVIERNO");
             Assert.Contains((await app.Api.GetDietMenuAsync()).Data!, m => m.DietMenuName == "MENU GENERAL");
+
+            // Saved again under its deleted id, the menu is refused; its detail is not sent under
+            // no menu, and the typed name stays for another try.
+            Ui.Field<Label>(frm, "lblDietMenuId").Text = created.DietMenuId.ToString();
+            Ui.Field<TextBox>(frm, "txbDietMenuName").Text = "MENU INVIERNO";
+            await Ui.Handler(frm, "btnSaveDietMenu_Click");
+            Assert.Equal("MENU INVIERNO", Ui.Field<TextBox>(frm, "txbDietMenuName").Text);
             frm.Close();
         });
     }
@@ -330,6 +360,38 @@ public class DietMenusTests
             Assert.Contains("INCOMPLETA+INVALIDA", row);
             Assert.Contains("12345", row);
             Assert.Equal(11, lines.Skip(1).Count(l => l.Split(',')[10] == "OK"));
+        });
+    }
+
+    [Fact]
+    public void ScheduleView_SaveKeepsStoredDaysWhole_AndChecksTheRowsAFilterHides()
+    {
+        Ui.Run(async () =>
+        {
+            using var app = await AppHarness.StartAsync();
+            async Task<string> Stored() => Newtonsoft.Json.JsonConvert.SerializeObject((await app.Api.GetDietMenuDetailsAsync("1")).Data);
+            var main = await app.MainFormAsync();
+            await Ui.Handler(main, "BtnShowDietMenuSchedule_Click", 3000);
+            var view = Application.OpenForms.OfType<FrmData>().Single();
+
+            // With nothing changed nothing is posted, and the days keep all their PLUs.
+            var before = await Stored();
+            var said = "";
+            Ui.AnswerMessage(text => said = text);
+            await Ui.CallAsync(view, "GuardarCambiosAsync");
+            Assert.Equal("No hay cambios que guardar.", said);
+            Assert.Equal(before, await Stored());
+
+            // An unknown PLU in a complete row, hidden by "solo incompletos", still stops the save.
+            var detail = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single();
+            detail.Diets = detail.Diets.Where(d => d.DietIdName == "NORMAL" && d.MealIdName == "DESAYUNO").ToList();
+            detail.Diets[0].PlusByDay["mon"][0].Plu = "12345";
+            Assert.True((await app.Api.PostDietMenuDetailAsync(detail)).Success);
+            await Ui.CallAsync(view, "LoadData");
+            Ui.Field<CheckBox>(view, "chkSoloIncompletos").Checked = true;
+            var withUnknown = await Stored();
+            await Ui.CallAsync(view, "GuardarCambiosAsync");
+            Assert.Equal(withUnknown, await Stored());
         });
     }
 

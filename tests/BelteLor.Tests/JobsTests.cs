@@ -44,10 +44,17 @@ public class JobsTests
         var tokenStore = new DpapiTokenStore(NullLogger<DpapiTokenStore>.Instance);
         await tokenStore.ClearAsync();
 
+        // The program is installed in a folder of its own and started from another one, as a
+        // scheduled task does: it reads appsettings.json beside itself.
         var root = Path.Combine(Path.GetTempPath(), "beltelor-run-" + Guid.NewGuid().ToString("N"));
         var exeDir = AppDomain.CurrentDomain.BaseDirectory;
-        var exe = Path.Combine(exeDir, "BelteLor.exe");
-        Directory.CreateDirectory(root);
+        var exe = Path.Combine(root, "BelteLor.exe");
+        foreach (var file in Directory.GetFiles(exeDir, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(root, file.Substring(exeDir.TrimEnd('/').Length + 1));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy)!);
+            File.Copy(file, copy);
+        }
         File.WriteAllText(Path.Combine(root, "appsettings.json"),
             $"{{ \"RootDataPath\": \"{root}/\", \"PdvWebApiUrl\": \"{PdvUrl}\" }}");
         File.WriteAllText(Path.Combine(root, "settings.json"),
@@ -55,7 +62,7 @@ public class JobsTests
 
         void Run()
         {
-            var psi = new ProcessStartInfo("mono", $"\"{exe}\" /meal:COMIDA /sendorders /minimized") { WorkingDirectory = root, UseShellExecute = false };
+            var psi = new ProcessStartInfo("mono", $"\"{exe}\" /meal:COMIDA /sendorders /minimized") { WorkingDirectory = Path.GetTempPath(), UseShellExecute = false };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             using var process = Process.Start(psi)!;
             Assert.True(process.WaitForExit(120_000), "the unattended run did not close by itself");

@@ -129,7 +129,9 @@ public class OrdersTests
             grid.ClearSelection();
             foreach (var r in grid.Rows.Cast<DataGridViewRow>().Where(r => Cell(r, "Cuarto") is "101" or "102")) r.Selected = true;
 
-            // Room 102's diet is not on the menu: it has no PLU and is not sent.
+            // Room 102's diet is not on the menu: it has no PLU and is not sent. A catalog price
+            // left empty is sent as 0.
+            app.Globals.idxCatPlus!["10001"][3] = DBNull.Value;
             Ui.Answer("OK");
             await Ui.Handler(main, "btnSendToApi_Click", 2500);
 
@@ -231,6 +233,16 @@ public class OrdersTests
             Assert.All(rows, r => Assert.Equal("COMIDA", Cell(r, "TipoAlimento")));
             Assert.Equal("COMIDA", Ui.Field<Label>(main, "lblMeal").Text);
             Assert.Equal(saved, Directory.GetFiles(folder).Length);
+
+            // A file that is no snapshot is reported to the user.
+            var broken = Path.Combine(app.Root, "roto.json");
+            File.WriteAllText(broken, "{ no es json");
+            app.Globals.GlobalStartMinimized = false;
+            var said = "";
+            Ui.Answer(ChooseFile(broken, "Open"));
+            Ui.AnswerMessage(text => said = text);
+            await Ui.Handler(main, "btnReadFile_Click", 2500);
+            Assert.Contains("Error en lectura de ordenes", said);
         });
     }
 }
