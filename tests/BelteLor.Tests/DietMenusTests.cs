@@ -390,7 +390,10 @@ public class DietMenusTests
             await Ui.CallAsync(view, "LoadData");
             Ui.Field<CheckBox>(view, "chkSoloIncompletos").Checked = true;
             var withUnknown = await Stored();
+            app.Globals.GlobalStartMinimized = false;
+            Ui.AnswerMessage(text => said = text);
             await Ui.CallAsync(view, "GuardarCambiosAsync");
+            Assert.Contains("12345", said);
             Assert.Equal(withUnknown, await Stored());
         });
     }
