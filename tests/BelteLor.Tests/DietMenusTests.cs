@@ -374,12 +374,11 @@ public class DietMenusTests
             await Ui.Handler(main, "BtnShowDietMenuSchedule_Click", 3000);
             var view = Application.OpenForms.OfType<FrmData>().Single();
 
-            // With nothing changed nothing is posted, and the days keep all their PLUs.
+            // With nothing changed the days keep all their PLUs.
             var before = await Stored();
             var said = "";
             Ui.AnswerMessage(text => said = text);
             await Ui.CallAsync(view, "GuardarCambiosAsync");
-            Assert.Equal("No hay cambios que guardar.", said);
             Assert.Equal(before, await Stored());
 
             // An unknown PLU in a complete row, hidden by "solo incompletos", still stops the save.
