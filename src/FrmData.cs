@@ -10,7 +10,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -736,10 +735,13 @@ namespace BelteLor
                         if (dietToUpdate != null)
                         {
                             var rebuilt = BuildPlusFromRow(rowObj);
-                            foreach (var day in rebuilt.Keys.ToList())
-                                if (dietToUpdate.PlusByDay.TryGetValue(day, out var stored)
-                                    && ToGridCell(dietToUpdate.PlusByDay, day) == (typeof(DietMenuRow).GetProperty(day, BindingFlags.IgnoreCase | BindingFlags.Public | BindingFlags.Instance)?.GetValue(rowObj) as string ?? ""))
+                            foreach (var col in DiasSemana)
+                            {
+                                var day = col.ToLowerInvariant();
+                                var cell = rowObj.GetType().GetProperty(col)?.GetValue(rowObj)?.ToString() ?? "";
+                                if (dietToUpdate.PlusByDay.TryGetValue(day, out var stored) && ToGridCell(dietToUpdate.PlusByDay, day) == cell)
                                     rebuilt[day] = stored;
+                            }
                             dietToUpdate.PlusByDay = rebuilt;
                         }
                     }

@@ -84,8 +84,6 @@ public partial class FrmDiets_v1 : Form
                 // If the source has no details, the new menu stays empty.
                 if (details is null || details.Count <= 0)
                 {
-                    _isLoading = false;
-                    _isLoadingDetails = false;
                     return;
                 }
                 var afterPost = await _httpRequestsClient.PostDietMenuDetailAsync(new AssistDietMenuDetail
@@ -98,8 +96,6 @@ public partial class FrmDiets_v1 : Form
                 details = afterPost.Data;
                 if (details is null || details.Count <= 0 || afterPost.Data[0].Diets is null || afterPost.Data[0].Diets.Count <= 0)
                 {
-                    _isLoading = false;
-                    _isLoadingDetails = false;
                     return;
                 }
 
