@@ -4,10 +4,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BelteLor.Classes;
 
-using System.Drawing;
-
-using System.Windows.Forms;
-
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

@@ -2,7 +2,6 @@ using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.VisualBasic.CompilerServices;
 using Serilog;
-using BelteLor.Interfaces;
 
 namespace BelteLor.Classes;
 

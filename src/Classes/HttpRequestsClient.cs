@@ -1,18 +1,11 @@
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using BelteLor.Models;
-using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
 using System.Runtime.Versioning;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace BelteLor.Classes
 {

@@ -1,10 +1,6 @@
 using Microsoft.Extensions.Logging;
-using System;
 using System.Net;
-using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace BelteLor.Classes
 {

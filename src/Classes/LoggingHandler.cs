@@ -1,14 +1,8 @@
 using Newtonsoft.Json.Linq;
 using Serilog;
 using Serilog.Context;
-using Serilog.Core;
-using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net.Http;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace BelteLor.Classes
 {

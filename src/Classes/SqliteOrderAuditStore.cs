@@ -1,11 +1,6 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 
 using static BelteLor.Classes.HttpRequestsClient;
 
@@ -14,9 +9,6 @@ using Microsoft.Data.Sqlite;
 using Newtonsoft.Json;
 
 using Serilog;
-
-using BelteLor.Interfaces;
-using BelteLor.Models;
 
 namespace BelteLor.Classes;
 

@@ -1,11 +1,8 @@
-using System.Collections;
 using System.ComponentModel;
 using System.Data;
 using FastMember;
 using Microsoft.VisualBasic.CompilerServices;
-using Newtonsoft.Json;
 using Serilog;
-using BelteLor.Models;
 
 namespace BelteLor.Classes
 {

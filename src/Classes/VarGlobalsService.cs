@@ -1,8 +1,6 @@
-using System.ComponentModel;
 using System.Data;
 using System.Reflection;
 using Newtonsoft.Json;
-using BelteLor.Models;
 
 namespace BelteLor.Classes
 {

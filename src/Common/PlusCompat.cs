@@ -1,5 +1,3 @@
-using BelteLor.Models;
-
 namespace BelteLor.Common;
 
 /// <summary>

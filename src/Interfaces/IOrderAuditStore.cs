@@ -1,4 +1,3 @@
-using BelteLor.Models;
 using static BelteLor.Classes.HttpRequestsClient;
 
 namespace BelteLor.Interfaces;
