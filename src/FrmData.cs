@@ -1,18 +1,9 @@
 using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Models;
-using System;
-using System.CodeDom;
 using System.ComponentModel;
 using System.Data;
 using System.Diagnostics;
-using System.Drawing;
-using System.Globalization;
-using System.Linq;
-using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
-using System.Windows.Forms;
 
 
 namespace BelteLor

@@ -1,16 +1,7 @@
-using FastMember;
-using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Models;
-using System;
-using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
-using System.Drawing;
 using System.Globalization;
-using System.Linq;
 using System.Media;
-using System.Windows.Forms;
 
 namespace BelteLor
 {

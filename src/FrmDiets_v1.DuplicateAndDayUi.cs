@@ -1,10 +1,7 @@
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
-using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Models;
 using System.Data;
-using System.Drawing.Printing;
 
 
 namespace BelteLor;

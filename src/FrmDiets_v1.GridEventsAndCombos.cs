@@ -1,12 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Drawing;
-using System.Linq;
-using System.Windows.Forms;
-using Microsoft.Data.Sqlite;
 using BelteLor.Classes;
-using BelteLor.Models;
 
 namespace BelteLor
 {

@@ -1,16 +1,6 @@
-using Microsoft.Data.SqlClient;
-using FastMember;
-using Newtonsoft.Json;
-using Polly;
 using Serilog;
-using Serilog.Exceptions;
-using Serilog.Sinks.File;
 using System.Data;
-using BelteLor.Classes;
-using BelteLor.Models;
-using ComboBox = System.Windows.Forms.ComboBox;
 using DataGridView = System.Windows.Forms.DataGridView;
-using JsonSerializer = System.Text.Json.JsonSerializer;
 using UI = BelteLor.Classes.UiMessageService;
 
 

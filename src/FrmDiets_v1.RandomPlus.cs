@@ -1,11 +1,5 @@
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Windows.Forms;
-using Newtonsoft.Json.Linq;
 using BelteLor.Common;
-using BelteLor.Models;
 
 namespace BelteLor;
 

@@ -1,10 +1,7 @@
 using System.Data;
 using System.Diagnostics;
-using System.Drawing;
-using Microsoft.VisualBasic;
 using Serilog;
 using BelteLor.Common;
-using BelteLor.Models;
 
 namespace BelteLor
 {

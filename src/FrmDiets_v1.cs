@@ -1,7 +1,5 @@
 using System.Data;
-using Newtonsoft.Json;
 using BelteLor.Classes;
-using BelteLor.Models;
 
 namespace BelteLor
 {

@@ -1,11 +1,6 @@
 using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Models;
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Windows.Forms;
 
 namespace BelteLor
 {

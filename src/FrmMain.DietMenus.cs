@@ -1,16 +1,6 @@
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Net.Http;
-using System.Threading.Tasks;
-using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json;
 using Serilog;
-using BelteLor.Classes;
-using BelteLor.Models;
-using Label = System.Windows.Forms.Label;
 
 
 namespace BelteLor;
