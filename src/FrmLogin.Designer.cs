@@ -106,7 +106,7 @@ namespace BelteLor
             btnDebug.TabIndex = 6;
             btnDebug.Text = "adminuser";
             btnDebug.UseVisualStyleBackColor = true;
-            btnDebug.Click += button1_Click;
+            btnDebug.Click += btnDebug_Click;
             // 
             // BtnConfig
             // 

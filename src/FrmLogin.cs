@@ -101,7 +101,7 @@ namespace BelteLor
             Close();
         }  
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnDebug_Click(object sender, EventArgs e)
         {
             TxbUsername.Text = "adminuser";
             TxbPassword.Text = "<ADMIN_PASSWORD>";

@@ -1,4 +1,3 @@
-using BelteLor.Classes;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using System.Data;

@@ -1,16 +1,6 @@
-using FastMember;
-using Microsoft.Data.SqlClient;
-using Newtonsoft.Json;
-using Polly;
 using Serilog;
-using BelteLor.Classes;
-using BelteLor.Models;
 using System.Data;
-using System.Drawing;
 using System.Globalization;
-using System.Runtime.InteropServices;
-using System.Security.Principal;
-using System.Text.Json;
 
 namespace BelteLor
 {

@@ -1,27 +1,6 @@
-using System;
-using System.Buffers;
-using System.Collections.Concurrent;
 using System.Data;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Net.NetworkInformation;
-using System.Net.Security;
-using System.Runtime.CompilerServices;
-using System.Runtime.ExceptionServices;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using Microsoft.Data.Sqlite;
-using Microsoft.VisualBasic;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
-using QuestPDF.Fluent;
-using QuestPDF.Helpers;
-using QuestPDF.Infrastructure;
-using BelteLor.Models;
 using Serilog;
-using Image = QuestPDF.Infrastructure.Image;
 
 namespace BelteLor
 {

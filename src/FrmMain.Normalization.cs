@@ -1,11 +1,6 @@
-using BelteLor.Classes;
-using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
-using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 
 namespace BelteLor
 {

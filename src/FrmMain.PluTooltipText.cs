@@ -1,14 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Text;
-using System.Windows.Forms;
-using Microsoft.Data.Sqlite;
-using System.Globalization;
-using BelteLor.Classes;
-using QuestPDF.Fluent;
-using QuestPDF.Infrastructure;
 
 namespace BelteLor
 {

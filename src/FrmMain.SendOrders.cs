@@ -1,22 +1,8 @@
-using Microsoft.Data.Sqlite;
-using Microsoft.Data.SqlClient;
-using Newtonsoft.Json;
-using QuestPDF.Fluent;
-using QuestPDF.Infrastructure;
 using Serilog;
 using BelteLor.Classes;
 using BelteLor.Common;
-using BelteLor.Models;
-using System;
-using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using static System.Collections.Specialized.BitVector32;
 
 namespace BelteLor;
 

@@ -1,16 +1,8 @@
 using Newtonsoft.Json;
 using Serilog;
 using BelteLor.Common;
-using BelteLor.Models;
-using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
-using System.Drawing;
-using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
-using System.Windows.Forms;
 
 namespace BelteLor
 {

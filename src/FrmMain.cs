@@ -1,11 +1,7 @@
-using Microsoft.Data.SqlClient;
-using Polly;
 using Serilog;
 using BelteLor.Classes;
-using BelteLor.Models;
 using System.Collections.Concurrent;
 using System.Data;
-using System.Net.Http.Headers;
 
 namespace BelteLor
 {

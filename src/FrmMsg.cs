@@ -1,7 +1,3 @@
-using System;
-using System.Drawing;
-using System.Windows.Forms;
-
 namespace BelteLor {
     public class FrmMsg : Form
     {

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Polly;
@@ -7,7 +6,6 @@ using Polly.Extensions.Http;
 using Serilog;
 using Serilog.Exceptions;
 using BelteLor.Classes;
-using BelteLor.Interfaces;
 
 namespace BelteLor;
 
