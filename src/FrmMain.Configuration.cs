@@ -287,10 +287,10 @@ namespace BelteLor
 
             // Reset first, so that a failed fetch leaves an empty table rather than the previous
             // catalog.
-            _varGlobals.dtTpo = new DataTable();
+            _varGlobals.DtCatSalesTypes = new DataTable();
             try
             {
-                _varGlobals.dtTpo = await _subsFunctions.FetchSalesTypeCatalogAsync();
+                _varGlobals.DtCatSalesTypes = await _subsFunctions.FetchSalesTypeCatalogAsync();
             }
             catch (Exception ex)
             {

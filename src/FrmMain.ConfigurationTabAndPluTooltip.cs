@@ -20,11 +20,11 @@ namespace BelteLor
                 return;
             }
 
-            _varGlobals.dtPos = new DataTable();
+            _varGlobals.DtCatTerminals = new DataTable();
 
             try
             {
-                _varGlobals.dtPos = await _subsFunctions.FetchTerminalsCatalogAsync();
+                _varGlobals.DtCatTerminals = await _subsFunctions.FetchTerminalsCatalogAsync();
             }
             catch (Exception ex)
             {
@@ -46,11 +46,11 @@ namespace BelteLor
                 return;
             }
 
-            _varGlobals.dtEmp = new DataTable();
+            _varGlobals.DtCatEmployees = new DataTable();
 
             try
             {
-                _varGlobals.dtEmp = await _subsFunctions.FetchEmployeesCatalogAsync();
+                _varGlobals.DtCatEmployees = await _subsFunctions.FetchEmployeesCatalogAsync();
             }
             catch (Exception ex)
             {
@@ -259,9 +259,9 @@ namespace BelteLor
 
         private void LoadCmbBoxes()
         {
-            BindSalesTypeCombo(cmbSalesType, _varGlobals.dtTpo, "Id_Des", "id");
-            BindSalesTypeCombo(cmbPos, _varGlobals.dtPos, "Id_Des", "id");
-            BindSalesTypeCombo(cmbServer, _varGlobals.dtEmp, "Id_Des", "id");
+            BindSalesTypeCombo(cmbSalesType, _varGlobals.DtCatSalesTypes, "Id_Des", "id");
+            BindSalesTypeCombo(cmbPos, _varGlobals.DtCatTerminals, "Id_Des", "id");
+            BindSalesTypeCombo(cmbServer, _varGlobals.DtCatEmployees, "Id_Des", "id");
 
             // Seleccionar por code
             SelectOrDefault(cmbSalesType, Convert.ToInt32(_salesType), "id");
@@ -299,9 +299,9 @@ namespace BelteLor
             }
         }
 
-        private void SelectOrDefault(ComboBox combo, int x, string columnName)
+        private void SelectOrDefault(ComboBox combo, int id, string columnName)
         {
-            var xString = x.ToString();
+            var idString = id.ToString();
             var defaultValue = "1";
 
             // Terminal and server ids are compared as zero-padded text because SelectedValue
@@ -309,17 +309,17 @@ namespace BelteLor
             // "0007".
             if (combo.Name == "cmbPos")
             {
-                xString = x.ToString().PadLeft(2, '0');
+                idString = id.ToString().PadLeft(2, '0');
                 defaultValue = "01";
             }
 
             if (combo.Name == "cmbServer")
             {
-                xString = x.ToString().PadLeft(4, '0');
+                idString = id.ToString().PadLeft(4, '0');
                 defaultValue = "0001";
             }
 
-            combo.SelectedValue = xString;
+            combo.SelectedValue = idString;
 
             // SelectedIndex stays -1 when no item has the requested value, so the fallbacks below
             // run in order: the default id, then the first item.
@@ -490,7 +490,7 @@ namespace BelteLor
                 };
 
 
-                var result = await _subsFunctions.PathUserDataAsync(req);
+                var result = await _subsFunctions.PatchUserDataAsync(req);
 
                 if (result != null)
                 {
@@ -898,9 +898,8 @@ namespace BelteLor
                     })
                     .ToList();
 
-                // Despite its name, extras is the full filtered count, base PLU included, unlike
-                // the "(+n)" in the cell.
-                var extras = filteredPlus.Count;
+                // The full filtered count, base PLU included, unlike the "(+n)" in the cell.
+                var plusCount = filteredPlus.Count;
 
                 // Optional title bar: cuarto  / concepto
                 string headerTitle = string.Join(" / ",
@@ -917,15 +916,15 @@ namespace BelteLor
 
                 // Header
                 string title =
-                    $"{headerTitle}  —  PLUs ({extras})  [{(includeMods ? "mods IN" : "mods OUT")}]";
+                    $"{headerTitle}  —  PLUs ({plusCount})  [{(includeMods ? "mods IN" : "mods OUT")}]";
 
                 // Tooltip final
                 var full = BuildPluTooltipTextPretty(title, rows);
 
                 // Example: 42 PLUs list 30 rows and end with "… y 12 más".
-                if (extras > 30)
+                if (plusCount > 30)
                 {
-                    full += Environment.NewLine + $"… y {extras - 30} más";
+                    full += Environment.NewLine + $"… y {plusCount - 30} más";
                 }
 
                 // BuildPluTooltipTextFromRow also saves the text here, but the timer sets it again

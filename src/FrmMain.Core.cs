@@ -255,7 +255,7 @@ public partial class FrmMain : Form
     /// <summary>
     /// Catálogo de PLUs vacío, con las columnas de PluV2.
     /// </summary>
-    private static DataTable CreateEmtyCatPlus()
+    private static DataTable CreateEmptyCatPlus()
     {
         var dt = new DataTable();
         foreach (var p in typeof(PluV2).GetProperties())

@@ -18,7 +18,7 @@ namespace BelteLor
             int Failed,
             IReadOnlyList<BulkResultItem<T>> Results);
 
-        // ====== Helpers de normalización (añade en FrmMain) ======
+        // Helpers de normalización
         private sealed class TupleStringComparer
             : IEqualityComparer<(string, string)>
         {
@@ -55,11 +55,11 @@ namespace BelteLor
             return names.FirstOrDefault() ?? "dietmenuid";
         }
 
-        private static string NormalizeText(string s, ref NormScope a)
+        private static string NormalizeText(string s, ref NormScope scope)
         {
             // Null, empty and whitespace-only input all give an empty string and are never cached.
             if (string.IsNullOrWhiteSpace(s)) return string.Empty;
-            if (a.normCache.TryGetValue(s, out var cached)) return cached;
+            if (scope.normCache.TryGetValue(s, out var cached)) return cached;
             // FormD splits accented letters into base plus mark, so dropping the NonSpacingMark
             // characters turns "DESAYUNÓ" into "DESAYUNO"; FormC then recombines whatever is left.
             var t = s.Trim().ToUpperInvariant().Normalize(NormalizationForm.FormD);
@@ -72,7 +72,7 @@ namespace BelteLor
             var n = sb.ToString().Normalize(NormalizationForm.FormC);
             // Results are cached under the raw input, so " Cena" and "cena" are normalized
             // separately but reach the same value.
-            a.normCache[s] = n;
+            scope.normCache[s] = n;
             return n;
         }
 
@@ -89,15 +89,15 @@ namespace BelteLor
         };
 
         // Comida activa por hora actual, sin llamadas a BD
-        private static string CurrentMealNorm(ref NormScope a, ref MealScope b)
+        private static string CurrentMealNorm(ref NormScope scope, ref MealScope meals)
         {
             // intenta por la caché horaria
-            var norm = !string.IsNullOrEmpty(b.currentMealByTime)
-                ? NormalizeText(b.currentMealByTime, ref a)
-                : (!string.IsNullOrEmpty(b.activeMealNorm) ? b.activeMealNorm : "");
+            var norm = !string.IsNullOrEmpty(meals.currentMealByTime)
+                ? NormalizeText(meals.currentMealByTime, ref scope)
+                : (!string.IsNullOrEmpty(meals.activeMealNorm) ? meals.activeMealNorm : "");
             // blindaje: acepta solo valores válidos o desayuno
-            return (norm == b.desayunoNorm || norm == b.comidaNorm || norm == b.cenaNorm)
-                ? norm : b.desayunoNorm;
+            return (norm == meals.desayunoNorm || norm == meals.comidaNorm || norm == meals.cenaNorm)
+                ? norm : meals.desayunoNorm;
         }
 
         //------------------------------------------------------//

@@ -4,12 +4,12 @@ namespace BelteLor
 {
     public partial class FrmMain : Form
     {
-        #region TooltipExample
+        #region Tooltip de PLUs
 
         // Prettify tooltip (aligned columns)
         private string BuildPluTooltipTextPretty(
     string header,
-    List<(string Plus, string CodPlu, string Qty, string Mod)> rows)
+    List<(string Plu, string Name, string Qty, string Mod)> rows)
         {
             // ajustá si cambiás anchos
             const int WPLU = 5;
@@ -36,10 +36,9 @@ namespace BelteLor
             {
                 // The code is not truncated either, so codes longer than 5 characters shift the
                 // rest of the row.
-                string codPlu = (it.Plus ?? "").Trim();
-                // The tuple's Plus field carries the code and CodPlu carries the name, so the name
-                // is cut to 35 columns with Trunc.
-                string nombre = Trunc((it.CodPlu ?? "").Trim(), WNOM);   // acá va NOMBRE
+                string codPlu = (it.Plu ?? "").Trim();
+                // The name is cut to 35 columns with Trunc.
+                string nombre = Trunc((it.Name ?? "").Trim(), WNOM);
                 // Only padded, never cut, so a quantity longer than 7 characters pushes the M
                 // column right.
                 string qty = (it.Qty ?? "0.00").PadLeft(WQTY);

@@ -87,13 +87,8 @@ namespace BelteLor
 						// result lists.
 						if (resultBulk.Success && resultBulk.Data is not null)
 						{
-							var res = resultBulk.Data;
-							var ok = res.Succeeded;          // p.ej. 201/200
-							var failed = res.Failed;
-							var okList = res.Results.Where(r => r.Status == 201).ToList();
-							var failList = res.Results.Where(r => r.Status != 201).ToList();
-							countDiets = ok;
-							countFailDiets = failed;
+							countDiets = resultBulk.Data.Succeeded;
+							countFailDiets = resultBulk.Data.Failed;
 						}
 					}
 					else if (pendientes.Count == 1 && !string.IsNullOrWhiteSpace(pendientes[0].dietname)) {
@@ -107,11 +102,11 @@ namespace BelteLor
 						};
 
 						// Este POST retorna ApiResult<List<AssistDiet>>
-						var timed = await _httpRequestsClient.PostDietCatalogAsync(payload);
+						var result = await _httpRequestsClient.PostDietCatalogAsync(payload);
 
-						if (timed.Success)
+						if (result.Success)
 						{
-							var respItems = timed.Data; // List<AssistDiet>
+							var respItems = result.Data; // List<AssistDiet>
 
 							if (respItems != null && respItems.Count > 0)
 							{
@@ -133,8 +128,8 @@ namespace BelteLor
 				// --- COMIDAS
 				if (_autoAddMeals)
 				{
-					var countDiets = 0;
-					var countFailDiets = 0;
+					var countFailMeals = 0;
+					var countMeals = 0;
 					var mealStatus = 0;
 					if (_enableNewMeals)
 					{
@@ -175,13 +170,8 @@ namespace BelteLor
 
 						if (resultBulk.Success && resultBulk.Data is not null)
 						{
-							var res = resultBulk.Data;
-							var ok = res.Succeeded;          // p.ej. 201/200
-							var failed = res.Failed;
-							var okList = res.Results.Where(r => r.Status == 201).ToList();
-							var failList = res.Results.Where(r => r.Status != 201).ToList();
-							countFailDiets = ok;
-							countDiets = failed;
+							countMeals = resultBulk.Data.Succeeded;
+							countFailMeals = resultBulk.Data.Failed;
 						}
 					}
 					else if (pendientes.Count == 1 && !string.IsNullOrWhiteSpace(pendientes[0].mealname)) {
@@ -195,23 +185,23 @@ namespace BelteLor
 						};
 
 						// Este POST retorna ApiResult<List<AssistMeal>>
-						var timed = await _httpRequestsClient.PostMealCatalogAsync(payload);
+						var result = await _httpRequestsClient.PostMealCatalogAsync(payload);
 
-						if (timed.Success)
+						if (result.Success)
 						{
-							var respItems = timed.Data; // List<AssistMeal>
+							var respItems = result.Data; // List<AssistMeal>
 
 							if (respItems != null && respItems.Count > 0)
 							{
-								countFailDiets++;
+								countMeals++;
 							}
 						}
 					}
-					if (countFailDiets > 0) {
-						Log.Information("Se añaden {countMeals} Comidas al catalogo local, {countFailMeals} fallaron.", countFailDiets, countDiets);
+					if (countMeals > 0) {
+						Log.Information("Se añaden {countMeals} Comidas al catalogo local, {countFailMeals} fallaron.", countMeals, countFailMeals);
 						await FetchMeals();
 					}
-					_countNewMeals = countFailDiets;
+					_countNewMeals = countMeals;
 				}
             }
             catch (Exception ex)
@@ -256,7 +246,7 @@ namespace BelteLor
                     // have a table to check codes against.
                     if (_varGlobals.DtCatPlus is null)
                     {
-                        _varGlobals.DtCatPlus = CreateEmtyCatPlus();
+                        _varGlobals.DtCatPlus = CreateEmptyCatPlus();
                         dgvOrdersSolvelin.DataSource = _varGlobals.DtCatPlus;
                         _varGlobals.BsCatPlus.DataSource = _varGlobals.DtCatPlus;
                     }
@@ -328,18 +318,18 @@ namespace BelteLor
                 // Group numbers depend on the order of rows as loaded, since the sort is applied
                 // only afterwards.
                 _varGlobals.DtOrdersSolvelin.Columns.Add("OrderGroupNumber", typeof(int));
-                foreach (DataRow ordenes in _varGlobals.DtOrdersSolvelin.AsEnumerable())
+                foreach (DataRow orden in _varGlobals.DtOrdersSolvelin.AsEnumerable())
                 {
-                    if (plus.Contains(ordenes.Field<string>("plu")!))
+                    if (plus.Contains(orden.Field<string>("plu")!))
                     {
                         // The first catalogued row of each FechaAplicacion gets group 1. Later
                         // rows on the same date cycle through 5, 6, 7, 8. For example, a date with
                         // six rows gets 1, 5, 6, 7, 8, 5, because individuales%4 gives 1, 2, 3, 0,
                         // 1.
-                        if (ultimaFecha != ordenes["FechaAplicacion"].ToString())
+                        if (ultimaFecha != orden["FechaAplicacion"].ToString())
                         {
                             groupCounter = 1;
-                            ultimaFecha = ordenes["FechaAplicacion"].ToString()!;
+                            ultimaFecha = orden["FechaAplicacion"].ToString()!;
                             individuales = 1;
                         }
                         else
@@ -356,7 +346,7 @@ namespace BelteLor
                     {
                         groupCounter = 0;
                     }
-                    ordenes["OrderGroupNumber"] = groupCounter;
+                    orden["OrderGroupNumber"] = groupCounter;
                 }
 
                 // Columns are cleared so the grid regenerates them from the new table.
@@ -368,7 +358,7 @@ namespace BelteLor
                 _varGlobals.BsOrdersSolvelin.DataSource = _varGlobals.DtOrdersSolvelin;
 
                 // SortOrdersSolvelin: AplicationDate, Pad, OrderGroupNumber ,IdOrderInPad
-                _varGlobals.BsOrdersSolvelin.Sort = $"{"FechaAplicacion"} ASC";
+                _varGlobals.BsOrdersSolvelin.Sort = "FechaAplicacion ASC";
 
                 // Final row order: date, Pad, group number, then position within the Pad.
                 _varGlobals.BsOrdersSolvelin.Sort = "FechaAplicacion ASC, Pad ASC, OrderGroupNumber ASC, IdOrdenInPad ASC";
@@ -390,7 +380,7 @@ namespace BelteLor
                 }
 
 				// Pad del paciente, ordenar registros
-				_varGlobals.BsOrdersSolvelin.Sort = $"{"FechaAplicacion"} ASC, {"Pad"} ASC, {"OrderGroupNumber"} ASC, {"IdOrdenInPad"} ASC, {"plu"}";
+				_varGlobals.BsOrdersSolvelin.Sort = "FechaAplicacion ASC, Pad ASC, OrderGroupNumber ASC, IdOrdenInPad ASC, plu";
 				// Catalog additions run after binding and use the orders just loaded.
 				if (_varGlobals.GlobalIsWebApiHealthy)
 				{ await UpdateTipoAlimentoDescriptionsFromSolvelinDbToPdvInBulk(); }
@@ -806,8 +796,7 @@ namespace BelteLor
             {
 				// Uses Nombre_Largo when present, otherwise the second column of the catalog row,
 				// otherwise an empty string.
-				var nombreLargo = !found!.Table.Columns.Contains("Nombre_Largo") ? found.ItemArray.Length <= 1 ? string.Empty : (found[1]?.ToString() ?? string.Empty) : (found["Nombre_Largo"]?.ToString() ?? string.Empty);
-				desc = nombreLargo;
+				desc = !found!.Table.Columns.Contains("Nombre_Largo") ? found.ItemArray.Length <= 1 ? string.Empty : (found[1]?.ToString() ?? string.Empty) : (found["Nombre_Largo"]?.ToString() ?? string.Empty);
 			}
             dgvOrdersSolvelin.Rows[e.RowIndex].Cells["desc"].Value = desc;
             dgvOrdersSolvelin.Rows[e.RowIndex].DefaultCellStyle.BackColor = exist ? dgvOrdersSolvelin.DefaultCellStyle.BackColor : Color.Yellow;

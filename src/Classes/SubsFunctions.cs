@@ -435,12 +435,12 @@ namespace BelteLor.Classes
             {
                 Log.Warning("Error al enviar parametros de assist - {ex}", ex.Message);
             }
-            return assistParameters; ;
+            return assistParameters;
         }
         /// <summary>
         /// Returns an empty User when there is no data, whether or not the call reported success.
         /// </summary>
-        public async Task<User> PathUserDataAsync(UpdateUserProfileRequest updateUserProfileRequest)
+        public async Task<User> PatchUserDataAsync(UpdateUserProfileRequest updateUserProfileRequest)
         {
             var response = new User();
             try

@@ -84,9 +84,9 @@ namespace BelteLor.Classes
         public DataTable DtCatMeals { get; set; } = new();
         public DataTable DtCatDietMenus { get; set; } = new();
         public DataTable DtCatDietMenuSchedules { get; set; } = new();
-        public DataTable dtTpo { get; set; } = new();
-        public DataTable dtPos { get; set; } = new();
-        public DataTable dtEmp { get; set; } = new();
+        public DataTable DtCatSalesTypes { get; set; } = new();
+        public DataTable DtCatTerminals { get; set; } = new();
+        public DataTable DtCatEmployees { get; set; } = new();
         public Dictionary<string, DataRow> idxCatPlus { get; set; } = new();
         public List<AssistDietMenuDetail> LstDietMenusDetails { get; set; } = new();
 
