@@ -58,7 +58,7 @@ namespace BelteLor.Classes
             var dt = new DataTable();
             try
             {
-                // 🔹 Limpiar binding y esquema ANTES de todo
+                // Limpiar binding y esquema ANTES de todo
                 _varGlobals.BsCatPlus.Sort = null;
                 _varGlobals.BsCatPlus.DataSource = null;
                 _varGlobals.BsCatPlus = new BindingSource();
@@ -68,7 +68,7 @@ namespace BelteLor.Classes
                 _varGlobals.BsCatPlus.DataSource = dt;
                 // Indexes the catalog by its first column for quick lookup by product code.
                 _varGlobals.idxCatPlus = BuildIndex(dt, 0);
-                // 🔹 Re-aplicar sort SOLO si sabes que existe
+                // Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("id"))
                     _varGlobals.BsCatPlus.Sort = "Id";
             }
@@ -83,7 +83,7 @@ namespace BelteLor.Classes
             var dt = new DataTable();
             try
             {
-                // 🔹 Limpiar binding y esquema ANTES de todo
+                // Limpiar binding y esquema ANTES de todo
                 _varGlobals.BsCatDiets.Sort = null;
                 _varGlobals.BsCatDiets.DataSource = null;
                 _varGlobals.BsCatDiets = new BindingSource();
@@ -91,7 +91,7 @@ namespace BelteLor.Classes
                 if (!result.Success || result.Data == null || result.Data.Count == 0) return dt;
                 dt = await ListOf_To_DatatableAsync(result.Data).ConfigureAwait(false);
                 _varGlobals.BsCatDiets.DataSource = dt;
-                // 🔹 Re-aplicar sort SOLO si sabes que existe
+                // Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietid"))
                     _varGlobals.BsCatDiets.Sort = "DietId";
             }
@@ -106,7 +106,7 @@ namespace BelteLor.Classes
             var dt = new DataTable();
             try
             {
-                // 🔹 Limpiar binding y esquema ANTES de todo
+                // Limpiar binding y esquema ANTES de todo
                 _varGlobals.BsCatMeals.Sort = null;
                 _varGlobals.BsCatMeals.DataSource = null;
                 _varGlobals.BsCatMeals = new BindingSource();
@@ -114,7 +114,7 @@ namespace BelteLor.Classes
                 if (!result.Success || result.Data == null || result.Data.Count == 0) return dt;
                 dt = await ListOf_To_DatatableAsync(result.Data).ConfigureAwait(false);
                 _varGlobals.BsCatMeals.DataSource = dt;
-                // 🔹 Re-aplicar sort SOLO si sabes que existe
+                // Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("mealid"))
                     _varGlobals.BsCatMeals.Sort = "MealId";
             }
@@ -129,7 +129,7 @@ namespace BelteLor.Classes
             var dt = new DataTable();
             try
             {
-                // 🔹 Limpiar binding y esquema ANTES de todo
+                // Limpiar binding y esquema ANTES de todo
                 _varGlobals.BsCatDietMenus.Sort = null;
                 _varGlobals.BsCatDietMenus.DataSource = null;
                 _varGlobals.BsCatDietMenus = new BindingSource();
@@ -137,7 +137,7 @@ namespace BelteLor.Classes
                 if (!result.Success || result.Data == null || result.Data.Count == 0) return dt;
                 dt = await ListOf_To_DatatableAsync(result.Data).ConfigureAwait(false);
                 _varGlobals.BsCatDietMenus.DataSource = dt;
-                // 🔹 Re-aplicar sort SOLO si sabes que existe
+                // Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietmenuid"))
                     _varGlobals.BsCatDietMenus.Sort = "DietMenuId";
             }
@@ -203,7 +203,7 @@ namespace BelteLor.Classes
             var dt = new DataTable();
             try
             {
-                // 🔹 Limpiar binding y esquema ANTES de todo
+                // Limpiar binding y esquema ANTES de todo
                 _varGlobals.BsCatDietMenuSchedules.Sort = null;
                 _varGlobals.BsCatDietMenuSchedules.DataSource = null;
                 _varGlobals.BsCatDietMenuSchedules = new BindingSource();
@@ -211,7 +211,7 @@ namespace BelteLor.Classes
                 if (!result.Success || result.Data == null || result.Data.Count == 0) return dt;
                 dt = await ListOf_To_DatatableAsync(result.Data).ConfigureAwait(false);
                 _varGlobals.BsCatDietMenuSchedules.DataSource = dt;
-                // 🔹 Re-aplicar sort SOLO si sabes que existe
+                // Re-aplicar sort SOLO si sabes que existe
                 if (dt.Columns.Contains("dietMenuScheduleId"))
                     _varGlobals.BsCatDietMenuSchedules.Sort = "DietMenuScheduleId";
             }
