@@ -153,7 +153,7 @@ namespace BelteLor
         {
             // Raised before any binding so CellValueChanged ignores values set while the grid
             // fills. It is cleared in finally, so one failed load cannot leave edits blocked.
-            _loadingData = true; // ⚠ Antes de cargar el DataGridView
+            _loadingData = true; // Antes de cargar el DataGridView
             FrmMsg loadingForm = new(false, "Cargando menus, por favor espere...", FrmMsgType.Info, false)
             {
                 StartPosition = FormStartPosition.CenterScreen,
@@ -281,7 +281,7 @@ namespace BelteLor
                     loadingForm.Dispose();
                 }
 
-                _loadingData = false; // ✅ Liberar bandera al terminar
+                _loadingData = false; // Liberar bandera al terminar
                 if (!_varGlobals.GlobalIsWebApiHealthy)
                 {
                     var msg = _varGlobals.GlobalHttpErrorMessage ?? "Error desconocido";
@@ -534,14 +534,14 @@ namespace BelteLor
                     if (!plusByDay.TryGetValue(dayKey, out var list) || list == null || list.Count == 0)
                         continue;
 
-                    // ✅ distinct + trim + ignore case
+                    // distinct + trim + ignore case
                     var plusNorm = list
                         .Select(x => (x?.Plu ?? "").Trim())
                         .Where(p => p.Length > 0)
                         .Distinct(StringComparer.OrdinalIgnoreCase)
                         .ToList();
 
-                    // ✅ inválido si no existe en el catálogo
+                    // inválido si no existe en el catálogo
                     var invalid = plusNorm
                         .Where(p => !_validPlus.Contains(p))
                         .ToList();
@@ -587,7 +587,7 @@ namespace BelteLor
         private void dgvDietMenuData_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
             // Events raised while the grid is being bound are ignored.
-            if (_loadingData) return; // ✅ Bloquea eventos durante carga
+            if (_loadingData) return; // Bloquea eventos durante carga
 
             var row = dgvDietMenuData.Rows[e.RowIndex].DataBoundItem as DietMenuRow;
             if (row == null) return;
@@ -781,7 +781,7 @@ namespace BelteLor
 
                     foreach (var dieta in menu.Diets)
                     {
-                        // 🔴 SI ES NUEVA → SIEMPRE AGREGAR
+                        // SI ES NUEVA → SIEMPRE AGREGAR
                         if (dieta.Id == 0)
                         {
                             menuCopy.Diets.Add(dieta);
@@ -1114,7 +1114,7 @@ namespace BelteLor
         {
             comboBox.DisplayMember = displayMember;
             comboBox.ValueMember = valueMember;
-            comboBox.DataSource = dataSource; // ✅ asigna el catálogo real
+            comboBox.DataSource = dataSource; // asigna el catálogo real
         }
 
         private void CboDietSchedule_SelectedIndexChanged(object sender, EventArgs e)
@@ -1404,7 +1404,7 @@ namespace BelteLor
                 }).ToList()
             };
 
-            // ✅ llena siempre los 7 días aunque alguno venga vacío/null
+            // llena siempre los 7 días aunque alguno venga vacío/null
             PlusCompat.EnsureAllDays(result);
 
             return result;

@@ -34,7 +34,7 @@ namespace BelteLor
                     if (string.IsNullOrWhiteSpace(name))
                         row.Cells["Nombre"].Value = LookupPluName(plu);
 
-                    // ✅ Si no se manejó manualmente, recién aquí asigna inicial para no machacar
+                    // Si no se manejó manualmente, recién aquí asigna inicial para no machacar
                     var hasIsMod = row.Cells["Mod"].Value != null && row.Cells["Mod"].Value != DBNull.Value;
                     // A Mod value already present is kept; the computed flag is used only when the
                     // cell is still empty, so it does not overwrite an existing value.
@@ -167,11 +167,11 @@ namespace BelteLor
             dgvDayPlus.CellFormatting -= dgvDayPlus_CellFormatting;
             dgvDayPlus.CellFormatting += dgvDayPlus_CellFormatting;
 
-            // ✅ Seleccionado azul
+            // Seleccionado azul
             dgvDayPlus.DefaultCellStyle.SelectionBackColor = Color.DodgerBlue;
             dgvDayPlus.DefaultCellStyle.SelectionForeColor = Color.White;
 
-            // ✅ Que el tema/estilo no ignore tu color
+            // Que el tema/estilo no ignore tu color
             dgvDayPlus.EnableHeadersVisualStyles = false;
         }
 
@@ -306,7 +306,7 @@ namespace BelteLor
                     PluName = name,
                     IsMod = isMod
                 });
-                // 👇 refleja el orden seleccionado en el grid
+                // refleja el orden seleccionado en el grid
                 r.Cells["LineOrder"].Value = (order - 1).ToString();
             }
             // With modifiers enabled, a day made only of Mod lines is refused and the grid reloads
@@ -528,7 +528,7 @@ namespace BelteLor
                 dgvDayPlus.Rows[newIndex].Selected = true;
                 dgvDayPlus.CurrentCell = dgvDayPlus.Rows[newIndex].Cells["Plu"];
 
-                // 🔥 ESTO HACE QUE SE REFLEJE AL TOQUE
+                // ESTO HACE QUE SE REFLEJE AL TOQUE
                 SaveGridToCurrentDay();
                 UpdateDayPlusCount();
             }
@@ -599,10 +599,10 @@ namespace BelteLor
             _subsFunctions.DgvFormat(dgvDietMenuDetails, true);
             dgvDietMenuDetails.DataSource = _varGlobals.BsDietsMenus;
 
-            // ✅ Formatea PRIMERO
+            // Formatea PRIMERO
             _subsFunctions.DgvFormat(dgvDietMenuDetails, true);
 
-            // ✅ Opcional: sin sort para MealIdName (o con ICollectionView si quieres ordenar)
+            // Opcional: sin sort para MealIdName (o con ICollectionView si quieres ordenar)
             foreach (DataGridViewColumn col in dgvDietMenuDetails.Columns)
             {
                 if (col.Name == nameof(AssistDietMenuDetailDiet.MealIdName))

@@ -8,7 +8,7 @@ namespace BelteLor;
 
 public partial class FrmDiets_v1 : Form
 {
-    #region Duplicate Diet Menu 'done!'
+    #region Duplicate Diet Menu
 
     private async Task DuplicateDietMenu()
     {
@@ -166,7 +166,7 @@ public partial class FrmDiets_v1 : Form
 
     #endregion
 
-    #region Sync del DataGridView 'done!'
+    #region Sync del DataGridView
     private void dgvDietMenuDetails_Scroll(object sender, ScrollEventArgs e)
     {
         // This scroll event is used once to put the first visible row at the stored index, and
@@ -295,7 +295,7 @@ public partial class FrmDiets_v1 : Form
         // Limpia solo lo que ya es textbox, etc.
         ClearDietDetail(true);
 
-        // 👇 Activar sólo lo necesario
+        // Activar sólo lo necesario
         btnDelDietDetail.Enabled = false;
         btnSaveDietDetail.Enabled = true;
 
@@ -508,7 +508,7 @@ public partial class FrmDiets_v1 : Form
         UpdateSelectedDayUi(day);
         HighlightDayButton(day);
 
-        // 🔒 SIEMPRE asegurar que el grid existe
+        // SIEMPRE asegurar que el grid existe
         if (_currentDetail == null)
         {
             EnsureDayPlusGridConfigured();
@@ -518,7 +518,7 @@ public partial class FrmDiets_v1 : Form
             return;
         }
 
-        // ✅ Hay datos que cargar
+        // Hay datos que cargar
         LoadDayToGrid(day);
         UpdateDayPlusCount();
     }
@@ -556,7 +556,7 @@ public partial class FrmDiets_v1 : Form
         // even when another day is passed in.
         _dow = 2;
 
-        // 🔥 SIEMPRE dejar el grid bien configurado aunque sea vacío
+        // SIEMPRE dejar el grid bien configurado aunque sea vacío
         EnsureDayPlusGridConfigured();
 
         // limpiar filas sin tocar columnas
