@@ -85,7 +85,7 @@ namespace BelteLor
                     }
                     else
                     {
-                        // ✅ SOLO API (ACTIVE SCHEDULE)
+                        // SOLO API (ACTIVE SCHEDULE)
                         DataTable? apiOrders = await _subsFunctions
                             .FetchAssistOrdersAsync(filter)
                             .ConfigureAwait(true);
@@ -325,7 +325,7 @@ namespace BelteLor
                                                     row[iDesc] = catPluRow[1]?.ToString() ?? "";
                                             }
 
-                                            // ✅ LISTA ESTÁNDAR para este slot:
+                                            // LISTA ESTÁNDAR para este slot:
                                             // 1) ALLDAY (API)
                                             // 2) ALLDAY con acento
                                             // 3) colación (mismo día)
@@ -460,7 +460,7 @@ namespace BelteLor
                             dgvOrdersSolvelin.Invalidate();
                             // The tooltip is attached after layout resumes. It reads the hidden
                             // pluslist column filled above.
-                            HookPluTooltip(dgvOrdersSolvelin); // ✅ tooltip de PLUs
+                            HookPluTooltip(dgvOrdersSolvelin); // tooltip de PLUs
 
                         }
 

@@ -200,7 +200,7 @@ internal static class Program
             varGlobals.GlobalStartMinimized = cliOptions.StartMinimized;
             varGlobals.GlobalDevMode = cliOptions.DevMode;
 
-            // ✅ Inicializar Serilog como primer logger del sistema
+            // Inicializar Serilog como primer logger del sistema
             Serilog.Log.Logger = new Serilog.LoggerConfiguration()
                 .Enrich.WithProperty("AppGuid", varGlobals.GlobalAppGuid.Split("-").LastOrDefault()!)
                 .Enrich.WithExceptionDetails(new Serilog.Exceptions.Core.DestructuringOptionsBuilder())
@@ -275,7 +275,7 @@ internal static class Program
 
             Application.Run(serviceProvider.GetRequiredService<FrmMain>());
 
-            // ✅ Serilog: logging de cierre
+            // Serilog: logging de cierre
             Serilog.Log.Information("*** Closing {app} ***", varGlobals.GlobalFileName);
 
             // Tag this log with requests: true so it goes to the requests log
