@@ -19,8 +19,7 @@ namespace BelteLor
             // Reset before any fetch so a failure from an earlier load does not stop this one. The
             // fetch helpers clear the flag when the ordering service fails.
             _varGlobals.GlobalIsWebApiHealthy = true;
-            FrmMsg? frmWait = null;
-            frmWait = new FrmMsg(
+            FrmMsg? frmWait = new FrmMsg(
                 IsSilentMode,
                 "Cargando datos, por favor espere...",
                 FrmMsgType.Info,
@@ -156,17 +155,17 @@ namespace BelteLor
                             // Schedule rows can repeat a diet menu id, possibly in a different
                             // case. The case-insensitive set makes sure each menu's details are
                             // fetched once.
-                            var activeDietIdSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                            var activeDietMenuIdSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                             foreach (DataRow row in scheduleApiDt.Rows)
                             {
                                 string? id = row[dietMenuIdCol]?.ToString();
                                 if (!string.IsNullOrWhiteSpace(id))
-                                    activeDietIdSet.Add(id);
+                                    activeDietMenuIdSet.Add(id);
                             }
 
                             // Para no hacer N llamadas, pedir detalles en paralelo y llenar caches
-                            List<AssistDietMenuDetail> allDetails = await FetchAllDetailsAsync(activeDietIdSet, maxConcurrency: 8);
+                            List<AssistDietMenuDetail> allDetails = await FetchAllDetailsAsync(activeDietMenuIdSet, maxConcurrency: 8);
 
                             // If no details come back, detailsLoaded stays false, and the clearing
                             // branch below blanks PLU, desc and pluslist on every row.
@@ -178,7 +177,7 @@ namespace BelteLor
                                 _normScope.normCache = new Dictionary<string, string>(4096, StringComparer.Ordinal);
                                 // PlusByDay is keyed "mon".."sun", so today's list is looked
                                 // up with that key.
-                                string dotNetDay = DayKey(clientDate.DayOfWeek);
+                                string todayKey = DayKey(clientDate.DayOfWeek);
 
                                 foreach (AssistDietMenuDetail detail in allDetails)
                                 {
@@ -206,7 +205,7 @@ namespace BelteLor
                                             // TryGetValue only fails when there is no list for
                                             // today.
                                             PlusCompat.EnsureAllDays(diet.PlusByDay);
-                                            if (diet.PlusByDay.TryGetValue(dotNetDay, out var plus) && plus is not null && plus.Count > 0)
+                                            if (diet.PlusByDay.TryGetValue(todayKey, out var plus) && plus is not null && plus.Count > 0)
                                             {
                                                 // 1) preferir no-mod
                                                 var first = plus?.FirstOrDefault(x => x != null && !x.IsMod && !string.IsNullOrWhiteSpace(x.Plu))
@@ -273,7 +272,7 @@ namespace BelteLor
                             int iDesc = data.dtOrders.Columns["desc"].Ordinal;
                             int iPlus = data.dtOrders.Columns["pluslist"].Ordinal;
 
-                            var idxCell = _varGlobals.idxCatPlus;
+                            var pluIndex = _varGlobals.idxCatPlus;
 
                             // Notifications and constraint checks are paused while every row is
                             // rewritten. EndLoadData sits in finally so the table is never left in
@@ -315,7 +314,7 @@ namespace BelteLor
                                         {
                                             row[iPlu] = pluAllDay; // PLU (para buscar en cat PLUs)
 
-                                            if (idxCell is not null && idxCell.TryGetValue(pluAllDay, out var catPluRow) && catPluRow is not null)
+                                            if (pluIndex is not null && pluIndex.TryGetValue(pluAllDay, out var catPluRow) && catPluRow is not null)
                                             {
                                                 object[]? items = catPluRow.ItemArray;
                                                 // A description is copied only when the catalogue
@@ -347,7 +346,7 @@ namespace BelteLor
                                     string slot = userMeal
                                                   ?? (needsFallback ? CurrentMealNorm(ref _normScope, ref _mealScope) : (tipoNorm.Length == 0 ? CurrentMealNorm(ref _normScope, ref _mealScope) : tipoNorm));
 
-                                    // UPDATE: prioridad 2: carta ACTIVA
+                                    // Prioridad 2: carta ACTIVA
                                     if (resolvedPluBySlot.TryGetValue((rowCat, slot), out var pluResolved) && !string.IsNullOrWhiteSpace(pluResolved))
                                     {
                                         // This is reached only with a non-blank PLU. A slot with
@@ -357,7 +356,7 @@ namespace BelteLor
 
                                         // 1. Resolvemos la descripción buscando el PLU en el índice maestro
                                         // _varGlobals.idxCatPlus es el Lookup del Catálogo Maestro de Productos, NO se toca
-                                        if (idxCell is not null && idxCell.TryGetValue(pluResolved, out var catPluRowFixed) && catPluRowFixed is not null)
+                                        if (pluIndex is not null && pluIndex.TryGetValue(pluResolved, out var catPluRowFixed) && catPluRowFixed is not null)
                                         {
                                             var items = catPluRowFixed.ItemArray;
                                             if (items is { Length: > 1 })
@@ -365,11 +364,11 @@ namespace BelteLor
                                         }
 
                                         // 2. Guardamos la lista de PLUs del slot en la columna oculta "pluslist" (tooltip)
-                                        if (_plusLookupToday.TryGetValue((rowCat, slot), out var plusListAlergias))
+                                        if (_plusLookupToday.TryGetValue((rowCat, slot), out var plusForSlot))
                                         {
                                             // Each row gets its own copy, so changing one row's
                                             // list does not change the shared cache or other rows.
-                                            row[iPlus] = PlusCompat.CloneList(plusListAlergias);
+                                            row[iPlus] = PlusCompat.CloneList(plusForSlot);
                                         }
                                     }
                                 }
@@ -423,24 +422,24 @@ namespace BelteLor
                                 c.ReadOnly = !string.Equals(c.Name, PLU_COLUMN_NAME, StringComparison.OrdinalIgnoreCase);
 
                             // colorear celdas con base en campo PLU
-                            var idxTest = _varGlobals.idxCatPlus;
+                            var pluIndex = _varGlobals.idxCatPlus;
                             // Rows are coloured only when the product catalogue is loaded. Grey
                             // means no PLU, yellow means a PLU not in the catalogue, and green
                             // means a known PLU.
-                            if (idxTest is not null && idxTest.Count > 0)
+                            if (pluIndex is not null && pluIndex.Count > 0)
                             {
                                 foreach (DataGridViewRow row in dgvOrdersSolvelin.Rows)
                                 {
                                     if (row.IsNewRow) continue;
 
-                                    var PLU = row.Cells[PLU_COLUMN_NAME].Value?.ToString()?.Trim();
+                                    var plu = row.Cells[PLU_COLUMN_NAME].Value?.ToString()?.Trim();
 
-                                    if (string.IsNullOrWhiteSpace(PLU))
+                                    if (string.IsNullOrWhiteSpace(plu))
                                     {
                                         row.DefaultCellStyle.BackColor = Color.Gainsboro;
                                         row.DefaultCellStyle.ForeColor = Color.DimGray;
                                     }
-                                    else if (!_varGlobals.idxCatPlus.ContainsKey(PLU))
+                                    else if (!_varGlobals.idxCatPlus.ContainsKey(plu))
                                     {
                                         row.DefaultCellStyle.BackColor = Color.Yellow;
                                         row.DefaultCellStyle.ForeColor = Color.Black;
