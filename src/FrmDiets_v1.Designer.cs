@@ -159,7 +159,7 @@ namespace BelteLor
             this.btnDelDietDetail.TabIndex = 33;
             this.btnDelDietDetail.Text = "Borrar";
             this.btnDelDietDetail.UseVisualStyleBackColor = true;
-            this.btnDelDietDetail.Click += new System.EventHandler(btnDelDietDetail_Click_1);
+            this.btnDelDietDetail.Click += new System.EventHandler(btnDelDietDetail_Click);
             this.chkDietMenuIsEnabled.AutoSize = true;
             this.chkDietMenuIsEnabled.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.chkDietMenuIsEnabled.Location = new System.Drawing.Point(7, 441);

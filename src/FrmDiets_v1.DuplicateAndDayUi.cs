@@ -357,10 +357,10 @@ public partial class FrmDiets_v1 : Form
     {
         try
         {
-            using (FrmData fmDatas = new FrmData(_varGlobals, _subsFunctions, _httpRequestsClient, _selectedDietMenuName))
+            using (FrmData frmData = new FrmData(_varGlobals, _subsFunctions, _httpRequestsClient, _selectedDietMenuName))
             {
-                fmDatas.StartPosition = FormStartPosition.CenterParent;
-                fmDatas.ShowDialog(this);
+                frmData.StartPosition = FormStartPosition.CenterParent;
+                frmData.ShowDialog(this);
             }
         }
         catch { return; }
@@ -368,16 +368,16 @@ public partial class FrmDiets_v1 : Form
 
     private void label10_Click(object sender, EventArgs e)
     {
-        _cc++;
+        _labelClickCount++;
         // A second click on either label shows the clean-all button. The counter is shared by both
         // labels and is never reset here.
-        if (_cc >= 2) btnCleanAll.Visible = true;
+        if (_labelClickCount >= 2) btnCleanAll.Visible = true;
     }
 
     private void label11_Click(object sender, EventArgs e)
     {
-        _cc++;
-        if (_cc >= 2) btnCleanAll.Visible = true;
+        _labelClickCount++;
+        if (_labelClickCount >= 2) btnCleanAll.Visible = true;
     }
 
     #region Agregar, Reemplazar y Actualizar Grid de Dias PLU
@@ -472,7 +472,7 @@ public partial class FrmDiets_v1 : Form
         foreach (var kvp in _dayBtnFonts)
         {
             var btn = kvp.Key;
-            var (normal, bold) = kvp.Value;
+            var (normal, _) = kvp.Value;
 
             btn.Font = normal; // mantiene familia original
             btn.BackColor = SystemColors.Control;
@@ -481,7 +481,7 @@ public partial class FrmDiets_v1 : Form
         // destacado el día seleccionado
         if (map.TryGetValue(day, out var selected))
         {
-            var (normal, bold) = _dayBtnFonts[selected];
+            var (_, bold) = _dayBtnFonts[selected];
             selected.Font = bold; // mantiene familia original, solo cambia STYLE a Bold
             selected.BackColor = Color.LightGreen;
         }

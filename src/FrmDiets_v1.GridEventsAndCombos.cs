@@ -463,7 +463,7 @@ namespace BelteLor
             {
                 // Mantenemos la DIET actual; avanzamos a la SIGUIENTE MEAL de la secuencia
                 // (BREAKFAST→MID→MEAL_1→MEAL_2→DINNER).
-                SetComboSelectedValueSafe(cboDietId, (int)dietIdBefore.Value); // Mantiene la misma DIET en el grid y en el control.
+                SetComboSelectedValueSafe(cboDietId, dietIdBefore.Value); // Mantiene la misma DIET en el grid y en el control.
                 // If the next meal name is not in the combo, the meal selection stays as it was.
                 SelectMealByNameUpper(_continueMeals[idx + 1]); // Selección de la siguiente MEAL que toque en la secuencia fija, simple y segura.
                 cboMealId.Focus(); // Permitimos usar el cursor directamente para visualizar la nueva combinación

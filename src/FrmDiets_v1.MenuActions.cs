@@ -530,7 +530,7 @@ namespace BelteLor
         /// when no menu or detail row is selected, and that exception is shown by the outer catch.
         /// The column positions 1 to 4 must match the layout of the detail grid.
         /// </summary>
-        private async void btnDelDietDetail_Click_1(object sender, EventArgs e)
+        private async void btnDelDietDetail_Click(object sender, EventArgs e)
         {
             try
             {
@@ -644,7 +644,7 @@ namespace BelteLor
                     }
                     catch (Exception ex)
                     {
-                        Log.Error(ex, "btnDelDietDetail_Click_1 - {ex}", ex.Message);
+                        Log.Error(ex, "btnDelDietDetail_Click - {ex}", ex.Message);
                     }
 
                     if (loadingForm.InvokeRequired)
@@ -678,7 +678,7 @@ namespace BelteLor
                     MessageBox.Show(ex.Message);
                 }
                 
-                Log.Error(ex, "btnDelDietDetail_Click_1 - {ex}", ex.Message);
+                Log.Error(ex, "btnDelDietDetail_Click - {ex}", ex.Message);
             }
         }
 

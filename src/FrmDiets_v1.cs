@@ -10,17 +10,17 @@ namespace BelteLor
         private readonly HttpRequestsClient _httpRequestsClient;
         private readonly IServiceProvider _serviceProvider;
 
-        string _strQry0 = string.Empty;
-        string _strQry1 = string.Empty;
-        string _strQry2 = string.Empty;
-        string _colQry0 = string.Empty;
-        string _colQry1 = string.Empty;
+        string _pluRootText = string.Empty;
+        string _pluNameText = string.Empty;
+        string _pluModText = string.Empty;
+        string _pluRootColumn = string.Empty;
+        string _pluNameColumn = string.Empty;
 
-        string _colQry2 = string.Empty;
+        string _pluModColumn = string.Empty;
 
         Dictionary<string, Color> _originalLabelColors = new Dictionary<string, Color>();
         Dictionary<string, Font> _originalLabelFont = new Dictionary<string, Font>();
-        int _dow = 2;            // 0=Domingo ... 6=Sábado
+        int _dow = 2;            // 1=Domingo ... 7=Sábado
 
         AssistDietMenuDetail _selectedDietMenu = new();
         bool _preventFirstSelection = true;
@@ -53,7 +53,7 @@ namespace BelteLor
         private HashSet<(int DietId, int MealId)> _pairsInCurrentMenu = new();
         private HashSet<int> _dietIdsWithAnyCombination = new();
 
-        private int _cc = 0;
+        private int _labelClickCount = 0;
 
 
         private bool _dayPlusEventsRegistered;
@@ -599,10 +599,10 @@ namespace BelteLor
             }
             try
             {
-                string strQry3 = PluQryStrData();
+                string pluFilter = PluQryStrData();
 
                 dgvPlus.ClearSelection();
-                _varGlobals.BsCatPlus.Filter = strQry3;
+                _varGlobals.BsCatPlus.Filter = pluFilter;
                 _varGlobals.BsCatPlus.Sort = $"Id ASC";
                 lblCountPlus.Text = dgvPlus.RowCount.ToString("N0");
 
@@ -616,19 +616,19 @@ namespace BelteLor
         /// </summary>
         public string PluQryStrData()
         {
-            _strQry0 = EscapeFilterValue(txbPluFilterRoot.Text);
-            _strQry1 = EscapeFilterValue(txbPluFilterName.Text);
-            _strQry2 = EscapeFilterValue(txbPluFilterMod.Text);
+            _pluRootText = EscapeFilterValue(txbPluFilterRoot.Text);
+            _pluNameText = EscapeFilterValue(txbPluFilterName.Text);
+            _pluModText = EscapeFilterValue(txbPluFilterMod.Text);
 
             // Columns 0 and 1 are read by position rather than by name, so the root and name boxes
             // depend on the order of columns returned by the catalog fetch.
-            try { _colQry0 = _varGlobals.DtCatPlus.Columns[0].ColumnName; } catch { _colQry0 = string.Empty; }
-            try { _colQry1 = _varGlobals.DtCatPlus.Columns[1].ColumnName; } catch { _colQry1 = string.Empty; }
+            try { _pluRootColumn = _varGlobals.DtCatPlus.Columns[0].ColumnName; } catch { _pluRootColumn = string.Empty; }
+            try { _pluNameColumn = _varGlobals.DtCatPlus.Columns[1].ColumnName; } catch { _pluNameColumn = string.Empty; }
             // The modifier box filters whatever column sits at index 15 of the catalog table, so a
             // change in column order changes what it filters. When the table has fewer columns the
             // name is empty, the filter string fails to parse, and PluQryData swallows the error
             // and keeps the previous filter.
-            try { _colQry2 = _varGlobals.DtCatPlus.Columns[15].ColumnName; } catch { _colQry2 = string.Empty; }
+            try { _pluModColumn = _varGlobals.DtCatPlus.Columns[15].ColumnName; } catch { _pluModColumn = string.Empty; }
 
             string strPluFilter = string.Empty;
             // _pluFilter is appended only when it is non-empty. LoadCatalogs and FetchPlus set it
@@ -641,9 +641,9 @@ namespace BelteLor
             // Each box matches by prefix. For example, root "12", an empty name box and an empty
             // modifier box keep every row whose id starts with "12". CONVERT turns the id into a
             // string, so LIKE also works when the id column is numeric.
-            return $"CONVERT([{_colQry0}], 'System.String') LIKE '{_strQry0}%' AND " +
-                   $"[{_colQry1}] LIKE '{_strQry1}%' AND " +
-                   $"[{_colQry2}] LIKE '{_strQry2}%' " + strPluFilter;
+            return $"CONVERT([{_pluRootColumn}], 'System.String') LIKE '{_pluRootText}%' AND " +
+                   $"[{_pluNameColumn}] LIKE '{_pluNameText}%' AND " +
+                   $"[{_pluModColumn}] LIKE '{_pluModText}%' " + strPluFilter;
         }
 
         private async void btnCatPlus_Click(object sender, EventArgs e)

@@ -623,13 +623,9 @@ public partial class FrmMain : Form
 
         // ASIGNAR NOMBRE AL NUEVO PLAN DE MENU DE DIETA
         var dgvrow = dgvDietMenus.SelectedRows[0];
-        var dieta = string.Empty;
-        var inicio = string.Empty;
-        var fin = string.Empty;
-
-        dieta = dgvrow.Cells[1].Value?.ToString() ?? "";
-        inicio = dtpStart.Value.ToString("yyyy-MM-dd");
-        fin = dtpEnd.Value.ToString("yyyy-MM-dd");
+        var dieta = dgvrow.Cells[1].Value?.ToString() ?? "";
+        var inicio = dtpStart.Value.ToString("yyyy-MM-dd");
+        var fin = dtpEnd.Value.ToString("yyyy-MM-dd");
 
         txbDietMenuScheduleName.Text = dieta + " del " + inicio + " al " + fin;
     }
@@ -641,13 +637,9 @@ public partial class FrmMain : Form
 
         // ASIGNAR NOMBRE AL NUEVO PLAN DE MENU DE DIETA
         var dgvrow = dgvDietMenus.SelectedRows[0];
-        var dieta = string.Empty;
-        var inicio = string.Empty;
-        var fin = string.Empty;
-
-        dieta = dgvrow.Cells[1].Value?.ToString() ?? "";
-        inicio = dtpStart.Value.ToString("yyyy-MM-dd");
-        fin = dtpEnd.Value.ToString("yyyy-MM-dd");
+        var dieta = dgvrow.Cells[1].Value?.ToString() ?? "";
+        var inicio = dtpStart.Value.ToString("yyyy-MM-dd");
+        var fin = dtpEnd.Value.ToString("yyyy-MM-dd");
         txbDietMenuScheduleName.Text = dieta + " del " + inicio + " al " + fin;
     }
 
@@ -655,7 +647,7 @@ public partial class FrmMain : Form
     {
         // The current scroll position is kept so it can be restored when the found row should not
         // be scrolled into view.
-        var lastFRSDI = dgv.FirstDisplayedScrollingRowIndex;
+        var lastFirstDisplayedRow = dgv.FirstDisplayedScrollingRowIndex;
         foreach (DataGridViewRow row in dgv.Rows)
         {
             if (row.Cells[columnName].Value != null &&
@@ -668,8 +660,8 @@ public partial class FrmMain : Form
                 if (moveScroll == true)
                     dgv.FirstDisplayedScrollingRowIndex = row.Index;
                 else
-                    if (lastFRSDI >= 0)
-                    dgv.FirstDisplayedScrollingRowIndex = lastFRSDI;
+                    if (lastFirstDisplayedRow >= 0)
+                    dgv.FirstDisplayedScrollingRowIndex = lastFirstDisplayedRow;
 
                 // REINICIAR MODO CARGA
                 _isLoading = false;

@@ -195,7 +195,7 @@ public class DietMenusTests
             await SelectAsync(details, LiquidaCena);
             var liquida = (await app.Api.GetDietMenuDetailsAsync("1")).Data!.Single().Diets.Single(d => d.DietIdName == "LIQUIDA" && d.MealIdName == "CENA");
             Ui.Answer("OK");
-            await Ui.Handler(frm, "btnDelDietDetail_Click_1", 1500);
+            await Ui.Handler(frm, "btnDelDietDetail_Click", 1500);
             Assert.DoesNotContain(details.Rows.Cast<DataGridViewRow>(), LiquidaCena);
             Ui.Call(frm, "btnNewDietDetail_Click", frm, EventArgs.Empty);
             Ui.Field<ComboBox>(frm, "cboDietId").SelectedValue = liquida.DietId;
