@@ -17,7 +17,7 @@ namespace BelteLor
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmData));
             dgvDietMenuData = new System.Windows.Forms.DataGridView();
-            btnSaveCHanges = new System.Windows.Forms.Button();
+            btnSaveChanges = new System.Windows.Forms.Button();
             chkSoloIncompletos = new System.Windows.Forms.CheckBox();
             lblResumen = new System.Windows.Forms.Label();
             lblMissing = new System.Windows.Forms.Label();
@@ -33,17 +33,17 @@ namespace BelteLor
             dgvDietMenuData.Name = "dgvDietMenuData";
             dgvDietMenuData.Size = new System.Drawing.Size(995, 550);
             dgvDietMenuData.TabIndex = 0;
-            dgvDietMenuData.CurrentCellDirtyStateChanged += dataGridView1_CurrentCellDirtyStateChanged;
+            dgvDietMenuData.CurrentCellDirtyStateChanged += dgvDietMenuData_CurrentCellDirtyStateChanged;
             // 
-            // btnSaveCHanges
+            // btnSaveChanges
             // 
-            btnSaveCHanges.Location = new System.Drawing.Point(851, 568);
-            btnSaveCHanges.Name = "btnSaveCHanges";
-            btnSaveCHanges.Size = new System.Drawing.Size(75, 46);
-            btnSaveCHanges.TabIndex = 1;
-            btnSaveCHanges.Text = "Guardar Cambios";
-            btnSaveCHanges.UseVisualStyleBackColor = true;
-            btnSaveCHanges.Click += btnSaveCHanges_Click;
+            btnSaveChanges.Location = new System.Drawing.Point(851, 568);
+            btnSaveChanges.Name = "btnSaveChanges";
+            btnSaveChanges.Size = new System.Drawing.Size(75, 46);
+            btnSaveChanges.TabIndex = 1;
+            btnSaveChanges.Text = "Guardar Cambios";
+            btnSaveChanges.UseVisualStyleBackColor = true;
+            btnSaveChanges.Click += btnSaveChanges_Click;
             // 
             // chkSoloIncompletos
             // 
@@ -54,7 +54,7 @@ namespace BelteLor
             chkSoloIncompletos.TabIndex = 2;
             chkSoloIncompletos.Text = "Mostrar solo las combinaciones incompletas";
             chkSoloIncompletos.UseVisualStyleBackColor = true;
-            chkSoloIncompletos.CheckedChanged += checkBox1_CheckedChanged;
+            chkSoloIncompletos.CheckedChanged += chkSoloIncompletos_CheckedChanged;
             // 
             // lblResumen
             // 
@@ -104,7 +104,7 @@ namespace BelteLor
             Controls.Add(lblMissing);
             Controls.Add(lblResumen);
             Controls.Add(chkSoloIncompletos);
-            Controls.Add(btnSaveCHanges);
+            Controls.Add(btnSaveChanges);
             Controls.Add(dgvDietMenuData);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
@@ -119,7 +119,7 @@ namespace BelteLor
         }
 
         private System.Windows.Forms.DataGridView dgvDietMenuData;
-        private System.Windows.Forms.Button btnSaveCHanges;
+        private System.Windows.Forms.Button btnSaveChanges;
         private System.Windows.Forms.CheckBox chkSoloIncompletos;
         private System.Windows.Forms.Label lblResumen;
         private System.Windows.Forms.Label lblMissing;

@@ -96,7 +96,7 @@ namespace BelteLor
             try
             {
                 // Hidden at load. The grid is read-only, so no edits from it reach the save step.
-                this.btnSaveCHanges.Visible = false;
+                this.btnSaveChanges.Visible = false;
                 _subsFunctions.EnableDoubleBuffering(this.dgvDietMenuData);
                 this.lblMissing.Text = string.Empty;
                 this.lblResumen.Text = string.Empty;
@@ -216,7 +216,7 @@ namespace BelteLor
                     .JsonConvert.DeserializeObject<List<AssistDietMenuDetail>>(
                     Newtonsoft.Json.JsonConvert.SerializeObject(_originalMenuList))!;
 
-                _gridRows = FlattenToDataTableCompleta(_originalMenuList, _dietsCatalog, _mealsCatalog);
+                _gridRows = FlattenToRowsCompleta(_originalMenuList, _dietsCatalog, _mealsCatalog);
 
 
                 var dt = await _subsFunctions.ListOf_To_DatatableAsync(_originalMenuList);
@@ -355,7 +355,7 @@ namespace BelteLor
         }
 
         // Flatten
-        public List<DietMenuRow> FlattenToDataTableCompleta(List<AssistDietMenuDetail> menuList, List<AssistDiet> allDiets, List<AssistMeal> allMeals)
+        public List<DietMenuRow> FlattenToRowsCompleta(List<AssistDietMenuDetail> menuList, List<AssistDiet> allDiets, List<AssistMeal> allMeals)
         {
             var rows = new List<DietMenuRow>();
 
@@ -436,7 +436,7 @@ namespace BelteLor
         /// Builds rows only from combinations that already exist, with no catalog expansion. Diets
         /// are excluded by their name on the combination.
         /// </summary>
-        public List<DietMenuRow> FlattenToDataTable(List<AssistDietMenuDetail> data)
+        public List<DietMenuRow> FlattenToRows(List<AssistDietMenuDetail> data)
         {
             var rows = new List<DietMenuRow>();
             if (data == null) return rows;
@@ -863,7 +863,7 @@ namespace BelteLor
             // this point. Every in-memory list and the snapshot are replaced.
             await LoadData();
         }
-        private void dataGridView1_CurrentCellDirtyStateChanged(object? sender, EventArgs e)
+        private void dgvDietMenuData_CurrentCellDirtyStateChanged(object? sender, EventArgs e)
         {
             // Si la celda es un combo, esto asegura guardado inmediato
             if (dgvDietMenuData.IsCurrentCellDirty)
@@ -902,7 +902,7 @@ namespace BelteLor
                         ).ToList();
         }
 
-        private async void btnSaveCHanges_Click(object sender, EventArgs e)
+        private async void btnSaveChanges_Click(object sender, EventArgs e)
         {
             try
             {
@@ -912,7 +912,7 @@ namespace BelteLor
         }
 
         // Mostrar solo las combinaciones que tienen incompletas
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void chkSoloIncompletos_CheckedChanged(object sender, EventArgs e)
         {
             RefrescarGrid();
         }

@@ -20,8 +20,8 @@ public partial class FrmDiets_v1 : Form
             string originalName = txbDietMenuName.Text.Trim();
             string idOriginal = lblDietMenuId.Text.Trim();
 
-            using var fmDup = new FrmDup(originalName);
-            if (fmDup.ShowDialog() != DialogResult.OK)
+            using var frmDup = new FrmDup(originalName);
+            if (frmDup.ShowDialog() != DialogResult.OK)
                 return;
 
             // Mostrar el formulario de carga dentro de la aplicación
@@ -34,7 +34,7 @@ public partial class FrmDiets_v1 : Form
             {
 
 
-                string nuevoNombre = fmDup.newName;
+                string nuevoNombre = frmDup.NewName;
                 if (string.IsNullOrWhiteSpace(nuevoNombre)) return;
                 // The flag is set to healthy before the calls, so the error box further down can
                 // only come from a failure flagged during these requests.

@@ -75,7 +75,7 @@ namespace BelteLor
             dgvDietMenuDetails.Name = "dgvDietMenuDetails";
             dgvDietMenuDetails.Size = new System.Drawing.Size(302, 211);
             dgvDietMenuDetails.TabIndex = 33;
-            dgvDietMenuDetails.SelectionChanged += dgvDietMenuDetails_SelectionChanged_1;
+            dgvDietMenuDetails.SelectionChanged += dgvDietMenuDetails_SelectionChanged;
             // 
             // chkDietMenuIsEnabled
             // 

@@ -98,7 +98,7 @@ namespace BelteLor
         /// Ignores selection changes fired while the grid is being rebound, and acts only on the
         /// first selected row; a row not bound to a diet leaves the day boxes unchanged.
         /// </summary>
-        private void dgvDietMenuDetails_SelectionChanged_1(object sender, EventArgs e)
+        private void dgvDietMenuDetails_SelectionChanged(object sender, EventArgs e)
         {
             if (_isLoadingDetails) return;
             if (dgvDietMenuDetails.SelectedRows.Count <= 0) return;

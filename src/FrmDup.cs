@@ -6,9 +6,9 @@ namespace BelteLor
     {
         [Browsable(false)]
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-        public string newName { get; private set; } = string.Empty;
+        public string NewName { get; private set; } = string.Empty;
         /// <summary>
-        /// Sets the result only when accepted; Cancel or closing leaves newName empty.
+        /// Sets the result only when accepted; Cancel or closing leaves NewName empty.
         /// </summary>
         public FrmDup(string menuOriginal)
         {
@@ -19,7 +19,7 @@ namespace BelteLor
         private void btnOk_Click(object sender, EventArgs e)
         {
             // Trimmed, so a name of only spaces comes back empty, the same as Cancel.
-            newName = txbNewName.Text.Trim();
+            NewName = txbNewName.Text.Trim();
             Close();
         }
 
