@@ -82,18 +82,18 @@ namespace BelteLor.Classes
             try
             {
                 // RESOLVE BASE URL
-                var base_url = _varGlobals.GlobalPdvWebApiUrl
+                var baseUrl = _varGlobals.GlobalPdvWebApiUrl
                                ?? _httpClient.BaseAddress?.ToString()
                                ?? throw new InvalidOperationException("No base URL set");
 
                 // The null-coalescing chain stops at an empty or whitespace global URL, because
                 // that value is not null, so it needs this separate check before a Uri is built.
-                if (string.IsNullOrWhiteSpace(base_url))
+                if (string.IsNullOrWhiteSpace(baseUrl))
                 {
                     throw new InvalidOperationException("Base URL is empty or null");
                 }
 
-                var url = new Uri(new Uri(base_url), endpoint);
+                var url = new Uri(new Uri(baseUrl), endpoint);
 
                 using var httpRequest = new HttpRequestMessage(method, url);
                 httpRequest.Headers.Accept.Clear();
