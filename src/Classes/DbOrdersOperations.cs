@@ -43,34 +43,34 @@ public class DbOrdersOperations : IDbOrdersOperations
             strCreateDB += " SELECT 1;END;";
             // These options run only right after creation, never against an existing database.
             // Full-text is enabled only when the instance reports it installed.
-            string strSQLQuery2 = "IF (1 = FULLTEXTSERVICEPROPERTY('IsFullTextInstalled')) begin EXEC [" + dbIdentifier + "].[dbo].[sp_fulltext_database] @action = 'enable' end; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_NULL_DEFAULT OFF; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_NULLS OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_PADDING OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_WARNINGS OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ARITHABORT OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_CLOSE OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_SHRINK OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_UPDATE_STATISTICS ON; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET CURSOR_CLOSE_ON_COMMIT OFF; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET CURSOR_DEFAULT  GLOBAL;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET CONCAT_NULL_YIELDS_NULL OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET NUMERIC_ROUNDABORT OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET QUOTED_IDENTIFIER OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET RECURSIVE_TRIGGERS OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET DISABLE_BROKER;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_UPDATE_STATISTICS_ASYNC OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET DATE_CORRELATION_OPTIMIZATION OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET TRUSTWORTHY OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET ALLOW_SNAPSHOT_ISOLATION OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET PARAMETERIZATION SIMPLE;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET READ_COMMITTED_SNAPSHOT OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET HONOR_BROKER_PRIORITY OFF;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET RECOVERY SIMPLE;  ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET MULTI_USER; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET PAGE_VERIFY CHECKSUM; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET DB_CHAINING OFF; ";
-            strSQLQuery2 += "ALTER DATABASE [" + dbIdentifier + "] SET READ_WRITE;  ";
+            string strSetDbOptions = "IF (1 = FULLTEXTSERVICEPROPERTY('IsFullTextInstalled')) begin EXEC [" + dbIdentifier + "].[dbo].[sp_fulltext_database] @action = 'enable' end; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_NULL_DEFAULT OFF; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_NULLS OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_PADDING OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ANSI_WARNINGS OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ARITHABORT OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_CLOSE OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_SHRINK OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_UPDATE_STATISTICS ON; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET CURSOR_CLOSE_ON_COMMIT OFF; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET CURSOR_DEFAULT  GLOBAL;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET CONCAT_NULL_YIELDS_NULL OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET NUMERIC_ROUNDABORT OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET QUOTED_IDENTIFIER OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET RECURSIVE_TRIGGERS OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET DISABLE_BROKER;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET AUTO_UPDATE_STATISTICS_ASYNC OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET DATE_CORRELATION_OPTIMIZATION OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET TRUSTWORTHY OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET ALLOW_SNAPSHOT_ISOLATION OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET PARAMETERIZATION SIMPLE;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET READ_COMMITTED_SNAPSHOT OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET HONOR_BROKER_PRIORITY OFF;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET RECOVERY SIMPLE;  ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET MULTI_USER; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET PAGE_VERIFY CHECKSUM; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET DB_CHAINING OFF; ";
+            strSetDbOptions += "ALTER DATABASE [" + dbIdentifier + "] SET READ_WRITE;  ";
             // CREATE DATABASE runs against master. TrimEnd plus the added ';' avoids a doubled
             // separator whether or not the configured string ends in one.
             var connectionString = _configuration["ConnectionStrings:MSSqlOrdersConnection"].TrimEnd(';') + ";";
@@ -84,12 +84,12 @@ public class DbOrdersOperations : IDbOrdersOperations
                     // Runs on its own connection after the create batch has returned, so the
                     // database exists before ALTER DATABASE targets it.
                     Log.Information("Database {pdvOrdersDbName} don't exists, creating database C:\\BrareLin\\Svc\\{pdvOrdersDbName}", dbName, dbName);
-                    using (var connection2 = new SqlConnection(connectionString))
+                    using (var optionsConnection = new SqlConnection(connectionString))
                     {
-                        await connection2.OpenAsync();
-                        using var command2 = new SqlCommand(strSQLQuery2, connection2);
-                        await command2.ExecuteNonQueryAsync();
-                        connection2.Close();
+                        await optionsConnection.OpenAsync();
+                        using var optionsCommand = new SqlCommand(strSetDbOptions, optionsConnection);
+                        await optionsCommand.ExecuteNonQueryAsync();
+                        optionsConnection.Close();
                     }
                 }
                 else
