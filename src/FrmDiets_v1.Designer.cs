@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 namespace BelteLor
 {
     public partial class FrmDiets_v1 : Form

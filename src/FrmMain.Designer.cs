@@ -1,12 +1,4 @@
 using System.ComponentModel;
-using System.Drawing.Drawing2D;
-using System.Security.AccessControl;
-using System.Security.Policy;
-using System.Windows.Forms;
-using System.Windows.Forms.VisualStyles;
-using FastMember;
-using Microsoft.Extensions.DependencyInjection;
-
 
 namespace BelteLor;
 

@@ -439,7 +439,7 @@ namespace BelteLor
                                         row.DefaultCellStyle.BackColor = Color.Gainsboro;
                                         row.DefaultCellStyle.ForeColor = Color.DimGray;
                                     }
-                                    else if (!_varGlobals.idxCatPlus.ContainsKey(plu))
+                                    else if (!pluIndex.ContainsKey(plu))
                                     {
                                         row.DefaultCellStyle.BackColor = Color.Yellow;
                                         row.DefaultCellStyle.ForeColor = Color.Black;
